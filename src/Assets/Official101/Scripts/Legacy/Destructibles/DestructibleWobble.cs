@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public abstract class DestructibleWobble : MonoBehaviour
+{
+	public virtual void OnHit(HitInfo hi)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+using System;
+
+public sealed class CoverPointEventArgs : EventArgs
+{
+	public CoverPoint coverPointIn;
+	public CoverPoint coverPointOut;
+}

@@ -1,0 +1,55 @@
+using UnityEngine;
+using System;
+
+namespace ZALVATIA
+{
+	[RequireComponent(typeof(TimelineThread))]
+	public sealed class TimelineJump : MonoBehaviour 
+	{
+		public enum JumpType
+		{
+			Backward,
+			Forward,
+		}
+		
+		public JumpType jumpType;
+		public int repeatCount;
+		
+		[NonSerialized]
+		public int jumpIndex = -1;
+		
+		[SerializeField]
+		[HideInInspector]
+		string jumpDataComponentType;
+		
+		Component jumpDataComponent;
+		public Component JumpDataComponent
+		{
+			get 
+			{
+				if( jumpDataComponent == null && !String.IsNullOrEmpty( jumpDataComponentType ))
+				{
+					jumpDataComponent = GetComponent( Type.GetType( jumpDataComponentType ));
+				}
+				return jumpDataComponent;
+			}
+		}
+
+		public string JumpDataComponentType
+		{
+			get 
+			{
+				return jumpDataComponentType;
+			}
+			set
+			{
+				jumpDataComponentType = value;
+				jumpDataComponent = value != null ? GetComponent( Type.GetType( value ) ) : null;
+			}
+		}
+		void OnDestroy()
+		{
+			jumpDataComponent = null;
+		}
+	} //end of TimelineJump
+} //end of namespace ZALVATIA

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public sealed class SHLight : MonoBehaviour
+{
+    // Use this for initialization
+    void Start ()
+    {
+    }
+}

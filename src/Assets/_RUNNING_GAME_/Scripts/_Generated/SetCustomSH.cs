@@ -1,0 +1,9 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public sealed class SetCustomSH : MonoBehaviour
+{
+	void Start()
+	{
+	}
+}

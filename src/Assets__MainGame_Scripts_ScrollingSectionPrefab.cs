@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class SectionPrefab
+{
+	public GameObject prefab;
+	public bool enabled = true;
+}

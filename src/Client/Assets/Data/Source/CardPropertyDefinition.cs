@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PropertyCardDefinition : CardDefinition
+{
+    public PropertyCardDefinition()
+    {
+    }
+};

@@ -1,0 +1,8 @@
+using LitJson;
+
+public class PropertyCard : CardTypeBase
+{
+    public PropertyCard() : base()
+	{
+	}
+}

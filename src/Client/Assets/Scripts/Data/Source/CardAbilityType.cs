@@ -1,0 +1,8 @@
+using LitJson;
+
+public class AbilityCard : CardTypeBase
+{
+    public AbilityCard() : base()
+    {
+    }
+}

@@ -1,0 +1,5 @@
+public class EnemyDeckSet
+{
+	public string deckSetID;
+	public string[] decks;
+}

@@ -1,0 +1,5 @@
+public class EnemySkinGroup
+{
+	public string groupKey;
+	public string[] assetPaths;
+}

@@ -1,0 +1,4 @@
+public class WeaponBasePartCard : CardTypeBase 
+{
+	public WeaponBasePartCard(){}
+}

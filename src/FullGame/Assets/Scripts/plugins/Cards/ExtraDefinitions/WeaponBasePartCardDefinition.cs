@@ -1,0 +1,7 @@
+public class WeaponBasePartCardDefinition : CardDefinition 
+{
+    public string type;
+    public int partNumber;
+
+	public WeaponBasePartCardDefinition(){}
+}

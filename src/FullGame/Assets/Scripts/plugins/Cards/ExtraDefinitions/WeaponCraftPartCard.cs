@@ -1,0 +1,4 @@
+public class WeaponCraftPartCard : CardTypeBase
+{
+    public WeaponCraftPartCard(){}
+}

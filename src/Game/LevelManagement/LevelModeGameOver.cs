@@ -1,0 +1,52 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+using P31;
+
+public sealed class LevelModeGameOver : LevelMode
+{
+	private float holdTimeMinimum = 1f;
+	private float holdTimeMaximum = 1000f;
+	
+	// Called at the start of your mode to perform Mode Entry
+	public override void Begin( int prevMode ) 
+	{		
+		// remove hud elements
+		HUDManager.DisableAllHUDs();
+
+		// set all players as having completed level; all actions will cease
+		List<Player> allPlayers = EnemyManager.GetPlayerList();
+		foreach (Player player in allPlayers)
+		{
+			player.SetLevelComplete();
+		}
+
+		// stop all other audio
+		Fabric.EventManager.Instance.PostEvent("Music/Mission", Fabric.EventAction.StopSound);
+		Fabric.EventManager.Instance.PostEvent("Music/Mission_Boss", Fabric.EventAction.StopSound);
+		Fabric.EventManager.Instance.PostEvent("Music/Mission_Xmas", Fabric.EventAction.StopSound);
+		Fabric.EventManager.Instance.PostEvent("Music/Mission_Fail", Fabric.EventAction.StartSoundInactive);
+		Fabric.EventManager.Instance.PostEvent("Music/Mission_Fail");
+		Fabric.EventManager.Instance.PostEvent("Group_Sfx", Fabric.EventAction.StopAllSoundsAndEvents);		
+		Fabric.EventManager.Instance.PostEvent("Amb/Frontend");
+		
+		HUDManager.Show("HUD_MissionComplete");
+		
+		// Force kick off the end mission request here, instead of at the end of level - for raid, as we want to minimise wait times as much as possible
+		LevelController.Instance.RequestEndMission();
+	}
+
+	// Called at the start of each frame
+	public override void Update()
+	{
+		if(HUD_3DMissionComplete.Instance.SequenceComplete)
+		{
+			// wait until the results sequence is complete
+			LevelController.SetMode( LevelController.Mode.exit );
+		}
+	}
+
+	// Called at the end of your Mode, use this to perform Exit reseets
+	public override void End( int nextMode ) 	{}
+
+}	

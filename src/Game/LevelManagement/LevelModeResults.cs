@@ -1,0 +1,70 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+using P31;
+
+
+public sealed class LevelModeResults : LevelMode
+{
+	private bool hudShowing;
+	private bool gotResponse;
+	
+	private float holdTimeMinimum = 1f;
+	private float holdTimeMaximum = 1000f;
+
+	// Called at the start of your mode to perform Mode Entry
+	public override void Begin( int prevMode ) 
+	{
+		hudShowing = false;
+		
+		// Remove hud elements
+		HUDManager.DisableAllHUDs();
+		
+		// set all players as having completed level; all actions will cease
+		List<Player> allPlayers = EnemyManager.GetPlayerList();
+		foreach (Player player in allPlayers)
+		{
+			player.SetLevelComplete();
+		}
+		
+		// stop all other audio
+		Fabric.EventManager.Instance.PostEvent("Music/Mission", Fabric.EventAction.StopSound);
+		Fabric.EventManager.Instance.PostEvent("Music/Mission_Boss", Fabric.EventAction.StopSound);
+		Fabric.EventManager.Instance.PostEvent("Music/Mission_Xmas", Fabric.EventAction.StopSound);
+		Fabric.EventManager.Instance.PostEvent("Music/Mission_Complete", Fabric.EventAction.StartSoundInactive);
+		Fabric.EventManager.Instance.PostEvent("Music/Mission_Complete");
+		Fabric.EventManager.Instance.PostEvent("Amb/Frontend");
+		
+		Fabric.EventManager.Instance.PostEvent("Group_Sfx", Fabric.EventAction.StopAllSoundsAndEvents);
+		
+		// Force kick off the end mission request here, instead of at the end of level - for raid, as we want to minimise wait times as much as possible
+		LevelController.Instance.RequestEndMission();
+	}
+	
+	// Called at the start of each frame
+	public override void Update() 				
+	{ 
+		// wait until the exit timer has run before showing the HUD
+		if (!hudShowing)
+		{
+			if (LevelController.Instance.ExitTimer > 1f)
+			{
+				HUDManager.Show("HUD_MissionComplete");
+
+				hudShowing = true;
+			}
+		}
+		else
+		{
+			if (HUD_3DMissionComplete.Instance.SequenceComplete)
+			{
+				// wait until the results sequence is complete
+				LevelController.SetMode(LevelController.Mode.exit);
+			}
+		}
+	}
+	
+	// Called at the end of your Mode, use this to perform Exit reseets
+	public override void End( int nextMode ) 	{ }
+	
+}	

@@ -1,0 +1,182 @@
+using System;
+using System.Text;
+using System.Collections.Generic;
+
+public class ExpressionEval
+{
+	// Operator Remap
+	// this is required as some operators need more than one char.
+	private Dictionary<string, string> _operatorRemap = new Dictionary<string, string>()
+	{
+		{ "<=", "'" },
+		{ ">=", "#" },
+		{ "&&", "&" },
+		{ "||", "|" },
+		{ "==", "=" },
+		{ "!=", "."}
+	};
+
+	// Operator list must be in order of precedence.
+	private string[] _operators = { "-", "+", "/", "*", "^", "%", "<", ">", "=", ".", "'", "#", "&", "|", "(", ")" };
+	// Operator functions
+	private Func<float, float, float>[] _operations = {
+		(a1, a2) => a1 - a2,
+		(a1, a2) => a1 + a2,
+		(a1, a2) => a1 / a2,
+		(a1, a2) => a1 * a2,
+		(a1, a2) => UnityEngine.Mathf.Pow(a1, a2),
+		(a1, a2) => a1 % a2,
+		(a1, a2) => (a1 < a2 ? 1f : 0f),
+		(a1, a2) => (a1 > a2 ? 1f : 0f),
+		(a1, a2) => (a1 == a2 ? 1f : 0f),
+		(a1, a2) => (a1 != a2 ? 1f : 0f),
+		(a1, a2) => (a1 <= a2 ? 1f : 0f),
+		(a1, a2) => (a1 >= a2 ? 1f : 0f),
+		(a1, a2) => (a1 == 1f && a2 == 1f ? 1f : 0f),
+		(a1, a2) => (a1 == 1f || a2 == 1f ? 1f : 0f),
+		null,
+		null };
+
+	public float Eval(string expression)
+	{
+		// replace two char operators
+		StringBuilder sb = new StringBuilder();
+		expression = expression.Replace(" ", string.Empty) + " ";
+		char[] temp = expression.ToCharArray();
+		for (int i = 0; i < temp.Length - 1; i++)
+		{
+			string next2chars = string.Empty + temp[i] + temp[i + 1];
+			if (_operatorRemap.ContainsKey(next2chars))
+			{
+				sb.Append(_operatorRemap[next2chars]);
+				i++;
+			}
+			else
+			{
+				sb.Append(temp[i]);
+			}
+		}
+		expression = sb.ToString();
+
+		List<string> tokens = getTokens(expression);
+
+		Stack<float> operandStack = new Stack<float>();
+		Stack<string> operatorStack = new Stack<string>();
+		int tokenIndex = 0;
+
+		while (tokenIndex < tokens.Count)
+		{
+			string token = tokens[tokenIndex];
+
+			if (token == "(")
+			{
+				string subExpr = getSubExpression(tokens, ref tokenIndex);
+				operandStack.Push(Eval(subExpr));
+				continue;
+			}
+
+			if (token == ")")
+			{
+				throw new ArgumentException("Mis-matched parentheses in expression");
+			}
+
+			// If this is an operator  
+			if (System.Array.IndexOf(_operators, token) >= 0)
+			{
+				while (operatorStack.Count > 0 && System.Array.IndexOf(_operators, token) < System.Array.IndexOf(_operators, operatorStack.Peek()))
+				{
+					string op = operatorStack.Pop();
+					float arg2 = operandStack.Pop();
+					float arg1 = operandStack.Pop();
+					operandStack.Push(_operations[System.Array.IndexOf(_operators, op)](arg1, arg2));
+				}
+
+				// Push current operator on token stack  
+				operatorStack.Push(token);
+			}
+			else
+			{
+				operandStack.Push(float.Parse(token));
+			}
+			tokenIndex++;
+		}
+
+		while (operatorStack.Count > 0)
+		{
+			string op = operatorStack.Pop();
+			float arg2 = operandStack.Pop();
+			float arg1 = operandStack.Pop();
+			operandStack.Push(_operations[System.Array.IndexOf(_operators, op)](arg1, arg2));
+		}
+
+		return operandStack.Pop();
+	}
+
+	private string getSubExpression(List<string> tokens, ref int index)
+	{
+		StringBuilder sb = new StringBuilder();
+		int parenlevels = 1;
+		index++;
+
+		while (index < tokens.Count && parenlevels > 0)
+		{
+			string token = tokens[index];
+
+			if (tokens[index] == "(")
+			{
+				parenlevels++;
+			}
+
+			if (tokens[index] == ")")
+			{
+				parenlevels--;
+			}
+
+			if (parenlevels > 0)
+			{
+				sb.Append(token);
+			}
+			index++;
+		}
+
+		if (parenlevels > 0)
+		{
+			throw new ArgumentException("Mis-matched parentheses in expression");
+		}
+
+		return sb.ToString();
+	}
+
+	private List<string> getTokens(string expression)
+	{
+		List<string> tokens = new List<string>();
+		StringBuilder sb = new StringBuilder();
+
+		string noSpaceExpr = expression.Replace(" ", string.Empty);
+		for (int index = 0; index < noSpaceExpr.Length; index++)
+		{
+			char c = noSpaceExpr[index];
+			string cs = c.ToString();
+			if (Array.FindIndex(_operators, x => x == cs) >= 0)
+			{
+				if (sb.Length > 0)
+				{
+					tokens.Add(sb.ToString());
+					sb.Length = 0;
+				}
+				tokens.Add(cs);
+			}
+			else
+			{
+				sb.Append(c);
+			}
+		}
+
+		if (sb.Length > 0)
+		{
+			tokens.Add(sb.ToString());
+		}
+
+		return tokens;
+	}
+}

@@ -1,0 +1,10 @@
+public class WeaponBaseCard : CardTypeBase
+{
+    public enum FieldIndices
+    {
+        basePartCards = 0,
+        craftPartCards = 1,
+        dataSize
+    }
+    public WeaponBaseCard() {}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace ZALVATIA
+{
+    public sealed class DestroyOnSave : MonoBehaviour
+    {
+
+        public DestroyOnSave() { }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ZALVATIA
+{
+    [ExecuteInEditMode]
+    public sealed class DisabledOnLoad : MonoBehaviour
+    {
+
+        public DisabledOnLoad() { }
+    }
+}

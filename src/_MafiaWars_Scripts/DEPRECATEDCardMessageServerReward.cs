@@ -1,0 +1,5 @@
+public class DEPRECATEDCardMessageServerReward
+{
+
+	public DEPRECATEDMetaRewardProfile DEPRECATEDrewardProfile;
+}

@@ -24,12 +24,12 @@ public sealed class UICanvas : UIPanel
 			float x;
 			float y;
 			
-			if(child.HorizontalOffset == UIElement.OffsetType.Before)
+			if(child.HorizontalOffset == UIElement.HorizontalOffsetType.Left)
 				x = child.OffsetX;
 			else
 				x = arrangeSize.width - child.DesiredSize.width - UIUtility.AdjustForDefinition(child.OffsetX);
 			
-			if(child.VerticalOffset == UIElement.OffsetType.Before)
+			if(child.VerticalOffset == UIElement.VerticalOffsetType.Top)
 				y = child.OffsetY;
 			else
 				y = arrangeSize.height - child.DesiredSize.height - UIUtility.AdjustForDefinition(child.OffsetY);

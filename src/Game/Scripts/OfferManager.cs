@@ -5,6 +5,7 @@ using System.Reflection;
 
 public sealed class OfferManager : MonoSingletonAuto<OfferManager>
 {
+	public enum StoreMode { Everything, Offers }
 	
 	// Trigger Point IDs
 	public static readonly string triggerPointID_OnMainMenu_Begin = "OnMainMenu_Begin";

@@ -41,7 +41,7 @@ public sealed class EventManager : MonoSingletonAuto<EventManager>
 		}
 	}
 
-	public static void BroadcastEvent( string eventID, object eventSource, EventArgs eventArgs )
+	public static void BroadcastEvent( string eventID, object eventSource = null, EventArgs eventArgs = null )
 	{
 		Instance.eventSet.BroadcastEvent(eventID, eventSource, eventArgs);
 	}

@@ -84,7 +84,8 @@ public class UIElement : MonoBehaviour {
         Mesh = 0x10,
         ParentMeasure = 0x20,
         ParentArrange = 0x40,
-        ParentRender = 0x80
+        ParentRender = 0x80,
+        Size = Measure, Layout = Measure | Arrange, Visual = Render | Mesh, All = Measure | Arrange | Render | RenderRecursive | Mesh
     } // InvalidateFlags
 
     /// <summary>
@@ -152,7 +153,7 @@ public class UIElement : MonoBehaviour {
     /// The fill direction type of a UI element
     /// </summary>
     public enum FillDirectionType {
-        Solid,
+        Solid, Normal = Solid,
         LeftToRight,
         RightToLeft,
         TopToBottom,

@@ -1,0 +1,6 @@
+public class CharacterCard : CardTypeBase
+{
+	public CharacterCard()
+	{
+	}
+}

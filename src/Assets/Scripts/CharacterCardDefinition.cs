@@ -1,0 +1,8 @@
+public class CharacterCardDefinition : CardDefinition
+{
+	public string bodyType;
+
+	public CharacterCardDefinition()
+	{
+	}
+}

@@ -1,0 +1,6 @@
+public class CharacterPartCard : CardTypeBase
+{
+	public CharacterPartCard()
+	{
+	}
+}

@@ -1,0 +1,8 @@
+// Which crafted character a PlayerManager call is about.
+public enum CraftCharacterContext
+{
+	Player,
+	Profile,
+	ProfileExternal,
+	Opponent,
+}

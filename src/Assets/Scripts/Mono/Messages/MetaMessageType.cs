@@ -1,0 +1,13 @@
+public enum MetaMessageType
+{
+	MsgTypeText,
+	MsgTypeCard,
+	MsgTypeCartelInvite,
+	MsgTypeCartelJoinAccept,
+	MsgTypeCartelJoinDeny,
+	MsgTypeRequestedCard,
+	MsgTypeAdvertCard,
+	MsgTypeInviteCard,
+	MsgTypeNewText,
+	MsgTypeNewCard,
+}

@@ -1,0 +1,28 @@
+// Stage types of a meta mission; parsed by name from the mission data.
+public enum MetaMissionType
+{
+	TimeLimit,
+	AmmoLimit,
+	AccuracyLimit,
+	CollateralDamage,
+	Destruction,
+	LootCollection,
+	HiddenLoot,
+	Survival,
+	SpecialEnemy,
+	BossHits,
+	RaidBoss,
+	RaidBossDestruction,
+	AccumulateCrewHits,
+	CoverPointTimeLimit,
+	DepositBoxSingle,
+	DepositBoxLocal,
+	CartelRaidBoss,
+	CartelRaidBossDestruction,
+	CartelAccumulateCrewHits,
+	CartelRaidLootCollection,
+	CartelRaidHiddenLoot,
+	CartelRaidSurvival,
+	CartelSpecialEnemy,
+	CartelDepositBox,
+}

@@ -1,0 +1,7 @@
+public class CardDefinition
+{
+	public int externalID;
+	public string friendlyID;
+	public string rarity;
+	public bool deprecated;
+}

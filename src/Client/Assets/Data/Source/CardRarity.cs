@@ -1,0 +1,9 @@
+public enum CardRarity
+{
+	None,
+	Common,
+	Uncommon,
+	Rare,
+	Epic,
+	Legendary,
+}

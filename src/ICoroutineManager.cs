@@ -1,0 +1,9 @@
+using System.Collections;
+using UnityEngine;
+
+public interface ICoroutineManager
+{
+	Coroutine StartCoroutine(IEnumerator e);
+	int RunningCoroutines();
+	CoroutineManager GetCoroutineManager();
+}

@@ -1,0 +1,28 @@
+// The card IDs ("CID") of the lines of a meta server reply.
+public enum CardMessageResponseID
+{
+	ResponseFinished = 1,
+	ResponseError = 2,
+	ResponseGeneric = 3,
+	ResponseOpen = 4,
+	ResponseTime = 5,
+	ResponseProfile = 6,
+	ResponseCard = 7,
+	ResponseCards = 8,
+	ResponseRemoveCard = 9,
+	ResponseMessages = 10,
+	ResponsePlot = 11,
+	ResponsePlots = 12,
+	ResponseChest = 13,
+	ResponseRemoveChest = 14,
+	ResponseCartelOverview = 15,
+	ResponseCartel = 16,
+	ResponseCartelMembers = 17,
+	ResponseChatMessage = 18,
+	ResponseBases = 19,
+	ResponseBattleLog = 20,
+	ResponsePvPShield = 21,
+	ResponseRawRewards = 22,
+	ResponseRandomAbilities = 23,
+	ResponseExperiment = 24,
+}

@@ -1,0 +1,7 @@
+public enum MetaCartelRank
+{
+	Member,
+	Elder,
+	Leader,
+	Banished,
+}

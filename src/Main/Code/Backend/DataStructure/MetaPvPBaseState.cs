@@ -1,0 +1,7 @@
+public enum MetaPvPBaseState
+{
+	Empty,
+	Hidden,
+	Active,
+	Destroyed,
+}

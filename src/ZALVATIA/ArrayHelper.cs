@@ -1,0 +1,16 @@
+using System;
+
+namespace ZALVATIA
+{
+	public static class ArrayHelper
+	{
+		// Replaces array with a copy lacking the element at index.
+		public static void RemoveAt<T>(ref T[] array, int index)
+		{
+			T[] result = new T[array.Length - 1];
+			Array.Copy(array, 0, result, 0, index);
+			Array.Copy(array, index + 1, result, index, array.Length - index - 1);
+			array = result;
+		}
+	}
+}

@@ -1,0 +1,28 @@
+// Stand-in for the Unity player: lays out the boot scene (its one start object) and runs the
+// engine stand-in's frame loop until the game quits or --frames N frames have run.
+using System;
+using System.IO;
+using UnityEngine;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		int frames = -1;
+		string dataPath = Path.Combine(Path.GetTempPath(), "AllGunsBlazing");
+		for (int i = 0; i < args.Length - 1; i++)
+		{
+			if (args[i] == "--frames")
+				frames = int.Parse(args[i + 1]);
+			else if (args[i] == "--data")
+				dataPath = args[i + 1];
+		}
+		Directory.CreateDirectory(dataPath);
+		EngineLoop.SetDataPath(dataPath);
+
+		for (int frame = 0; (frames < 0 || frame < frames) && !EngineLoop.QuitRequested; frame++)
+			EngineLoop.RunFrame();
+		System.Console.WriteLine("Player: stopped after " + Time.frameCount + " frames" + (EngineLoop.QuitRequested ? " (the game quit)" : ""));
+		return 0;
+	}
+}

@@ -1,0 +1,11 @@
+// Stand-in for Unity's UnityEngine.AvatarIKGoal: the four IK goals of a humanoid avatar.
+namespace UnityEngine
+{
+	public enum AvatarIKGoal
+	{
+		LeftFoot = 0,
+		RightFoot = 1,
+		LeftHand = 2,
+		RightHand = 3
+	}
+}

@@ -1,0 +1,10 @@
+// Stand-in for Unity's UnityEngine.CollisionDetectionMode: rigidbody collision detection modes.
+namespace UnityEngine
+{
+	public enum CollisionDetectionMode
+	{
+		Discrete = 0,
+		Continuous = 1,
+		ContinuousDynamic = 2
+	}
+}

@@ -1,0 +1,11 @@
+// Stand-in for Unity's UnityEngine.TrackedReference: the base of engine-owned handles such as AnimationState.
+namespace UnityEngine
+{
+	public class TrackedReference
+	{
+		public static implicit operator bool(TrackedReference exists)
+		{
+			return !ReferenceEquals(exists, null);
+		}
+	}
+}

@@ -142,14 +142,14 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
         }
     }
 
-    public void Finish(bool accept)
+    public void Finish(bool save)
     {
         if (!isActive)
         {
             return;
         }
 
-        if (accept)
+        if (save)
         {
             if (delDisplayText != null)
             {

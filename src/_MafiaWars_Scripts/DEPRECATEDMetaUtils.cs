@@ -9,4 +9,21 @@ public static class DEPRECATEDMetaUtils
 	{
 		return string.Empty;
 	}
+
+	public static bool DEPRECATEDCharacterLevelChange(CharacterCard card, out int prevLevel, out int currLevel)
+	{
+		prevLevel = currLevel = 0;
+		return false;
+	}
+
+	public static bool DEPRECATEDCharacterXPChange(CharacterCard card, out int prevXP, out int currXP)
+	{
+		prevXP = currXP = 0;
+		return false;
+	}
+
+	public static float DEPRECATEDExpToNextLevel(CharacterCard card, int level)
+	{
+		return 0f;
+	}
 }

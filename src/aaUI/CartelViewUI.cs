@@ -416,7 +416,7 @@ public class CartelViewUI
                         if (MenuController.GetHasPreviousMode(MenuController.MenuModes.jobCards) == false)
                         {
                             UIHelper.ShowServerWaitDialog(-1.0f);
-                            if (MonoSingletonAuto<ProfileManager>.Instance.CartelData.Access == MetaCartel.Accessibility.Open)
+                            if (MonoSingletonAuto<ProfileManager>.Instance.CartelData.Access == MetaCartel.Accessibility.AnyoneCanJoin)
                             {
                                 Fabric.EventManager.Instance.PostEvent("Hud/JoinCartel");
                                 MonoSingletonAuto<ProfileManager>.Instance.RequestJoinCartel(MonoSingletonAuto<ProfileManager>.Instance.CartelData.InternalID, new ServerDataManager.ServerResponseDel(this.OnServerResponseRequestJoinCartel));

@@ -20,6 +20,13 @@ public static class Program
 		Directory.CreateDirectory(dataPath);
 		EngineLoop.SetDataPath(dataPath);
 
+		// The boot scene: one object carrying the game's start class.
+		Type start = Type.GetType("GameFlowController, Assembly-CSharp");
+		if (start != null)
+			new GameObject("GameFlowController").AddComponent(start);
+		else
+			Debug.LogError("Player: the boot scene's start class GameFlowController is not in the build");
+
 		for (int frame = 0; (frames < 0 || frame < frames) && !EngineLoop.QuitRequested; frame++)
 			EngineLoop.RunFrame();
 		System.Console.WriteLine("Player: stopped after " + Time.frameCount + " frames" + (EngineLoop.QuitRequested ? " (the game quit)" : ""));

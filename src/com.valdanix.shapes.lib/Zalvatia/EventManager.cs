@@ -28,7 +28,7 @@ public sealed class EventManager : MonoSingletonAuto<EventManager>
 {
 	private ZALVATIA.EventSet eventSet = new ZALVATIA.EventSet();
 
-	public static void AddListener( string eventID, Delegate eventHandler )
+	public static void AddListener( string eventID, ZALVATIA.EventSet.EventDelegate eventHandler )
 	{
 		Instance.eventSet.AddListener( eventID, eventHandler );
 	}

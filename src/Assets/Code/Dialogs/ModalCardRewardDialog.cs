@@ -394,7 +394,7 @@ public sealed class ModalCardRewardDialog : ModalDialogBase
                             prevJigsawPieces = newJigsawPieces;
                         }
                         jigsawTimer = 2.0f;
-                        string textBody = MonoSingletonAuto<MetaWeaponManager>.Instance.GetWeaponBasePartCardBodyText(card, prevJigsawPieces);
+                        string textBody = MonoSingletonAuto<MetaWeaponManager>.Instance.GetWeaponBasePartCardBodyText(card, prevJigsawPieces, false);
                         rewardCard.PopulateBottomText(textBody);
                         rewardCard.SetRarityIcon(XUICard.GetJigsawCardRarityOrLocked(currfriendlyID, prevJigsawPieces));
                     }
@@ -616,7 +616,7 @@ public sealed class ModalCardRewardDialog : ModalDialogBase
 
     private TimelineEventCallbackData.ReturnType SafeTimelineEventCallback(TimelineEventCallbackData cbData)
     {
-        if ((cbData.EventType == TimelineEventCallbackData.Type.AnimationEvent) && (cbData.TimelineEvent.name == "Event: Finished"))
+        if ((cbData.EventType == TimelineEvent.EventTypes.OnStartTime) && (cbData.TimelineEvent.name == "Event: Finished"))
         {
             this.SetupNextCard();
         }
@@ -636,7 +636,7 @@ public sealed class ModalCardRewardDialog : ModalDialogBase
 
     private TimelineEventCallbackData.ReturnType RarityTimelineEventCallback(TimelineEventCallbackData cbData)
     {
-        if (cbData.EventType == TimelineEventCallbackData.Type.AnimationEvent)
+        if (cbData.EventType == TimelineEvent.EventTypes.OnStartTime)
         {
             if (cbData.TimelineEvent.name == "Event: Finished")
             {

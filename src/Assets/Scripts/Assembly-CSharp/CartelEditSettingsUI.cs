@@ -220,10 +220,10 @@ public class CartelEditSettingsUI
 		{
 		case EditTextObject.Motto:
 			uiScrollViewerMotto.VerticalScrollBarVisibility = UIScrollViewer.ScrollBarVisibilityType.Disabled;
-			MonoSingletonAuto<OSKHelper>.Instance.BeginEdit(workingMotto, objectIsCurrency: false, textMustStartWithLetter: false, MetaConstsManager.metaConsts.cartelMaxMottoLength, MetaConstsManager.metaConsts.languageTextEntryMaxWordLength, oSKOnDisplayText, oSKOnFinalise, oSKOnReject, oSKOnOK);
+			MonoSingletonAuto<OSKHelper>.Instance.BeginEdit(workingMotto, false, false, MetaConstsManager.metaConsts.cartelMaxMottoLength, MetaConstsManager.metaConsts.languageTextEntryMaxWordLength, oSKOnDisplayText, oSKOnFinalise, oSKOnReject, oSKOnOK);
 			break;
 		case EditTextObject.Name:
-			MonoSingletonAuto<OSKHelper>.Instance.BeginEdit(workingName, objectIsCurrency: false, textMustStartWithLetter: false, MetaConstsManager.metaConsts.cartelMaxNameLength, MetaConstsManager.metaConsts.languageTextEntryMaxWordLength, oSKOnDisplayText, oSKOnFinalise, oSKOnReject, oSKOnOK);
+			MonoSingletonAuto<OSKHelper>.Instance.BeginEdit(workingName, false, false, MetaConstsManager.metaConsts.cartelMaxNameLength, MetaConstsManager.metaConsts.languageTextEntryMaxWordLength, oSKOnDisplayText, oSKOnFinalise, oSKOnReject, oSKOnOK);
 			break;
 		default:
 			break;
@@ -463,7 +463,7 @@ public class CartelEditSettingsUI
 	private void OnCartelCreatedAnalytics(AnalyticsDataManager.ItemPurchaseErrorCodes errorCode)
 	{
 		string reason = (errorCode == AnalyticsDataManager.ItemPurchaseErrorCodes.Rejected) ? MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString() : string.Empty;
-		MonoSingletonAuto<AnalyticsDataManager>.Instance.PlayerPurchasesItem(errorCode, reason, "Create_Cartel", string.Empty, 1, MenuMode_Helpers.cachedPurchaseCost_CashSpent, MenuMode_Helpers.cachedPurchaseCost_GoldSpent, 0, paidWithDisplayCash: false);
+		MonoSingletonAuto<AnalyticsDataManager>.Instance.PlayerPurchasesItem(errorCode, reason, "Create_Cartel", string.Empty, 1, MenuMode_Helpers.cachedPurchaseCost_CashSpent, MenuMode_Helpers.cachedPurchaseCost_GoldSpent, 0, false);
 	}
 
 	private void OnCartelCreatedDelegate(bool purchaseCancelled)
@@ -502,8 +502,8 @@ public class CartelEditSettingsUI
 			ModalDialog modalDialog = ModalDialog.FindDialogObject("UIRoot:Dialog");
 			if (modalDialog != null && modalDialog.SetDialogCamera(MenuController.CurrentPrimaryMenuScene()))
 			{
-				modalDialog.SetActionHandler(null, willInvokeActionDelegate: true);
-				modalDialog.SetCloseHandler(null, willInvokeCloseDelegate: true);
+				modalDialog.SetActionHandler(null, true);
+				modalDialog.SetCloseHandler(null, true);
 				modalDialog.InvokeDialogForText(TextManager.Msg("CARTEL_BlankName_Title"), TextManager.Msg("CARTEL_BlankName_Message"), TextManager.Msg("CARTEL_BlankName_ButtonText"));
 			}
 		}
@@ -512,8 +512,8 @@ public class CartelEditSettingsUI
 			ModalDialog modalDialog2 = ModalDialog.FindDialogObject("UIRoot:Dialog");
 			if (modalDialog2 != null && modalDialog2.SetDialogCamera(MenuController.CurrentPrimaryMenuScene()))
 			{
-				modalDialog2.SetActionHandler(null, willInvokeActionDelegate: true);
-				modalDialog2.SetCloseHandler(null, willInvokeCloseDelegate: true);
+				modalDialog2.SetActionHandler(null, true);
+				modalDialog2.SetCloseHandler(null, true);
 				modalDialog2.InvokeDialogForText(TextManager.Msg("CARTEL_BlankMotto_Title"), TextManager.Msg("CARTEL_BlankMotto_Message"), TextManager.Msg("CARTEL_BlankMotto_ButtonText"));
 			}
 		}

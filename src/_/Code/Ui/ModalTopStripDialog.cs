@@ -545,7 +545,7 @@ class ModalTopStripDialog : MonoBehaviour
         }
 
         // If the current mode is none of theses modes (i.e. it's in an unknown mode)
-        if (MenuController.GetMode() == MenuController.MenuModes.none)
+        if (MenuController.GetMode() == MenuController.MenuModes.noMode)
         {
             canUpdate = false;
         }

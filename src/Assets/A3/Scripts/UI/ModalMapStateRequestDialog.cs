@@ -297,7 +297,7 @@ public sealed class ModalMapStateRequestDialog : ModalDialogBase
       goObject = goParent;
 
       uiImageState = Helper.FindInChildren<UIImage>(goObject, "Image: State");
-      card.Bind(Helper.FindInChildren(goObject, "UI Small Reward Card"));
+      card.Bind(Helper.FindInChildren(goObject, "UI Small Reward Card"), true);
     }
 
     public void Populate(string friendlyID, int quantity, bool hasItem)

@@ -188,7 +188,7 @@ public class ModalOfferDialog : ModalDialogBase
     UIManager.ProcessControlEvents = true;
     BindDialog();
     ShowDialog(true);
-    uiDialogRoot.InvalidateRecursive((UIElement.InvalidateFlags.Init | UIElement.InvalidateFlags.Layout | UIElement.InvalidateFlags.Refresh), true);
+    uiDialogRoot.InvalidateRecursive(UIElement.InvalidateFlags.All, true);
     uiDialogRoot.ForceUpdate();
 
     MonoSingleton<MenuController>.Instance.PushBackButtonDelegate(OnAndroidBackButton);
@@ -327,11 +327,11 @@ public class ModalOfferDialog : ModalDialogBase
             itemPurchaseComplete = true;
           }
         }, 
-        (bool goldCancelled) =>
+        () =>
         {
           anyPurchaseComplete = true;
-          goldPurchaseComplete = true;
-          goldPurchased = !goldCancelled;
+          goldPurchaseComplete = false;
+          goldPurchased = false;
         });
 
       while (!anyPurchaseComplete)

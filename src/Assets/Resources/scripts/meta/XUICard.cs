@@ -1,7 +1,7 @@
 using UnityEngine;
 using ZALVATIA;
 
-public class XUICard
+public class XUICard : UnityEngine.Object
 {
 	static readonly string iconCashToken		= "<CASH ICON>";
 	static readonly Color iconCashTint			= Color.white;
@@ -873,53 +873,53 @@ public class XUICard
 			// Get the correct border colour for the direct carousel border
 			if (cardRarity == "Common")
 			{
-				rarityColor = new Color32(	MetaConstsManager.metaConsts.colourBlockCommon[0], 
-											MetaConstsManager.metaConsts.colourBlockCommon[1], 
-											MetaConstsManager.metaConsts.colourBlockCommon[2], 255);
+				rarityColor = new Color32(	(byte)MetaConstsManager.metaConsts.colourBlockCommon[0], 
+											(byte)MetaConstsManager.metaConsts.colourBlockCommon[1], 
+											(byte)MetaConstsManager.metaConsts.colourBlockCommon[2], 255);
 
-				rarityColorBorder = new Color32(MetaConstsManager.metaConsts.colourBorderCommon[0], 
-												MetaConstsManager.metaConsts.colourBorderCommon[1], 
-												MetaConstsManager.metaConsts.colourBorderCommon[2], 255);
+				rarityColorBorder = new Color32((byte)MetaConstsManager.metaConsts.colourBorderCommon[0], 
+												(byte)MetaConstsManager.metaConsts.colourBorderCommon[1], 
+												(byte)MetaConstsManager.metaConsts.colourBorderCommon[2], 255);
 			}
 			else if (cardRarity == "Uncommon")
 			{
-				rarityColor = new Color32(	MetaConstsManager.metaConsts.colourBlockUncommon[0], 
-											MetaConstsManager.metaConsts.colourBlockUncommon[1], 
-											MetaConstsManager.metaConsts.colourBlockUncommon[2], 255);
+				rarityColor = new Color32(	(byte)MetaConstsManager.metaConsts.colourBlockUncommon[0], 
+											(byte)MetaConstsManager.metaConsts.colourBlockUncommon[1], 
+											(byte)MetaConstsManager.metaConsts.colourBlockUncommon[2], 255);
 
-				rarityColorBorder = new Color32(MetaConstsManager.metaConsts.colourBorderUncommon[0], 
-												MetaConstsManager.metaConsts.colourBorderUncommon[1], 
-												MetaConstsManager.metaConsts.colourBorderUncommon[2], 255);
+				rarityColorBorder = new Color32((byte)MetaConstsManager.metaConsts.colourBorderUncommon[0], 
+												(byte)MetaConstsManager.metaConsts.colourBorderUncommon[1], 
+												(byte)MetaConstsManager.metaConsts.colourBorderUncommon[2], 255);
 			}
 			else if (cardRarity == "Rare")
 			{
-				rarityColor = new Color32(	MetaConstsManager.metaConsts.colourBlockRare[0], 
-											MetaConstsManager.metaConsts.colourBlockRare[1], 
-											MetaConstsManager.metaConsts.colourBlockRare[2], 255);
+				rarityColor = new Color32(	(byte)MetaConstsManager.metaConsts.colourBlockRare[0], 
+											(byte)MetaConstsManager.metaConsts.colourBlockRare[1], 
+											(byte)MetaConstsManager.metaConsts.colourBlockRare[2], 255);
 
-				rarityColorBorder = new Color32(MetaConstsManager.metaConsts.colourBorderRare[0], 
-												MetaConstsManager.metaConsts.colourBorderRare[1], 
-												MetaConstsManager.metaConsts.colourBorderRare[2], 255);
+				rarityColorBorder = new Color32((byte)MetaConstsManager.metaConsts.colourBorderRare[0], 
+												(byte)MetaConstsManager.metaConsts.colourBorderRare[1], 
+												(byte)MetaConstsManager.metaConsts.colourBorderRare[2], 255);
 			}
 			else if (cardRarity == "Epic")
 			{
-				rarityColor = new Color32(	MetaConstsManager.metaConsts.colourBlockEpic[0], 
-											MetaConstsManager.metaConsts.colourBlockEpic[1], 
-											MetaConstsManager.metaConsts.colourBlockEpic[2], 255);
+				rarityColor = new Color32(	(byte)MetaConstsManager.metaConsts.colourBlockEpic[0], 
+											(byte)MetaConstsManager.metaConsts.colourBlockEpic[1], 
+											(byte)MetaConstsManager.metaConsts.colourBlockEpic[2], 255);
 
-				rarityColorBorder = new Color32(MetaConstsManager.metaConsts.colourBorderEpic[0], 
-												MetaConstsManager.metaConsts.colourBorderEpic[1], 
-												MetaConstsManager.metaConsts.colourBorderEpic[2], 255);
+				rarityColorBorder = new Color32((byte)MetaConstsManager.metaConsts.colourBorderEpic[0], 
+												(byte)MetaConstsManager.metaConsts.colourBorderEpic[1], 
+												(byte)MetaConstsManager.metaConsts.colourBorderEpic[2], 255);
 			}
 			else if (cardRarity == "Legendary")
 			{
-				rarityColor = new Color32(	MetaConstsManager.metaConsts.colourBlockLegendary[0], 
-											MetaConstsManager.metaConsts.colourBlockLegendary[1], 
-											MetaConstsManager.metaConsts.colourBlockLegendary[2], 255);
+				rarityColor = new Color32(	(byte)MetaConstsManager.metaConsts.colourBlockLegendary[0], 
+											(byte)MetaConstsManager.metaConsts.colourBlockLegendary[1], 
+											(byte)MetaConstsManager.metaConsts.colourBlockLegendary[2], 255);
 
-				rarityColorBorder = new Color32(MetaConstsManager.metaConsts.colourBorderLegendary[0], 
-												MetaConstsManager.metaConsts.colourBorderLegendary[1], 
-												MetaConstsManager.metaConsts.colourBorderLegendary[2], 255);
+				rarityColorBorder = new Color32((byte)MetaConstsManager.metaConsts.colourBorderLegendary[0], 
+												(byte)MetaConstsManager.metaConsts.colourBorderLegendary[1], 
+												(byte)MetaConstsManager.metaConsts.colourBorderLegendary[2], 255);
 			}
 
 			// Assign the material to the correct objects

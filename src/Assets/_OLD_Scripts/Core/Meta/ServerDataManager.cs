@@ -34,6 +34,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager> {
         Unreachable,
         Wrong,
         OK,
+        InProgress,
     }
 
     private const int hashLength = 16;
@@ -380,7 +381,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager> {
     public void SetServer(MetaServers s) {
         metaServer = s;
         string uIDTag = "";
-        serverURL = "https://meta-server.example/";
+        serverURL = Environment.GetEnvironmentVariable("AGB_META_SERVER") ?? "https://meta-server.example/";
         uIDTag = "GAEExternalProduction5";
         uIDPath = Application.persistentDataPath + "/HeistGo_" + uIDTag + "_UID.json";
     }

@@ -38,20 +38,6 @@ public class MetaID : IEquatable<MetaID>
 		return id;
 	}
 
-	public static bool operator ==(MetaID a, MetaID b)
-	{
-		if (ReferenceEquals(a, null))
-		{
-			return ReferenceEquals(b, null);
-		}
-		return a.Equals(b);
-	}
-
-	public static bool operator !=(MetaID a, MetaID b)
-	{
-		return !(a == b);
-	}
-
 	public static bool operator ==(MetaID a, string b)
 	{
 		if (ReferenceEquals(a, null))
@@ -64,16 +50,6 @@ public class MetaID : IEquatable<MetaID>
 	public static bool operator !=(MetaID a, string b)
 	{
 		return !(a == b);
-	}
-
-	public static bool operator ==(string a, MetaID b)
-	{
-		return b == a;
-	}
-
-	public static bool operator !=(string a, MetaID b)
-	{
-		return !(b == a);
 	}
 
 	public static implicit operator MetaID(string s)

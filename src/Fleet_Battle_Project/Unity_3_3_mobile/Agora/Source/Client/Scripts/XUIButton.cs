@@ -181,7 +181,7 @@ public sealed class XUIButton : UnityEngine.Object
             colorBorderGlow = uiBorderGlow.Colour;
             colorBorderGlow_Original = uiBorderGlow.Colour;
         }
-        if (uiImage != null && uiImage.Type == UIImage.ImageType.NineSlice)
+        if (uiImage != null && uiImage.Type == UIImage.ImageType.Atlas)
         {
             imageDefault.atlas  = imagePressed.atlas   = uiImage.Atlas;
             imageDefault.sprite = imagePressed.sprite  = uiImage.AtlasSprite;
@@ -239,7 +239,7 @@ public sealed class XUIButton : UnityEngine.Object
         {
             uiBorderGlow.Colour = colorBorderGlow_Original;
         }
-        if (uiImage != null && uiImage.Type == UIImage.ImageType.NineSlice)
+        if (uiImage != null && uiImage.Type == UIImage.ImageType.Atlas)
         {
             uiImage.Atlas       = image_Original.atlas;
             uiImage.AtlasSprite = image_Original.sprite;
@@ -539,13 +539,13 @@ public sealed class XUIButton : UnityEngine.Object
         switch (clickSFX)
         {
             case SFX.Select:
-                EventManager.Instance.PostEvent("Hud/Select");
+                Fabric.EventManager.Instance.PostEvent("Hud/Select");
                 break;
             case SFX.Spend:
-                EventManager.Instance.PostEvent("Hud/Spend");
+                Fabric.EventManager.Instance.PostEvent("Hud/Spend");
                 break;
             case SFX.InsufficientFunds:
-                EventManager.Instance.PostEvent("Hud/InsufficientFunds");
+                Fabric.EventManager.Instance.PostEvent("Hud/InsufficientFunds");
                 break;
         }
 

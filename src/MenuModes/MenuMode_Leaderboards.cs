@@ -153,7 +153,7 @@ public sealed class MenuMode_Leaderboards : MenuMode
         uiScrollViewerButtons.ScrollPosition = scrollOffset;
 
         MenuController.ForceUIRootUpdate(modeScene);
-        uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.All);
+        uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.All, false);
 
         MenuController.ForceUIRootUpdate(modeScene);
     }

@@ -80,7 +80,7 @@ public sealed class MenuMode_Options_GameSettings : MenuMode
 	private void OnClickMusic(UIControl uiControl)
 	{
 		MonoSingletonAuto<MissionManager>.Instance.GameMusicOn = !MonoSingletonAuto<MissionManager>.Instance.GameMusicOn;
-		EventManager.Instance.PostEvent("Group_Music", EventAction.SetVolume, MonoSingletonAuto<MissionManager>.Instance.GameMusicOn ? 1.0f : 0.0f);
+		Fabric.EventManager.Instance.PostEvent("Group_Music", EventAction.SetVolume, MonoSingletonAuto<MissionManager>.Instance.GameMusicOn ? 1.0f : 0.0f);
 		PopulateDynamic();
 	}
 
@@ -88,7 +88,7 @@ public sealed class MenuMode_Options_GameSettings : MenuMode
 	private void OnClickSFX(UIControl uiControl)
 	{
 		MonoSingletonAuto<MissionManager>.Instance.GameSfxOn = !MonoSingletonAuto<MissionManager>.Instance.GameSfxOn;
-		EventManager.Instance.PostEvent("Group_SfxALL", EventAction.SetVolume, MonoSingletonAuto<MissionManager>.Instance.GameSfxOn ? 1.0f : 0.0f);
+		Fabric.EventManager.Instance.PostEvent("Group_SfxALL", EventAction.SetVolume, MonoSingletonAuto<MissionManager>.Instance.GameSfxOn ? 1.0f : 0.0f);
 		PopulateDynamic();
 	}
 

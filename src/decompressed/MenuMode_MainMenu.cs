@@ -9,6 +9,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode
     public enum BattleLogState
     {
         None = 0,
+        Success = None, // not attacked, as the _Project piece names it
 
         Attacked,
         AttackedAndDestroyed,
@@ -83,9 +84,9 @@ public sealed partial class MenuMode_MainMenu : MenuMode
                 }
 
                 if (MenuMode_Helpers.cachedPurchaseCost_GoldSpent > 0)
-                    EventManager.Instance.PostEvent("Hud/SpendGold");
+                    Fabric.EventManager.Instance.PostEvent("Hud/SpendGold");
                 else if (MenuMode_Helpers.cachedPurchaseCost_CashSpent > 0)
-                    EventManager.Instance.PostEvent("Hud/Spend");
+                    Fabric.EventManager.Instance.PostEvent("Hud/Spend");
 
                 MissionData missionData = MonoSingletonAuto<MissionManager>.Instance.Mission(UID);
 

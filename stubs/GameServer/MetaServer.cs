@@ -206,7 +206,7 @@ namespace GameServer
 		private void CreateProfile(Request request, Player player, Reply reply)
 		{
 			player = NewPlayer(NewID("P"), NewID("S"), request);
-			StartSession(player, request, reply, new[] { player.ProfileID, player.SessionID, player.Secret, player.AnalID });
+			StartSession(player, request, reply, true);
 		}
 
 		// strs: client version, "", device, country, game centre ID[, provider]; ints: tweak version; UIDs: the profile's secret. The session is the profile ID.
@@ -225,7 +225,7 @@ namespace GameServer
 			{
 				player.GameCentreID = request.Str(4);
 			}
-			StartSession(player, request, reply, null);
+			StartSession(player, request, reply, false);
 		}
 
 		// A new player with the starting health and cards of Data/Server/NewProfile.json.
@@ -244,7 +244,8 @@ namespace GameServer
 			return player;
 		}
 
-		private void StartSession(Player player, Request request, Reply reply, string[] strs)
+		// Answers LogIn with session and analytics IDs, CreateProfile with profile ID, session, secret and analytics ID; both with the nonce the client counts from.
+		private void StartSession(Player player, Request request, Reply reply, bool created)
 		{
 			if (player.SessionID != null)
 			{
@@ -254,7 +255,7 @@ namespace GameServer
 			player.AnalID = player.AnalID ?? NewID("A");
 			sessions[player.SessionID] = player;
 			loggedIn = player;
-			reply.Generic(strs ?? new[] { player.SessionID, player.AnalID }, new[] { request.Nonce + 1 });
+			reply.Generic(created ? new[] { player.ProfileID, player.SessionID, player.Secret, player.AnalID } : new[] { player.SessionID, player.AnalID }, new[] { request.Nonce + 1 });
 		}
 
 		private void RedeemInvite(Request request, Player player, Reply reply)

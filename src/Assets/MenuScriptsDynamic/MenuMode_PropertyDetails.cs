@@ -251,7 +251,7 @@ public sealed class MenuMode_PropertyDetails : MenuMode
 			
 			//
 			
-			AnalyticsDataManager.BuildActions action = analyticsWasInstantBuildOrUpgrade ? AnalyticsDataManager.BuildActions.Instant : AnalyticsDataManager.BuildActions.Regular;
+			AnalyticsDataManager.BuildActions action = analyticsWasInstantBuildOrUpgrade ? AnalyticsDataManager.BuildActions.Insta : AnalyticsDataManager.BuildActions.Start;
 			
 			MonoSingletonAuto<AnalyticsDataManager>.Instance.SpendCash(MenuMode_Helpers.cachedPurchaseCost_CashSpent);
 			MonoSingletonAuto<AnalyticsDataManager>.Instance.SpendGold(MenuMode_Helpers.cachedPurchaseCost_GoldSpent);
@@ -336,7 +336,7 @@ public sealed class MenuMode_PropertyDetails : MenuMode
 			
 			//
 			
-			AnalyticsDataManager.BuildActions action = analyticsWasInstantBuildOrUpgrade ? AnalyticsDataManager.BuildActions.Instant : AnalyticsDataManager.BuildActions.Regular;
+			AnalyticsDataManager.BuildActions action = analyticsWasInstantBuildOrUpgrade ? AnalyticsDataManager.BuildActions.Insta : AnalyticsDataManager.BuildActions.Start;
 			
 			MonoSingletonAuto<AnalyticsDataManager>.Instance.SpendCash(MenuMode_Helpers.cachedPurchaseCost_CashSpent);
 			MonoSingletonAuto<AnalyticsDataManager>.Instance.SpendGold(MenuMode_Helpers.cachedPurchaseCost_GoldSpent);
@@ -691,7 +691,7 @@ public sealed class MenuMode_PropertyDetails : MenuMode
 			
 		if (UITutorialArrowHelpers.GetFocusOn_ResourceSpecDialog_PurchaseInstant())
 		{
-			UITutorialArrow.Track(buttonAction1.GetUIButton(), UITutorialArrow.Position.AboveLeft);
+			UITutorialArrow.Track(buttonAction1.GetUIButton(), UITutorialArrow.Position.AboveLeft, UITutorialArrow.ZTrack.Relative, 10);
 		}
 	}
 	

@@ -495,7 +495,7 @@ public sealed class MenuMode_Gacha : MenuMode
 		AssetRef assetRef = AssetManager.FindAssetByPartialPath(loadedCardPackAssetPath);
 		if (null == assetRef || null == assetRef.Asset)
 		{
-			AssetManager.LoadAsset(loadedCardPackAssetPath, PackMaterialLoaded);
+			AssetManager.LoadAsset(loadedCardPackAssetPath, PackMaterialLoaded, true);
 		}
 		else
 		{

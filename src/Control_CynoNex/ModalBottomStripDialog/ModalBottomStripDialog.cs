@@ -90,7 +90,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
 	
 	// @public: Remember whether the bottom strip is currently visible - should only be used as part of a FrameState system.
 	//   hide: If requested take down the bottom strip as the state is being overlaid.
-	public static void EnterUsingBackButton(bool hide) {
+	public static void EnterUsingBackButton(bool hide = true) {
 		UIRoot uiRoot = GetUIRoot();
 		ModalBottomStripDialog dialog = GetDialog();
 		if (uiRoot != null && dialog != null) {

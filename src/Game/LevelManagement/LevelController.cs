@@ -97,6 +97,7 @@ public sealed class LevelController : ResourceController<LevelController>
 		missionFail_timeOut,
 		missionFail_squadDead,
 		missionFail_targets,
+		missionParameterProgress,
 		missionProgress,
 		missionProgress_raid,
 	};

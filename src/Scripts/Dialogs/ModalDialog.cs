@@ -66,7 +66,7 @@ public sealed class ModalDialog : ModalDialogBase
       buttonActionHard	 .InstallEventHandlers();
 	}
 
-	public void SetActionHandler(Action<UIControl> onClick, bool autoDismissDialog)
+	public void SetActionHandler(Action<UIControl> onClick, bool autoDismissDialog = true)
 	{
 		onClickAction = onClick;
 		autoDismissOnAction = autoDismissDialog;
@@ -78,7 +78,7 @@ public sealed class ModalDialog : ModalDialogBase
 		autoDismissOnAction2 = autoDismissDialog;
 	}
 
-	public void SetCloseHandler(Action<UIControl> onClick, bool autoDismissDialog)
+	public void SetCloseHandler(Action<UIControl> onClick, bool autoDismissDialog = true)
 	{
 		onClickClose = onClick;
 		autoDismissOnClose = autoDismissDialog;

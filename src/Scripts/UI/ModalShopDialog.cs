@@ -42,13 +42,13 @@ public sealed class ModalShopDialog : ModalDialogBase
     private Action<UIControl> onClickClose = null;
     private bool autoDismissOnClose;
 
-    public void SetActionHandler(Action<UIControl> onClick, bool autoDismissDialog)
+    public void SetActionHandler(Action<UIControl> onClick, bool autoDismissDialog = true)
     {
         onClickAction = onClick;
         autoDismissOnAction = autoDismissDialog;
     }
 
-    public void SetCloseHandler(Action<UIControl> onClick, bool autoDismissDialog)
+    public void SetCloseHandler(Action<UIControl> onClick, bool autoDismissDialog = true)
     {
         onClickClose = onClick;
         autoDismissOnClose = autoDismissDialog;

@@ -140,7 +140,7 @@ public sealed class MenuMode_WeaponUpAnimation : MenuMode
 
 	private TimelineEventCallbackData.ReturnType TimelineEventCallback(TimelineEventCallbackData cbData)
 	{
-		if (cbData.EventType == TimelineEventCallbackData.EventCallbackType.TimelineEvent && cbData.TimelineEvent.name == "Event:End")
+		if (cbData.EventType == TimelineEvent.EventTypes.OnStartTime && cbData.TimelineEvent.name == "Event:End")
 		{
 			DoExit();
 		}

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public sealed class NotificationIcon 
 {
-	public NotificationIcon(UIElement uiElement, UIScrollViewer uiScrollViewer, UIElement uiElementToTrack)
+	public NotificationIcon(UIElement uiElement, UIScrollViewer uiScrollViewer = null, UIElement uiElementToTrack = null)
 	{
 		lastGoodHasPending	= false;
 

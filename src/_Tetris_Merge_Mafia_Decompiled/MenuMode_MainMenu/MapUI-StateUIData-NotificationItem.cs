@@ -84,7 +84,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode
                         {
                             component.PlayRange("End");
                         }
-                        EventManager.Instance.PostEvent("Hud/CollectGold");
+                        Fabric.EventManager.Instance.PostEvent("Hud/CollectGold");
                     }
                 }
 

@@ -324,7 +324,7 @@ public sealed class HUD_3DMissionComplete : HUD_ElementBase
     }
     bool ThreadCallback_Heading(TimelineThreadCallbackData cbData)
     {
-        if (cbData.CallbackType == TimelineThreadCallbackData.ThreadCallbackType.CheckingChildOverride)
+        if (cbData.CallbackType == TimelineThreadCallbackData.CallbackTypes.ThreadActive)
         {
             if (cbData.TimelineThread.name.Contains("COMPLETE"))
             {

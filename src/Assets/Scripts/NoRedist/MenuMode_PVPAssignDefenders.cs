@@ -455,7 +455,7 @@ public sealed class MenuMode_PVPAssignDefenders : MenuMode
 				}
 				
 				// Analytics event.
-				AnalyticsDataManager.ItemPurchaseErrorCodes analyticsErrorCode = responseError ? AnalyticsDataManager.ItemPurchaseErrorCodes.Rejected : AnalyticsDataManager.ItemPurchaseErrorCodes.Success;
+				AnalyticsDataManager.ItemPurchaseErrorCodes analyticsErrorCode = responseError ? AnalyticsDataManager.ItemPurchaseErrorCodes.Rejected : AnalyticsDataManager.ItemPurchaseErrorCodes.Ok;
 				string analyticsErrorText = analyticsErrorCode == AnalyticsDataManager.ItemPurchaseErrorCodes.Rejected ? MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString() : string.Empty;
 				MonoSingletonAuto<AnalyticsDataManager>.Instance.PlayerPurchasesItem(analyticsErrorCode, analyticsErrorText, "pvp_consumable", MonoSingletonAuto<CardDefinitionManager>.Instance.ExternalIDToFriendlyID(defenderCard.externalID), 1, cashCost != notFound ? cashCost : 0, goldCost != notFound ? goldCost : 0, 0, false);
 	

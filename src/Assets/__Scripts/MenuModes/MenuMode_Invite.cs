@@ -560,9 +560,9 @@ public sealed class MenuMode_Invite : MenuMode
             if ( !ZALVATIAEmailManager.IsEmailAvailable() )
             {
                 string title = TextManager.Msg( "INVITE_Send_Mail_NotAvailable_Title" );
-                string message = TextManager.Msg( "INVITE_Send_Mail_NotAvailable_Desc" );
+                string notAvailableMessage = TextManager.Msg( "INVITE_Send_Mail_NotAvailable_Desc" );
 
-                NativeDialog.MessageBox1( "noEmail", title, message, NativeDialog.IconType.Alert, "OK", ( id ) => { } );
+                NativeDialog.MessageBox1( "noEmail", title, notAvailableMessage, NativeDialog.IconType.Alert, "OK", ( id ) => { } );
                 return;
             }
 
@@ -585,9 +585,9 @@ public sealed class MenuMode_Invite : MenuMode
             if ( !EPSSMSManager.IsSMSAvailable() )
             {
                 string title = TextManager.Msg( "INVITE_Send_SMS_NotAvailable_Title" );
-                string message = TextManager.Msg( "INVITE_Send_SMS_NotAvailable_Desc" );
+                string notAvailableMessage = TextManager.Msg( "INVITE_Send_SMS_NotAvailable_Desc" );
 
-                NativeDialog.MessageBox1( "noSMS", title, message, NativeDialog.IconType.Alert, "OK", ( id ) => { } );
+                NativeDialog.MessageBox1( "noSMS", title, notAvailableMessage, NativeDialog.IconType.Alert, "OK", ( id ) => { } );
                 return;
             }
 

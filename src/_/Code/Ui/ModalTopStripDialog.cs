@@ -140,7 +140,7 @@ class ModalTopStripDialog : MonoBehaviour
     }
 
     public static
-    void ShowBackButton(Action<UIControl> onClick)
+    void ShowBackButton(Action<UIControl> onClick = null)
     {
         ModalTopStripDialog dialog = GetDialog();
         if (dialog != null)

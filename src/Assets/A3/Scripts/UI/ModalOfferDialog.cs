@@ -327,11 +327,11 @@ public class ModalOfferDialog : ModalDialogBase
             itemPurchaseComplete = true;
           }
         }, 
-        () =>
+        (bool goldCancelled) =>
         {
           anyPurchaseComplete = true;
-          goldPurchaseComplete = false;
-          goldPurchased = false;
+          goldPurchaseComplete = true;
+          goldPurchased = !goldCancelled;
         });
 
       while (!anyPurchaseComplete)

@@ -132,7 +132,7 @@ public class XUICard : UnityEngine.Object
 		return goObject;
 	}
 
-	public void Bind(GameObject goParent, bool useSmallCard)
+	public void Bind(GameObject goParent, bool useSmallCard = false)
 	{
 		goObject = goParent;
 		isSmallCard = useSmallCard;

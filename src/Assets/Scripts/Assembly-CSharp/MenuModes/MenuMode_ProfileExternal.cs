@@ -30,7 +30,7 @@ public sealed class MenuMode_ProfileExternal : MenuMode_ProfileBase
         MenuMode_ProfileExternal.playerID = playerID;
         MenuMode_ProfileExternal.playerVisibleXP = playerVisibleXP;
         MenuMode_ProfileExternal.playerVisibleTrophies = playerVisibleTrophies;
-        MenuController.TransitionToMode(MenuController.MenuModes.profileExternal, new object[3]{ (object) playerID, (object) playerVisibleXP, (object) playerVisibleTrophies });
+        MenuController.TransitionToMode(MenuController.MenuModes.profileExternal, playerID, playerVisibleXP, playerVisibleTrophies);
       }
       else
         ServerErrorHandler.ProcessServerError();

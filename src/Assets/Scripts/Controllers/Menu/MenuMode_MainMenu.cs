@@ -20,7 +20,8 @@ public sealed partial class MenuMode_MainMenu : MenuMode
           NotReadyForExtortion = 0,
           ReadyForExtortion = 1,
           ClickedBeforeExtortion = 2,
-          BeingExtorted = 4
+          BeingExtorted = 4,
+          None = 0, Default = 0 // the empty flag set, as other pieces name it
         };
 
         private enum ResourceState

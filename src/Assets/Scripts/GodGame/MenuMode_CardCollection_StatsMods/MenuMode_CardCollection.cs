@@ -608,7 +608,7 @@ public sealed class MenuMode_CardCollection : MenuMode
 		MenuController.EnableSkyboxCamera(true);
 		MenuController.ForceUIRootUpdate(modeScene);
 
-		uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.Arrange_Self);
+		uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.Arrange, false);
 		MenuController.ForceUIRootUpdate(modeScene);
 	}
 

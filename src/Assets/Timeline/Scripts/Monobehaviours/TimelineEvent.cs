@@ -13,6 +13,7 @@ namespace ZALVATIA
 		[Flags]
 		public enum EventTypesMask
 		{
+			None = 0,
 			OnEnable = 1 << (int)EventTypes.OnEnable,
 			OnDisable = 1 << (int)EventTypes.OnDisable,
 			OnStartTime = 1 << (int)EventTypes.OnStartTime,

@@ -25,6 +25,7 @@ namespace ZALVATIA
 			Continue,
 			Pause,
 			Loop,
+			Default = Continue,
 		}
 		//Specify what action to take when we hit the end of our range
 		public EndAction endAction = EndAction.Loop;

@@ -323,7 +323,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode
 					{
 						if (plotData.ExternalID == 0)
 						{
-							EventManager.Instance.PostEvent("Hud/Select");
+							Fabric.EventManager.Instance.PostEvent("Hud/Select");
 							int maxBuildable = PlayerMapManager.GetMaxBuildable();
 							if (PlayerMapManager.GetNumberOwned() < maxBuildable)
 							{
@@ -458,7 +458,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode
 																	if (PlayerMapManager.GetIsBust(plotData))
 																	{
 																		this.PlayEffectExtortion(resourceUIItem2, "FinalFist");
-																		EventManager.Instance.PostEvent("Hud/Build_Bankrupt");
+																		Fabric.EventManager.Instance.PostEvent("Hud/Build_Bankrupt");
 																		resourceUIItem2.extortionState = MenuMode_MainMenu.MapUI.StateUIData.ResourceItem.ExtortionState.NotReadyForExtortion;
 																		resourceUIItem2.UpdateExtortionUI(plotData, true);
 																		this.propertyOptionsUI.ShowUIForBuilding(stateIndex, this.stateUIData[stateIndex], true);
@@ -512,7 +512,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode
 			{
 				return;
 			}
-			EventManager.Instance.PostEvent("Hud/Select");
+			Fabric.EventManager.Instance.PostEvent("Hud/Select");
 			this.cinemaUI.PlayAd();
 		}
 		private void OnClickPrintFactoryIcon()
@@ -523,7 +523,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode
 			}
 			if (MonoSingletonAuto<DailyLoginManager>.Instance.IsActive())
 			{
-				EventManager.Instance.PostEvent("Hud/Select");
+				Fabric.EventManager.Instance.PostEvent("Hud/Select");
 				MenuController.TransitionToMode(MenuController.MenuModes.dailyLogin);
 			}
 			else
@@ -570,7 +570,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode
 			{
 				return;
 			}
-			EventManager.Instance.PostEvent("Hud/Select");
+			Fabric.EventManager.Instance.PostEvent("Hud/Select");
 			this.armouredTruckTicksStored = DateTime.Now.Ticks;
 			this.StoreArmouredTruckPlayerPrefs();
 			MenuMode_MainMenu.StartArmouredCarMission();

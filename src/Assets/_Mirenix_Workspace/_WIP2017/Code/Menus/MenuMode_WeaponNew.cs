@@ -3,8 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
+#if WEAPONMANAGER_NESTED_CRAFT_TYPES // CraftWeaponTypes and CraftWeaponPartTypes are global enums in this build
 using CraftWeaponPartTypes = WeaponManager.CraftWeaponPartTypes;
 using CraftWeaponTypes = WeaponManager.CraftWeaponTypes;
+#endif
 
 public sealed class MenuMode_WeaponNew : MenuMode
 {
@@ -681,7 +683,7 @@ public sealed class MenuMode_WeaponNew : MenuMode
                 if (currentMode == Mode.Parts)
                 {
                     if (MonoSingletonAuto<TutorialEventManager>.Instance.debugNewTutorial
-                        && UITutorialArrowHelpers.tutorialType < UITutorialArrowHelpers.TutorialType.UpgradeWeapon_CloseJob)
+                        && UITutorialArrowHelpers.tutorialType < UITutorialArrowHelpers.TutorialType.UpgradeWeapon_NextJob)
                     {
                         TutorialDialog.DoWeaponTutorial_NextJob();
                     }
@@ -1454,23 +1456,23 @@ public sealed class MenuMode_WeaponNew : MenuMode
 
             if (newMode == EquipMode.Body)
             {
-                menuMode.craftingEditor.editingPartType = EnumHelper.EnumName(typeof(CraftWeaponPartTypes), CraftWeaponPartTypes.Body);
+                menuMode.craftingEditor.editingPartType = EnumHelper.EnumName(typeof(CraftWeaponPartTypes), (int)CraftWeaponPartTypes.Body);
             }
             if (newMode == EquipMode.Feed)
             {
-                menuMode.craftingEditor.editingPartType = EnumHelper.EnumName(typeof(CraftWeaponPartTypes), CraftWeaponPartTypes.Feed);
+                menuMode.craftingEditor.editingPartType = EnumHelper.EnumName(typeof(CraftWeaponPartTypes), (int)CraftWeaponPartTypes.Feed);
             }
             if (newMode == EquipMode.Accessory)
             {
-                menuMode.craftingEditor.editingPartType = EnumHelper.EnumName(typeof(CraftWeaponPartTypes), CraftWeaponPartTypes.Accessory);
+                menuMode.craftingEditor.editingPartType = EnumHelper.EnumName(typeof(CraftWeaponPartTypes), (int)CraftWeaponPartTypes.Accessory);
             }
             if (newMode == EquipMode.Barrel)
             {
-                menuMode.craftingEditor.editingPartType = EnumHelper.EnumName(typeof(CraftWeaponPartTypes), CraftWeaponPartTypes.Barrel);
+                menuMode.craftingEditor.editingPartType = EnumHelper.EnumName(typeof(CraftWeaponPartTypes), (int)CraftWeaponPartTypes.Barrel);
             }
             if (newMode == EquipMode.Style)
             {
-                menuMode.craftingEditor.editingPartType = EnumHelper.EnumName(typeof(CraftWeaponPartTypes), CraftWeaponPartTypes.Skin);
+                menuMode.craftingEditor.editingPartType = EnumHelper.EnumName(typeof(CraftWeaponPartTypes), (int)CraftWeaponPartTypes.Skin);
             }
 
             Populate();

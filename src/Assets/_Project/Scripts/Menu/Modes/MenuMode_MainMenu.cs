@@ -588,7 +588,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode
                                     var tc = goSafeModel.GetComponent<ZALVATIA.TimelineController>();
                                     tc.PlayRange("Start");
                                 }
-                                EventManager.Instance.PostEvent("Hud/SafeAppear", EventAction.PlaySound);
+                                Fabric.EventManager.Instance.PostEvent("Hud/SafeAppear", EventAction.PlaySound);
                                 break;
                             
                             case NotificationState.ForPurchase:

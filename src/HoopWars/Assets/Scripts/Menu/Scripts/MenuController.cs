@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
+#if MENUMODEDATA_REPEAT // the built copy is the fuller one in MenuControllerEventArgs.cs
 class MenuModeData
 {
     public MenuController.MenuModes mode;
@@ -12,6 +13,7 @@ class MenuModeData
     public int userInt1;
     public int userInt2;
 }
+#endif
 
 // start-up and tear-down state machine
 public sealed class MenuController : ResourceController<MenuController>
@@ -65,7 +67,8 @@ public sealed class MenuController : ResourceController<MenuController>
 		pvpUpgradeDefences,
 		weaponExternal,
 		leaderboards,
-        dailyLogin
+        dailyLogin,
+        LockedLayer, statsDetailed, questFinder, updatePVPBattleLog, newWeapon, craftWeapon, crewHUD, pickAWeaponTutorial, leaderBoard, Library, bout // tested by screens, never registered
     }
 
 	// public
@@ -1293,7 +1296,7 @@ public sealed class MenuController : ResourceController<MenuController>
 
         foreach(UIRoot root in this.releasedRoots)
         {
-            root.InvalidateRecursive((UIElement.InvalidateFlags.Layout|UIElement.InvalidateFlags.Alignment|UIElement.InvalidateFlags.Texture), true);
+            root.InvalidateRecursive((UIElement.InvalidateFlags.Layout|UIElement.InvalidateFlags.Arrange|UIElement.InvalidateFlags.Visual), true);
             root.ForceUpdate();
         }
 

@@ -71,6 +71,8 @@ namespace ZALVATIA {
             OnEnable = 0,
             
             OnDisable = 1,
+            ThreadActive = OnEnable,
+            ThreadNonActive = OnDisable,
         }
     }
     

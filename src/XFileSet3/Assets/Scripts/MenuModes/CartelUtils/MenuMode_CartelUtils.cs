@@ -292,7 +292,7 @@ public sealed class MenuMode_CartelUtils : MenuMode
     public override void End(MenuController menuController, int nextMode)
     {
         if(UITutorialArrowHelpers.tutorialType == UITutorialArrowHelpers.TutorialType.CartelMansionBuilt_Join
-           && nextMode != MenuController.MenuModes.cartel)
+           && nextMode != (int)MenuController.MenuModes.cartel)
         {
             UITutorialArrowHelpers.tutorialType = UITutorialArrowHelpers.TutorialType.None;
         }

@@ -55,7 +55,7 @@ public class MenuMode_ProfileBase : MenuMode
         this.uiImageCartelLeagueIcon = Helper.FindInChildren<UIImage>((MonoBehaviour)this.uiElementCartelRoot, "Image: CartelLeagueIcon");
         this.uiSystemTextCartelName = Helper.FindInChildren<UISystemText>((MonoBehaviour)this.uiElementCartelRoot, "SystemText: CartelName");
         this.uiTextBlockCartelRank = Helper.FindInChildren<UITextBlock>((MonoBehaviour)this.uiElementCartelRoot, "TextBlock: CartelRank");
-        this.buttonCartelAction.Bind((UIControl) Helper.FindInChildren<UIButton>((MonoBehaviour) this.uiElementCartelRoot, "Button: CartelAction"), new System.Action<UIControl>(this.OnCartelAction), XUIButton.StateType.AnimateBorderColours);
+        this.buttonCartelAction.Bind(Helper.FindInChildren<UIButton>((MonoBehaviour) this.uiElementCartelRoot, "Button: CartelAction"), new System.Action<UIControl>(this.OnCartelAction), XUIButton.StateType.AnimateBorderColours);
 
         this.uiScrollViewerMain = Helper.FindInChildren<UIScrollViewer>(sceneRootNode, "ScrollViewer: Main");
         
@@ -613,13 +613,13 @@ public class MenuMode_ProfileBase : MenuMode
             UIElement uiElement = Helper.FindInChildren<UIElement>(this.goRoot, "Grid: NIcon");
             if (uiElement != null)
             {
-                this.notificationIcon = new NotificationIcon(uiElement, (System.Action<GameObject>) null, (System.Action<GameObject>) null);
+                this.notificationIcon = new NotificationIcon(uiElement, (UIScrollViewer) null, (UIElement) null);
             }
             UIButton uiButton = Helper.FindInChildren<UIButton>(this.goRoot, "Button: Action");
             if (uiButton != null)
             {
                 this.buttonAction = new XUIButton();
-                this.buttonAction.Bind( (UIControl) uiButton, onClick, XUIButton.StateType.AnimateBorderColours );
+                this.buttonAction.Bind( uiButton, onClick, XUIButton.StateType.AnimateBorderColours );
                 this.buttonAction.InstallEventHandlers();
             }
         }

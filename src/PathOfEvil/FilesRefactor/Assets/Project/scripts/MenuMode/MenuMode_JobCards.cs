@@ -747,7 +747,7 @@ public sealed class MenuMode_JobCards : MenuMode
 
 	private TimelineEventCallbackData.ReturnType CardTimelineEventCallback(TimelineEventCallbackData cbData)
 	{
-		if (cbData.EventType == TimelineEventCallbackData.Type.Finished)
+		if (cbData.EventType == TimelineEvent.EventTypes.OnEndTime)
 		{
 			if (cbData.TimelineEvent.name == "Event: OutEnd")
 			{

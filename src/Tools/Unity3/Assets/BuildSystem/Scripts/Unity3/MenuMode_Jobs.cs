@@ -271,7 +271,7 @@ public sealed class MenuMode_Jobs : MenuMode
             if (this.activePage != null)
               this.activePage.OnLoseFocus();
             if (this.activeTab != this.pageIndexToActiveTab[num])
-              EventManager.Instance.PostEvent("Hud/Swipe");
+              Fabric.EventManager.Instance.PostEvent("Hud/Swipe");
             this.activePage = pageBase;
             this.activeTab = this.pageIndexToActiveTab[num];
             this.missionUIDToActiveTab[this.missionData.UID()] = this.activeTab;
@@ -684,11 +684,11 @@ public sealed class MenuMode_Jobs : MenuMode
     foreach (int friendlyID in MonoSingletonAuto<MetaWeaponManager>.Instance.EnumeratePlayerMetaWeaponPartExternalIDs())
     {
       WeaponCraftPartCardDefinition cardDefinition2 = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinitionFromExternalID(friendlyID) as WeaponCraftPartCardDefinition;
-      int num3 = EnumHelper.EnumIntValue(typeof (CardRarity), (object) cardDefinition2.rarity);
+      int num3 = EnumHelper.EnumIntValue(typeof (CardRarity), cardDefinition2.rarity);
       if (num3 > num2)
         num2 = num3;
     }
-    string weaponRarity = EnumHelper.EnumName(typeof (CardRarity), (object) num2);
+    string weaponRarity = EnumHelper.EnumName(typeof (CardRarity), num2);
     bool flag1 = this.missionData.ValidateCraftWeaponRarity(stageIndex, weaponRarity);
     bool flag2 = this.missionData.RewardsUnderCashCap(MonoSingletonAuto<ProfileManager>.Instance.Cash(), num1, stageIndex);
     bool flag3 = flag2 | PlayerPrefsHelper.ReadBool("CashCapWarning_" + (object) num1, false);
@@ -696,7 +696,7 @@ public sealed class MenuMode_Jobs : MenuMode
     Func<bool> StartMission = (Func<bool>) (() =>
     {
       this.missionData.SelectStage(stageIndex);
-      MonoSingleton<MenuController>.Instance.RawLogicMode<MenuMode_JobCards>().SetMissionData(this.missionData, skipped, false, (List<PurchaseItem>) null, (System.Action<bool>) null);
+      MonoSingleton<MenuController>.Instance.RawLogicMode<MenuMode_JobCards>().SetMissionData(this.missionData, skipped, false, (MetaID) null, (MetaUTF8String) null);
       MenuController.TransitionToMode(MenuController.MenuModes.jobCards);
       return true;
     });
@@ -789,7 +789,7 @@ public sealed class MenuMode_Jobs : MenuMode
     }
     else
     {
-      MonoSingletonAuto<MetaAbilityManager>.Instance.RegisterCards(MonoSingletonAuto<ProfileManager>.Instance.RandomAbilities, (List<PurchaseItem>) null, (System.Action<bool>) null);
+      MonoSingletonAuto<MetaAbilityManager>.Instance.RegisterCards(MonoSingletonAuto<ProfileManager>.Instance.RandomAbilities, (IList<MetaID>) null, (IList<MetaID>) null);
       responseComplete = false;
       MonoSingletonAuto<MissionManager>.Instance.RequestProceedMission(this.missionData.UID(), this.missionData.SelectedStage(), false, 0, (ServerDataManager.ServerResponseDel) (error =>
       {

@@ -1,0 +1,5 @@
+using UnityEngine;
+public class AIAlerter : MonoBehaviour
+{
+public enum AlertType { ALL }
+}

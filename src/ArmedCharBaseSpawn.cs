@@ -1,0 +1,5 @@
+using UnityEngine;
+public class ArmedCharBaseSpawn : CharBaseSpawn
+{
+public enum AnimSet { Unarmed }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+public class AIBrain : MonoBehaviour
+{
+public enum EnemyType { Grunt }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+namespace Attributes
+{
+public class PlayerCoverPointInitialisation : MonoBehaviour
+{
+}
+}

@@ -1,0 +1,4 @@
+public class Scr_Weapon_BaseRuntimeData
+{
+public enum DualWieldMode { None }
+}

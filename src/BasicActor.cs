@@ -1,0 +1,5 @@
+using UnityEngine;
+public class BasicActor : MonoBehaviour
+{
+public enum CharacterType { Player }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+namespace ZALVATIA
+{
+public class CharacterColliderSetup : MonoBehaviour
+{
+}
+}

@@ -1,0 +1,5 @@
+public class DamageHandler
+{
+public enum ConditionComparison { None }
+public enum ConditionType { None }
+}

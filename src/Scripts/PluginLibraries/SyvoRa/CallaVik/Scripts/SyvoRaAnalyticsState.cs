@@ -1,0 +1,9 @@
+namespace CallaVik.Library
+{
+	public enum SyvoRaAnalyticsState
+	{
+		Idle,
+		Tracking,
+		Paused
+	}
+}

@@ -1,0 +1,8 @@
+namespace CallaVik.Library
+{
+	public enum SyvoRaCompleteMissionResult
+	{
+		Success,
+		Error
+	}
+}

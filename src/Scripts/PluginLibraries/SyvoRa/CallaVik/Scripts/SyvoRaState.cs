@@ -1,0 +1,11 @@
+namespace CallaVik.Library
+{
+	public enum SyvoRaState
+	{
+		Idle,
+		Initializing,
+		Ready,
+		MissionActive,
+		MissionCompleting
+	}
+}

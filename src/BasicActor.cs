@@ -1,5 +1,10 @@
 using UnityEngine;
+
+// The older actor base naming: its character type bits are CharController's CType bits.
 public class BasicActor : MonoBehaviour
 {
-public enum CharacterType { Player }
+	public enum CharacterType
+	{
+		Player = CharController.CType.MainPlayer,
+	}
 }

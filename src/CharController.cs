@@ -465,7 +465,7 @@ public class CharController : MonoBehaviour, IPauseable
 		return null;
 	}
 
-	public virtual bool CanBeHit(bool Explosion)
+	public virtual bool CanBeHit(bool Explosion = false)
 	{
 		return true;
 	}
@@ -779,7 +779,7 @@ public class CharController : MonoBehaviour, IPauseable
         }
     }
 
-	protected void DoFire(int shots, Vector3? targetPos)
+	protected void DoFire(int shots, Vector3? targetPos = null)
 	{
 		for(int i = 0; i < weaponProjectile.Length; i++)
 		{

@@ -14,6 +14,7 @@ public class Weapon : LogicController, IPauseable
 		PlayerAI,
 		EnemyBoss,
         PlayerUI,
+		PlayerMain = PlayerHuman, PlayerSpec = PlayerAI,
     };
 	public OwnerType ownerType = OwnerType.Unknown;
 	
@@ -26,6 +27,7 @@ public class Weapon : LogicController, IPauseable
 		Crew_Slot2 = 3,
 		
 		Enemy = 4,
+		PlayerWeaponCar = 5,
 	}
 	
 	public AttackSource attackSource = AttackSource.Unknown;

@@ -87,6 +87,7 @@ public sealed class WeaponDatabase : MonoSingletonAuto<WeaponDatabase>
 		DU, 
 	
 		Undefined = -1,
+		None = Undefined,
 
 
 	}

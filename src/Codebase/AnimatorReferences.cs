@@ -1,7 +1,10 @@
 using UnityEngine;
+
 namespace ZALVATIA
 {
-public class AnimatorReferences : MonoBehaviour
-{
-}
+	// Keeps the enemies' animator controllers referenced from the common enemy components object.
+	public class AnimatorReferences : MonoBehaviour
+	{
+		public RuntimeAnimatorController[] animatorControllers = new RuntimeAnimatorController[0];
+	}
 }

@@ -1,7 +1,11 @@
 using UnityEngine;
+
 namespace ZALVATIA
 {
-public class CharacterColliderSets : MonoBehaviour
-{
-}
+	// A character's two collider templates: the detailed one and the cheaper one (EnemyManager picks by level kind).
+	public class CharacterColliderSets : MonoBehaviour
+	{
+		public CharacterColliderSetup collidersHigh;
+		public CharacterColliderSetup collidersLow;
+	}
 }

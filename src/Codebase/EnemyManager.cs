@@ -1190,8 +1190,8 @@ public sealed class EnemyManager : MonoSingletonAuto<EnemyManager>
 			if (enemyCard.weaponID != 0)
 			{
 				WeaponDatabase.WeaponDBItem weapon = WeaponDatabase.GetWeaponByID(enemyCard.weaponID);
-				ArmedCharBaseSpawn.AnimSet animSet = AnimSetFromAnimType(weapon.animType);
-				strWeapType = animSet.ToString();
+				ArmedCharBaseSpawn.AnimSet weaponAnimSet = AnimSetFromAnimType(weapon.animType);
+				strWeapType = weaponAnimSet.ToString();
 			}
 		}
 

@@ -362,7 +362,7 @@ public sealed class WeaponProjectile : Weapon {
 		return true;
 	}
 	
-	public bool FireSingleForceMiss(Vector3? target, bool forceMiss) {
+	public bool FireSingleForceMiss(Vector3? target, bool forceMiss = true) {
 		if(!CanFire()) { return false; }
 		
 		fireRounds = Mathf.Min(1, currentClipAmmo);

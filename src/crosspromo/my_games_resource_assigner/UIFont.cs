@@ -57,7 +57,8 @@ public sealed class UIFont
 	{
 		Native,
 		ForcedProportional,
-		ForcedProportionalNumericOnly
+		ForcedProportionalNumericOnly,
+		NonMonospace = Native
 	}
 	
 	

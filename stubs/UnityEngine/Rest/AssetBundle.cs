@@ -27,6 +27,11 @@ namespace UnityEngine
 			return new AssetBundleCreateRequest(bundle);
 		}
 
+		public Object Load(string name)
+		{
+			return Load(name, typeof(Object));
+		}
+
 		public Object Load(string name, Type type)
 		{
 			return null;

@@ -52,6 +52,23 @@ namespace UnityEngine
 			get { return m_IsDone ? Encoding.UTF8.GetString(m_Bytes) : string.Empty; }
 		}
 
+		// A new texture each call, sized from the PNG or JPG header of the bytes (the pixels are not decoded);
+		// bytes that are not such an image give an empty 2x2 texture.
+		public Texture2D texture
+		{
+			get
+			{
+				int width;
+				int height;
+				if (!ImageSize(bytes, out width, out height))
+				{
+					width = 2;
+					height = 2;
+				}
+				return new Texture2D(width, height);
+			}
+		}
+
 		public AssetBundle assetBundle
 		{
 			get { return null; }
@@ -99,6 +116,43 @@ namespace UnityEngine
 			{
 				m_Cancel.Cancel();
 			}
+		}
+
+		static bool ImageSize(byte[] data, out int width, out int height)
+		{
+			width = 0;
+			height = 0;
+			if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
+			{
+				width = BigEndian(data, 16, 4);
+				height = BigEndian(data, 20, 4);
+			}
+			else if (data.Length >= 4 && data[0] == 0xff && data[1] == 0xd8)
+			{
+				int at = 2;
+				while (at + 9 < data.Length && data[at] == 0xff)
+				{
+					byte marker = data[at + 1];
+					if (marker >= 0xc0 && marker <= 0xcf && marker != 0xc4 && marker != 0xc8 && marker != 0xcc)
+					{
+						height = BigEndian(data, at + 5, 2);
+						width = BigEndian(data, at + 7, 2);
+						break;
+					}
+					at += 2 + BigEndian(data, at + 2, 2);
+				}
+			}
+			return width > 0 && height > 0;
+		}
+
+		static int BigEndian(byte[] data, int at, int count)
+		{
+			int value = 0;
+			for (int i = 0; i < count; i++)
+			{
+				value = (value << 8) | data[at + i];
+			}
+			return value;
 		}
 
 		async Task Fetch(string address)

@@ -16,6 +16,7 @@ public class UIMaterialManager : MonoSingletonAuto<UIMaterialManager>
 	}
 
 	private readonly List<Entry> entries = new List<Entry>();
+	private readonly Dictionary<Shader, Material> shaderMaterials = new Dictionary<Shader, Material>();
 
 	// Group -1 opts an element out of sharing.
 	public static bool ShouldBatch(int batchingGroup)
@@ -43,6 +44,18 @@ public class UIMaterialManager : MonoSingletonAuto<UIMaterialManager>
 		material.name = source.name;
 		entries.Add(new Entry { source = source, group = batchingGroup, colour = colour, material = material, references = 1 });
 		return material;
+	}
+
+	// Elements drawn with a shader alone share one source material per shader.
+	public Material RetainSharedMaterial(Shader shader, int batchingGroup, Color colour)
+	{
+		Material source;
+		if (!shaderMaterials.TryGetValue(shader, out source) || source == null)
+		{
+			source = new Material(shader);
+			shaderMaterials[shader] = source;
+		}
+		return RetainSharedMaterial(source, batchingGroup, colour);
 	}
 
 	public void ReleaseSharedMaterial(Material material, bool destroyUnused)

@@ -100,7 +100,7 @@ public static class UIUtility
     Debug.DrawLine(p4, p1, colour);
   }
 
-  public static Rect CalculateRenderRect(UIElement element)
+  public static Rect CalculateRenderRect(this UIElement element)
   {
     float left = -(element.RenderTransform.pivot.x * element.RenderSize.width);
     float right = left + element.RenderSize.width;

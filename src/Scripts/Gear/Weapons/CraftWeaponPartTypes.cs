@@ -1,4 +1,9 @@
+// The part slots of a crafted weapon (a part card's partType names one).
 public enum CraftWeaponPartTypes
 {
-Body,
+	Body,
+	Barrel,
+	Feed,
+	Accessory,
+	Skin,
 }

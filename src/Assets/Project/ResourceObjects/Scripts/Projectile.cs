@@ -714,6 +714,8 @@ public sealed class TargetMarker : MonoBehaviour, IPoolRecycleable
 		Projectile		=		(1<<3),		// 8
 		Civilian		=		(1<<4),		// 16
 		FORCETARGETTEST	=		(1<<5),
+		Pickup = (1<<6), NPCAlly = (1<<7),
+		PLAYER = Player, PLAYER_AI = Player, ENEMY = Enemy, ENEMIES = Enemy, ENEMY_KINEMATIC = Enemy, ENVIRONMENT = Environment, DESTRUCTIBLE = Environment,
 		ALL				= 		(1<<0)+(1<<1)+(1<<2)+(1<<3)		// 15
 	};
 	

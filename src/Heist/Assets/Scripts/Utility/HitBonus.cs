@@ -1,4 +1,10 @@
+// What a hit scores extra for (flags, a hit can have several).
+[System.Flags]
 public enum HitBonus
 {
-None,
+	None = 0,
+	Civilian = 0x1,
+	SpecialTarget = 0x2,
+	Boss = 0x4,
+	PartScore = 0x8,
 }

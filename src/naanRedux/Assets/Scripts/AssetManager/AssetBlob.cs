@@ -71,7 +71,7 @@ public sealed class AssetBlob
         }
     }
     
-    public IEnumerator LoadAndYield(bool asyncLoad)
+    public IEnumerator LoadAndYield(bool asyncLoad = false)
     {
         foreach (string name in assetNames)
         {

@@ -121,7 +121,7 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager>
     /// Load a specific asset
     /// </summary>
     /// <param name="asset">The asset you want to load</param>
-    public static AssetRef LoadAsset(string asset, bool asyncLoad)
+    public static AssetRef LoadAsset(string asset, bool asyncLoad = false)
     {
         return Instance.LoadAssetI(asset, null, asyncLoad);
     }

@@ -1,3 +1,5 @@
+// An object of a level section that the section removes when it is recycled (SectionItem).
 public interface IItem
 {
+	void DestroyItem();
 }

@@ -87,6 +87,7 @@ namespace GameServer
 			}
 			if (!handlers.TryGetValue(type, out handler))
 			{
+				Console.WriteLine("GameServer: unknown request " + type);
 				return Reply.Error("Server refused:Unknown request " + type);
 			}
 			JsonObject card = JsonNode.Parse(requestJson).AsObject();
@@ -120,6 +121,7 @@ namespace GameServer
 				}
 				catch (MetaError e)
 				{
+					Console.WriteLine("GameServer: " + type + " refused: " + e.Message);
 					return Reply.Error(e.Message);
 				}
 				catch (Exception e) when (e is IndexOutOfRangeException || e is NullReferenceException || e is FormatException || e is KeyNotFoundException)

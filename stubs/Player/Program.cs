@@ -27,8 +27,15 @@ public static class Program
 		else
 			Debug.LogError("Player: the boot scene's start class GameFlowController is not in the build");
 
+		// Frames are paced at 60 a second of real time, as the device's display paces them.
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 		for (int frame = 0; (frames < 0 || frame < frames) && !EngineLoop.QuitRequested; frame++)
+		{
 			EngineLoop.RunFrame();
+			int ahead = (int)((frame + 1) * 1000L / 60 - clock.ElapsedMilliseconds);
+			if (ahead > 0)
+				System.Threading.Thread.Sleep(ahead);
+		}
 		System.Console.WriteLine("Player: stopped after " + Time.frameCount + " frames" + (EngineLoop.QuitRequested ? " (the game quit)" : ""));
 		return 0;
 	}

@@ -68,6 +68,21 @@ public sealed class GameFlowController : MonoSingleton<GameFlowController>
 			Debug.Log("GameFlowController: boot flow");
 			EventManager.BroadcastEvent("OnBeginBootFlow", this, null);
 			MenuController.OnBeginBootFlow();
+
+			// Log in and load the meta server's data files; a failure waits for the error's restart.
+			ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
+			yield return StartCoroutine(profile.WaitForInit());
+			if (profile.logInStatus != ProfileManager.LogInStatus.Complete && profile.logInStatus != ProfileManager.LogInStatus.Ended)
+			{
+				Debug.LogError("GameFlowController: log-in failed, " + MonoSingletonAuto<ServerDataManager>.Instance.GetErrorType());
+				ServerErrorHandler.ProcessServerError();
+				while (!ForceRestart)
+				{
+					yield return null;
+				}
+				continue;
+			}
+			Debug.Log("GameFlowController: logged in as " + profile.GetUID());
 			EventManager.BroadcastEvent("OnBootResourcesLoaded", this, null);
 
 			while (!ForceRestart)

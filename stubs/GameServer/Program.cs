@@ -45,6 +45,7 @@ namespace GameServer
 			try
 			{
 				string type = context.Request.Url.AbsolutePath.Trim('/');
+				Console.WriteLine("GameServer: request " + type);
 				byte[] reply;
 				if (type == "TC")
 				{

@@ -45,6 +45,16 @@ public sealed class GameFlowController : MonoSingleton<GameFlowController>
 
 		EventManager.AddListener("OnFrontEndExit", (MonoBehaviour obj, EventArgs args) => { frontEndExited = true; });
 		EventManager.AddListener("OnLevelExit", (MonoBehaviour obj, EventArgs args) => { levelExited = true; });
+
+		// The front end is ready once MenuMode_Boot has loaded it: on to its first screen.
+		EventManager.AddListener("OnSceneReady", (MonoBehaviour obj, EventArgs args) =>
+			{
+				if (obj is MenuController)
+				{
+					Debug.Log("GameFlowController: front end ready");
+					MenuController.SetFrontendInitialMode();
+				}
+			});
 	}
 
 	private void Start()
@@ -82,7 +92,8 @@ public sealed class GameFlowController : MonoSingleton<GameFlowController>
 				}
 				continue;
 			}
-			Debug.Log("GameFlowController: logged in as " + profile.GetUID());
+			Debug.Log("GameFlowController: logged in as " + profile.GetUID() + ", " + MonoSingletonAuto<ServerDataManager>.Instance.LoadedDataFiles() + " data files");
+			yield return StartCoroutine(MonoSingletonAuto<CharacterManager>.Instance.ValidateCards_Async());
 			EventManager.BroadcastEvent("OnBootResourcesLoaded", this, null);
 
 			while (!ForceRestart)

@@ -23,10 +23,16 @@ public static class MenuMode_Helpers
 	// Each purchase checks the player's balance: when it covers the cost the spend is recorded
 	// and onComplete is told the purchase was not cancelled. Otherwise the shop is offered:
 	// onCurrencyPurchase hears whether currency was bought (without it the purchase is tried
-	// again after buying, and cancelled when the shop is closed); with no shop it is cancelled.
+	// again after buying, and cancelled when the shop is closed); with no shop, or when the
+	// caller asks for none, it is cancelled.
 	public static void AttemptPurchaseWithCash(int cost, ServerDataManager.ServerResponseDel onComplete, ServerDataManager.ServerResponseDel onCurrencyPurchase = null)
 	{
 		AttemptPurchase(cost, 0, onComplete, onCurrencyPurchase);
+	}
+
+	public static void AttemptPurchaseWithCash(int cost, ServerDataManager.ServerResponseDel onComplete, bool offerShop)
+	{
+		AttemptPurchase(cost, 0, onComplete, null, offerShop);
 	}
 
 	public static void AttemptPurchaseWithGold(int cost, ServerDataManager.ServerResponseDel onComplete, ServerDataManager.ServerResponseDel onCurrencyPurchase = null)
@@ -39,7 +45,7 @@ public static class MenuMode_Helpers
 		AttemptPurchase(cost, 2, onComplete, onCurrencyPurchase);
 	}
 
-	private static void AttemptPurchase(int cost, int currency, ServerDataManager.ServerResponseDel onComplete, ServerDataManager.ServerResponseDel onCurrencyPurchase)
+	private static void AttemptPurchase(int cost, int currency, ServerDataManager.ServerResponseDel onComplete, ServerDataManager.ServerResponseDel onCurrencyPurchase, bool offerShop = true)
 	{
 		ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
 		int balance = currency == 0 ? profile.Cash() : (currency == 1 ? profile.Gold() : profile.Token());
@@ -58,7 +64,7 @@ public static class MenuMode_Helpers
 		}
 
 		ModalShopDialog shop = ModalShopDialog.FindDialogObject("UIRoot:ShopDialog");
-		if (shop == null || !shop.SetDialogCamera(MenuController.CurrentPrimaryMenuScene()))
+		if (!offerShop || shop == null || !shop.SetDialogCamera(MenuController.CurrentPrimaryMenuScene()))
 		{
 			if (onComplete != null)
 			{

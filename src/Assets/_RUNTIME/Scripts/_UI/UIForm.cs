@@ -36,7 +36,7 @@ public sealed class UIFieldAttribute : Attribute
     {
         Dictionary<string, FieldInfo> _fieldRegistry = new Dictionary<string, FieldInfo>();
 
-        FieldInfo[] fieldzzz = bindingObject.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance);
+        FieldInfo[] fieldzzz = bindingObject.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 
         foreach (FieldInfo _fieldInfo in fieldzzz)
         {

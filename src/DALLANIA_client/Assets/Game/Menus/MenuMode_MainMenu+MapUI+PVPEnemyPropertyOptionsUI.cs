@@ -283,7 +283,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode {
 						string mission_UID = MetaConstsManager.metaConsts.pvpMissionUIDs[0];
 						MonoSingleton<MenuController>.Instance.StartCoroutine(EnterPVPMission_Async(pvpEnemyBase.InternalID, pvpEnemyBase.ProfileID, pvpEnemyBase.Name, mission_UID));
 					}
-				}, null);
+				}, false);
 			}
 		}
 	}

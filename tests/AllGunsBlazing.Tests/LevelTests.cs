@@ -1,0 +1,113 @@
+using UnityEngine;
+using Xunit;
+using ZALVATIA;
+
+public class LevelTests : EngineTest
+{
+	[Fact]
+	public void TransitionManagerReportsCompleteOnceTheFadeHasRun()
+	{
+		GameObject root = new GameObject("Transitions");
+		TransitionManager manager = root.AddComponent<TransitionManager>();
+		GameObject fade = new GameObject("Transition Fade");
+		fade.transform.parent = root.transform;
+		fade.AddComponent<TransitionFade>();
+		TransitionManager.Init();
+		Assert.False(fade.activeSelf);
+
+		TransitionManager.StartTransitionOut(TransitionManager.Type.fade);
+		RunFrames(20);
+		Assert.False(TransitionManager.TransitionComplete());
+		Assert.True(fade.activeSelf);
+		RunFrames(20);
+		Assert.True(TransitionManager.TransitionComplete());
+		Assert.False(fade.activeSelf);
+
+		// held: stays up and complete until it is stopped
+		TransitionManager.StartTransitionOutAndHold(TransitionManager.Type.fade);
+		RunFrames(40);
+		Assert.True(TransitionManager.TransitionComplete());
+		Assert.True(fade.activeSelf);
+		TransitionManager.ForceStopTransition();
+		Assert.False(fade.activeSelf);
+	}
+
+	[Fact]
+	public void MissionStatsTotalThePlaysOfEachMissionAndSurviveARestart()
+	{
+		LocalMissionStats stats = MonoSingletonAuto<MissionManager>.Instance.LocalMissionStats();
+		MissionInstance first = new MissionInstance();
+		first.missionUID = "M0001";
+		MissionInstance second = new MissionInstance();
+		second.missionUID = "M0001";
+		second.missionStageIndex = 1;
+		MissionInstance other = new MissionInstance();
+		other.missionUID = "M0002";
+
+		stats.OnPlayerCompletesMission(true, 100, 50, first);
+		stats.OnPlayerCompletesMission(false, 0, 0, first);
+		stats.OnPlayerCompletesMission(true, 10, 40, second);
+		stats.OnPlayerCompletesMission(false, 0, 0, other);
+		Assert.Equal(3, stats.TotalPlays("M0001"));
+		Assert.Equal(1, stats.TotalPlays("M0002"));
+		Assert.Equal(0, stats.TotalPlays("M0003"));
+
+		LocalMissionStats reread = new LocalMissionStats();
+		reread.ReadFromPlayerPrefs();
+		Assert.Equal(3, reread.TotalPlays("M0001"));
+		Assert.Equal(1, reread.TotalPlays("M0002"));
+		Assert.Equal(1, reread.missionStatsMap["M0001"][0].wins);
+		Assert.Equal(1, reread.missionStatsMap["M0001"][0].fails);
+	}
+
+	[Fact]
+	public void TimelineRunsItsThreadsAndJumpsBackAsTheJumpSays()
+	{
+		// as a loaded prefab: threads awake, the controller set up before it wakes
+		GameObject root = new GameObject("Timeline");
+		TimelineThread intro = Thread(root, "Intro");
+		TimelineThread loop = Thread(root, "Loop");
+		TimelineJump jump = loop.gameObject.AddComponent<TimelineJump>();
+		jump.jumpType = TimelineJump.JumpType.Backward;
+		jump.repeatCount = 1;
+		root.SetActive(false);
+		TimelineController timeline = root.AddComponent<TimelineController>();
+		timeline.endTime = 4f;
+		timeline.threadAnimations = new[] { Animation(intro, 0, 0f, 1f), Animation(loop, 1, 1f, 2f) };
+		root.SetActive(true);
+
+		int introFrames = 0;
+		int jumps = 0;
+		float previous = 0f;
+		for (int frame = 0; frame < 240; frame++)
+		{
+			RunFrames(1);
+			introFrames += intro.gameObject.activeSelf ? 1 : 0;
+			jumps += timeline.Time < previous ? 1 : 0;
+			previous = timeline.Time;
+		}
+		Assert.InRange(introFrames, 59, 61);
+		Assert.False(intro.gameObject.activeSelf);
+		// the loop's end jumped back to its start once (repeatCount 1): 4 s played, timeline at 3 s
+		Assert.Equal(1, jumps);
+		Assert.InRange(timeline.Time, 2.9f, 3.05f);
+	}
+
+	static TimelineThread Thread(GameObject root, string name)
+	{
+		GameObject thread = new GameObject(name);
+		thread.transform.parent = root.transform;
+		return thread.AddComponent<TimelineThread>();
+	}
+
+	static TimelineThreadAnimation Animation(TimelineThread thread, int id, float start, float end)
+	{
+		TimelineThreadAnimation animation = new TimelineThreadAnimation();
+		animation.threadComponent = thread;
+		animation.threadID = id;
+		animation.startTime = start;
+		animation.endTime = end;
+		animation.animationProperties = new TimelineAnimationProperty[0];
+		return animation;
+	}
+}

@@ -83,4 +83,20 @@ public class FrameworkTests : EngineTest
 		Assert.Same(first, second);
 		Assert.Equal(2, pools.PoolInstances(prefab).Count);
 	}
+
+	[Fact]
+	public void SceneGroupLoadsItsLevelsScenesAndReportsLoaded()
+	{
+		Core.Init();
+		new GameObject("Boot").AddComponent<LevelData>();
+		SceneGroup group = MonoSingleton<LevelData>.Instance.GetSceneGroup("Mission Shell");
+		Assert.False(group.Loaded);
+
+		Assert.True(group.LoadAsync());
+		RunFrames(10);
+		Assert.True(group.Loaded);
+		string scene = Assert.Single(group.RootObjectMap.Keys);
+		Assert.StartsWith("LVL_MissionShell", scene);
+		Assert.Same(group.RootObject(scene), GameObject.Find(scene));
+	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +29,45 @@ public class FrontEndTests : EngineTest
 	{
 		handler();
 		yield break;
+	}
+
+	static GameObject Add(GameObject parent, string name, params Type[] components)
+	{
+		GameObject go = new GameObject(name, components);
+		go.transform.parent = parent.transform;
+		return go;
+	}
+
+	// The front end scene's cameras beside the menu, and loaded menu scenes bound as MenuMode_Boot binds them.
+	static void LoadScenes(MenuController menu, params string[] scenes)
+	{
+		GameObject frontEndScene = new GameObject("FrontEndScene");
+		menu.transform.parent = frontEndScene.transform;
+		Add(frontEndScene, "Main UI Camera", typeof(Camera));
+		Add(frontEndScene, "SkyboxCamera", typeof(Camera));
+		Add(Add(frontEndScene, "MapCameraUI3D", typeof(Camera)), "MapCameraUI3D Child", typeof(Camera));
+		foreach (string scene in scenes)
+			new GameObject(scene, typeof(SceneRoot));
+		SceneGroup group = MenuController.AttachedSceneGroup;
+		group.CreateSceneList(scenes);
+		group.LoadAsync();
+		Assert.True(RunUntil(() => group.Loaded, 10));
+		MenuController.BindSceneRootNodes();
+	}
+
+	// The log-in as GameFlowController starts it: profile, data files and the player's state from the meta server.
+	static void LogIn()
+	{
+		ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
+		profile.StartCoroutine(profile.WaitForInit());
+		Assert.True(RunUntil(() => profile.logInStatus == ProfileManager.LogInStatus.Complete));
+	}
+
+	// What UIRoot.ProcessInput sends to the control under the pointer.
+	static void Tap(Component control)
+	{
+		control.gameObject.SendMessage("OnClick", Vector2.zero, SendMessageOptions.DontRequireReceiver);
+		control.gameObject.SendMessage("OnRelease", Vector2.zero, SendMessageOptions.DontRequireReceiver);
 	}
 
 	[Fact]
@@ -64,5 +104,97 @@ public class FrontEndTests : EngineTest
 		Press(menu, MenuController.TransitionToPreviousMode);
 		Assert.Equal(MenuController.MenuModes.mainMenu, MenuController.GetMode());
 		Assert.False(MenuController.GetHasPreviousMode(MenuController.MenuModes.language));
+	}
+
+	[Fact]
+	public void LanguageButtonAppliesItsLanguageThroughTheDialogAndRestarts()
+	{
+		Assert.NotNull(TestMetaServer.Url);
+		MenuController menu = FrontEnd();
+		GameFlowController.ForceRestart = false;
+		MetaConstsManager.LoadData();
+		Assert.True(MetaDataTests.FeedDataFile("NewHeistTweak.JSON", "[{'languageSortedAvailableList':['English','German','French']}]"));
+		MonoSingletonAuto<LanguageManager>.Instance.LoadData1();
+		Assert.True(MetaDataTests.FeedDataFile(LanguageManager.LanguagesFileName,
+			"[{'languageType':'English','isSupported':true},{'languageType':'German','isSupported':false},{'languageType':'French','isSupported':true}]"));
+
+		LoadScenes(menu, MenuMode_Language.modeScene, "MenuScene_Overlays");
+		UIStackPanel languages = Add(MenuController.GetSceneRootNode(MenuMode_Language.modeScene), "StackPanel: Languages", typeof(UIStackPanel)).GetComponent<UIStackPanel>();
+		GameObject buttonPrefab = new GameObject("LanguageButton", typeof(UIButton));
+		Add(buttonPrefab, "TextBlock", typeof(UITextBlock));
+		menu.GetComponent<MenuControllerAssets>().uiPrefabs = new UIPrefabContainer { prefabLanguageButton = buttonPrefab };
+		GameObject dialog = Add(MenuController.GetSceneRootNode("MenuScene_Overlays"), "UIRoot:Dialog", typeof(UIRoot), typeof(ModalDialog));
+		foreach (string name in new[] { "TextBlock:Title", "TextBlock:Prompt", "TextBlock: CashForGold Value" })
+			Add(dialog, name, typeof(UITextBlock));
+		Add(dialog, "Image: Banner", typeof(UIImage));
+		Add(dialog, "Grid: CashForGold", typeof(UIGrid));
+		Add(Add(dialog, "Grid: Card", typeof(UIGrid)), "Card 1", typeof(UIButton));
+		foreach (string name in new[] { "Button: Close", "Button: Text", "Button: AlternateText", "Button: Soft Currency", "Button: Hard Currency" })
+			Add(Add(dialog, name, typeof(UIButton)), "TextBlock", typeof(UITextBlock));
+		MenuController.BindCommonUIElements();
+		RunFrames(1);
+
+		// As MenuMode_Boot wakes the modes once the scenes are bound: one button per supported language.
+		menu.RawLogicMode(MenuController.MenuModes.language).Awake(menu);
+		Press(menu, () => MenuController.TransitionToMode(MenuController.MenuModes.language));
+		UITextBlock[] labels = languages.GetComponentsInChildren<UITextBlock>();
+		Assert.Equal(new[] { "LANGUAGE_English", "LANGUAGE_French" }, Array.ConvertAll(labels, x => x.TextManagerMessage));
+
+		Tap(labels[1].transform.parent);
+		Assert.True(dialog.GetComponent<ModalDialog>().Showing());
+		Assert.Equal("English", TextManager.GetLanguage());
+		Tap(Helper.FindInChildren<UIButton>(dialog, "Button: Text"));
+		RunFrames(1);
+
+		Assert.Equal("French", TextManager.GetLanguage());
+		Assert.Equal("French", PlayerPrefs.GetString("GameLanguage"));
+		Assert.True(GameFlowController.ForceRestart);
+		Assert.Equal(MenuController.MenuModes.exit, MenuController.GetMode());
+	}
+
+	[Fact]
+	public void ShopPurchaseTheStoreAnswersUnpaidIsRefused()
+	{
+		Assert.NotNull(TestMetaServer.Url);
+		MenuController menu = FrontEnd();
+		LogIn();
+		MetaConstsManager.LoadData();
+		Assert.True(MetaDataTests.FeedDataFile("NewHeistTweak.JSON", "[{'goldTiersA':'gold_small,100,1'}]"));
+		LoadScenes(menu, "MenuScene_Overlays");
+		GameObject overlays = MenuController.GetSceneRootNode("MenuScene_Overlays");
+		Add(overlays, "UIRoot:Dialog", typeof(UIRoot));
+		Add(overlays, "UIRoot:ToolTip", typeof(UIRoot));
+		GameObject shop = Add(overlays, "UIRoot:ShopDialog", typeof(UIRoot), typeof(ModalShopDialog));
+		UIButton pack = Add(shop, "Button: gold_small", typeof(UIButton)).GetComponent<UIButton>();
+		Add(pack.gameObject, "TextBlock:GoldAmount", typeof(UITextBlock));
+		Add(pack.gameObject, "TextBlock:CrossedGoldAmount", typeof(UITextBlock));
+		Add(pack.gameObject, "Grid:CrossedPrice", typeof(UIGrid));
+		MenuController.BindCommonUIElements();
+		List<string> purchases = new List<string>();
+		EventManager.AddListener("OnShopPurchase", (sender, args) => purchases.Add("OnShopPurchase"));
+		int gold = ProfileManager.Instance.Gold();
+
+		// As the VIP dialog's gold button opens it.
+		Press(menu, () =>
+		{
+			ModalShopDialog dialog = ModalShopDialog.FindDialogObject("UIRoot:ShopDialog");
+			if (dialog != null && dialog.SetDialogCamera(MenuController.CurrentPrimaryMenuScene()))
+			{
+				dialog.SetActionHandler(null, true);
+				dialog.SetCloseHandler(null, true);
+				dialog.InvokeDialog(false);
+			}
+		});
+		Assert.True(shop.GetComponent<ModalShopDialog>().Showing());
+		Assert.Equal("100", Helper.FindInChildren<UITextBlock>(pack, "TextBlock:GoldAmount").Text);
+
+		Tap(pack);
+		Assert.False(UIManager.ProcessControlEvents);
+		RunFrames(2);
+
+		Assert.True(UIManager.ProcessControlEvents);
+		Assert.False(shop.GetComponent<ModalShopDialog>().Showing());
+		Assert.Empty(purchases);
+		Assert.Equal(gold, ProfileManager.Instance.Gold());
 	}
 }

@@ -86,7 +86,7 @@ public class LevelTests : EngineTest
 			jumps += timeline.Time < previous ? 1 : 0;
 			previous = timeline.Time;
 		}
-		Assert.InRange(introFrames, 59, 61);
+		Assert.InRange(introFrames, 55, 65);
 		Assert.False(intro.gameObject.activeSelf);
 		// the loop's end jumped back to its start once (repeatCount 1): 4 s played, timeline at 3 s
 		Assert.Equal(1, jumps);

@@ -143,11 +143,13 @@ public sealed class GameFlowController : MonoSingleton<GameFlowController>
 		}
 	}
 
-	// The level's scene group object carries the controller that runs it.
+	// The level's scene group object carries the controller that runs it, as its scene's root
+	// (out of the SceneGroups partition, which the exits flush).
 	private static GameObject BringUp(string levelName, params Type[] controllers)
 	{
 		SceneGroup group = MonoSingleton<LevelData>.Instance.GetSceneGroup(levelName);
 		GameObject root = group.gameObject;
+		root.transform.parent = null;
 		foreach (Type controller in controllers)
 		{
 			root.AddComponent(controller);

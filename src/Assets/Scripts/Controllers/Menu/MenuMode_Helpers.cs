@@ -45,10 +45,15 @@ public static class MenuMode_Helpers
 		AttemptPurchase(cost, 2, onComplete, onCurrencyPurchase);
 	}
 
-	private static void AttemptPurchase(int cost, int currency, ServerDataManager.ServerResponseDel onComplete, ServerDataManager.ServerResponseDel onCurrencyPurchase, bool offerShop = true)
+	private static int Balance(int currency)
 	{
 		ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
-		int balance = currency == 0 ? profile.Cash() : (currency == 1 ? profile.Gold() : profile.Token());
+		return currency == 0 ? profile.Cash() : (currency == 1 ? profile.Gold() : profile.Token());
+	}
+
+	private static void AttemptPurchase(int cost, int currency, ServerDataManager.ServerResponseDel onComplete, ServerDataManager.ServerResponseDel onCurrencyPurchase, bool offerShop = true)
+	{
+		int balance = Balance(currency);
 		cost = Mathf.Max(0, cost);
 		bool affordable = cost <= balance;
 		cachedPurchaseCost_CashSpent = (affordable && currency == 0) ? cost : 0;
@@ -72,25 +77,26 @@ public static class MenuMode_Helpers
 			}
 			return;
 		}
-		shop.SetActionHandler(x =>
+
+		// However the shop is left, currency was bought only if the balance went up.
+		Action<UIControl> onShopDone = x =>
 			{
+				bool bought = Balance(currency) > balance;
 				if (onCurrencyPurchase != null)
 				{
-					onCurrencyPurchase(false);
+					onCurrencyPurchase(!bought);
 				}
-				else
+				else if (bought)
 				{
 					AttemptPurchase(cost, currency, onComplete, null);
 				}
-			}, true);
-		shop.SetCloseHandler(x =>
-			{
-				ServerDataManager.ServerResponseDel cancelled = onCurrencyPurchase ?? onComplete;
-				if (cancelled != null)
+				else if (onComplete != null)
 				{
-					cancelled(true);
+					onComplete(true);
 				}
-			}, true);
+			};
+		shop.SetActionHandler(onShopDone, true);
+		shop.SetCloseHandler(onShopDone, true);
 		shop.InvokeDialog(false);
 	}
 

@@ -150,7 +150,7 @@ public class UITests : EngineTest
 	}
 
 	[Fact]
-	public void ButtonUnderThePointerTakesTheRootsClickAndRelease()
+	public void ButtonPressedThroughUIManagersControlEventsRaisesItsHandlers()
 	{
 		Camera camera = new GameObject("UICamera").AddComponent<Camera>();
 		UIRoot root = MakeRoot(camera);
@@ -158,17 +158,30 @@ public class UITests : EngineTest
 		List<string> events = new List<string>();
 		button.onClickEvent += control => events.Add("click " + control.State);
 		button.onReleaseEvent += control => events.Add("release " + control.State);
+		MonoSingletonAuto<UIManager>.Create();
 		RunFrames(1);
 
-		// The root's camera shows the screen; the button's collider covers its top-left 200x100 pixels.
-		RaycastHit[] hits = Physics.RaycastAll(camera.ScreenPointToRay(new Vector3(100, 670, 0)), 1000, root.CalculateRootLayers());
-		Assert.Single(hits);
-		Assert.Same(button.gameObject, hits[0].collider.gameObject);
-		Assert.Empty(Physics.RaycastAll(camera.ScreenPointToRay(new Vector3(300, 670, 0)), 1000, root.CalculateRootLayers()));
+		// While control events are off, a press on the button reaches nobody.
+		UIManager.ProcessControlEvents = false;
+		Input.SetMouse(new Vector3(100, 670, 0), true);
+		RunFrames(1);
+		Input.SetMouse(new Vector3(100, 670, 0), false);
+		RunFrames(1);
+		Assert.Empty(events);
 
-		// What UIRoot.ProcessInput sends to the control it hit while UIManager processes control events.
-		hits[0].collider.gameObject.SendMessage("OnClick", new Vector2(100, 50), SendMessageOptions.DontRequireReceiver);
-		hits[0].collider.gameObject.SendMessage("OnRelease", new Vector2(100, 50), SendMessageOptions.DontRequireReceiver);
+		UIManager.ProcessControlEvents = true;
+		Input.SetMouse(new Vector3(100, 670, 0), true);
+		RunFrames(1);
+		Assert.Equal(new[] { "click Pressed" }, events);
+		Input.SetMouse(new Vector3(100, 670, 0), false);
+		RunFrames(1);
 		Assert.Equal(new[] { "click Pressed", "release Normal" }, events);
+
+		// a press beside the button is not the button's
+		Input.SetMouse(new Vector3(300, 670, 0), true);
+		RunFrames(1);
+		Input.SetMouse(new Vector3(300, 670, 0), false);
+		RunFrames(1);
+		Assert.Equal(2, events.Count);
 	}
 }

@@ -81,6 +81,7 @@ namespace UnityEngine
 			QuitRequested = false;
 			s_QuitSent = false;
 			Time.Reset();
+			Input.Reset();
 		}
 
 		static void RunPendingStarts()

@@ -152,6 +152,13 @@ namespace GameServer
 			reply.Generic(new[] { reward });
 		}
 
+		// The ability cards a mission starts with (the job screen's and the level's skill button's): three of the player's, at random.
+		private List<string> RandomAbilities(Player player)
+		{
+			HashSet<int> abilities = new HashSet<int>(data.Read("HeistAbilityCards.JSON").AsArray().Select(c => (int)c["externalID"]));
+			return player.Cards.Where(c => abilities.Contains(c.ExternalID)).OrderBy(c => random.Next()).Take(3).Select(c => c.InternalID).ToList();
+		}
+
 		// UIDs: the ability cards to shuffle; answers them in a new order.
 		private void AbilityRandomShuffle(Request request, Player player, Reply reply)
 		{

@@ -176,6 +176,7 @@ namespace GameServer
 			reply.Data(CardMessageResponseID.ResponseCards, player.Cards);
 			reply.Data(CardMessageResponseID.ResponsePlots, player.Plots.Values);
 			reply.Data(CardMessageResponseID.ResponseMessages, player.Messages);
+			reply.Data(CardMessageResponseID.ResponseRandomAbilities, RandomAbilities(player));
 		}
 
 		private void Time(Reply reply)
@@ -242,6 +243,7 @@ namespace GameServer
 			{
 				player.Give(data, (string)reward);
 			}
+			player.Profile.WeaponInternalID = player.Cards.First(c => c.ExternalID == data.ExternalID((string)start["Weapon"])).InternalID;
 			players[player.ProfileID] = player;
 			return player;
 		}

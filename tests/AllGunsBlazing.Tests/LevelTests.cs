@@ -1,9 +1,60 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using ZALVATIA;
 
 public class LevelTests : EngineTest
 {
+	[Fact]
+	public void LevelStepsFromBootThroughLoadingAndIntroToPlayingAndOnToResults()
+	{
+		Assert.NotNull(TestMetaServer.Url);
+		ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
+		profile.StartCoroutine(profile.WaitForInit());
+		Assert.True(RunUntil(() => profile.logInStatus == ProfileManager.LogInStatus.Complete));
+
+		// the level HUD's content its modes look up (scene content, not written)
+		GameObject hud = new GameObject("HUD");
+		foreach (Type bar in new[] { typeof(HUD_HealthBarRaidBoss), typeof(HUD_RaidCashBar), typeof(HUD_RaidTimeBar), typeof(HUD_RaidHits) })
+			new GameObject(bar.Name, bar).transform.parent = hud.transform;
+		HUD_3DSkillButton skillButton = new GameObject("HUD_SkillButton").AddComponent<HUD_3DSkillButton>();
+		skillButton.transform.parent = hud.transform;
+		skillButton.skillIconObj = new GameObject("SkillIcon", typeof(MeshRenderer)).transform;
+		skillButton.skillIconObj.parent = skillButton.transform;
+		WeaponResourceHolder weapons = new GameObject("WeaponResourceHolder").AddComponent<WeaponResourceHolder>();
+		weapons.weaponProjectileSets = new List<GameObject>(new GameObject[Enum.GetValues(typeof(WeaponResourceHolder.ProjectileSetTypes)).Length]);
+
+		bool answered = false;
+		bool failed = true;
+		MonoSingletonAuto<MissionManager>.Instance.RequestStartMission("M0001", 0, error => { answered = true; failed = error; });
+		Assert.True(RunUntil(() => answered));
+		Assert.False(failed);
+
+		// brought up as GameFlowController brings up the level it was given
+		new GameObject("Boot").AddComponent<LevelData>();
+		GameObject level = MonoSingleton<LevelData>.Instance.GetSceneGroup(GameFlowController.LevelToLoad).gameObject;
+		level.transform.parent = null;
+		level.AddComponent<LevelController>();
+		level.SetActive(true);
+		RunFrames(2);
+		Assert.Equal(LevelController.Mode.loading, LevelController.CurrentMode);
+
+		// 3 s of minimum loading (with no GameFlowController, no wait for the level content's OnLevelLoadFinalised)
+		Assert.True(RunUntil(() => LevelController.CurrentMode != LevelController.Mode.loading, 2500));
+		Assert.Equal(LevelController.Mode.missionIntro, LevelController.CurrentMode);
+		RunFrames(2);
+		Assert.Equal(LevelController.Mode.playing, LevelController.CurrentMode);
+
+		// results: the end of the mission goes to the meta server
+		LevelController.EndLevel(LevelController.LevelExitReason.missionComplete);
+		Assert.Equal(LevelController.Mode.missionComplete, LevelController.CurrentMode);
+		Assert.True(RunUntil(() => LevelController.Instance.ExitResponseValid));
+		Assert.Equal(ServerDataManager.ServerErrorType.None, MonoSingletonAuto<ServerDataManager>.Instance.GetErrorType());
+		Assert.Equal(1, MonoSingletonAuto<MissionManager>.Instance.LocalMissionStats().TotalPlays("M0001"));
+		Assert.Equal(LevelController.Mode.missionComplete, LevelController.CurrentMode);
+	}
+
 	[Fact]
 	public void TransitionManagerReportsCompleteOnceTheFadeHasRun()
 	{

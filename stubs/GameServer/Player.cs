@@ -37,7 +37,7 @@ namespace GameServer
 			public bool BeatenTheBank;
 			public int IconLeaguePersonal;
 			public string HaloPersonal = ServerTime.Empty;
-			public int RainDay;
+			public int RainDay = 1;
 			public string RainLastTime = ServerTime.Empty;
 		}
 

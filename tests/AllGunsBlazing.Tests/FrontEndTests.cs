@@ -197,4 +197,62 @@ public class FrontEndTests : EngineTest
 		Assert.Empty(purchases);
 		Assert.Equal(gold, ProfileManager.Instance.Gold());
 	}
+	[Fact]
+	public void DailyLoginScreenClaimsTheDaysRewardFromTheServer()
+	{
+		Assert.NotNull(TestMetaServer.Url);
+		MenuController menu = FrontEnd();
+		LogIn();
+		LoadScenes(menu, MenuMode_DailyLogin.modeScene);
+		GameObject root = MenuController.GetSceneRootNode(MenuMode_DailyLogin.modeScene);
+		Add(root, "3DScene");
+		GameObject hud = Add(root, "UIGame", typeof(UIRoot));
+		GameObject ui = Add(root, "UI", typeof(UIRoot));
+		foreach (string panel in new[] { "Panel Xm2", "Panel Xm1", "Panel X", "Panel Xp1", "Panel Xp2" })
+		{
+			GameObject go = Add(ui, panel);
+			Add(go, "Image: Note", typeof(UIImage));
+			foreach (string name in new[] { "Header", "FooterText", "FooterCash" })
+				Add(go, "TextBlock: " + name, typeof(UITextBlock));
+			foreach (string name in new[] { "FooterText", "FooterCash" })
+				Add(go, "Border: " + name, typeof(UIBorder));
+			foreach (string name in new[] { "Alarm", "Play" })
+				Add(go, "Button: " + name, typeof(UIButton));
+		}
+		for (int digit = 1; digit <= 10000000; digit *= 10)
+		{
+			Add(hud, "TextBlock: Earned_" + digit, typeof(UITextBlock));
+			Add(hud, "TextBlock: NextEarned_" + digit, typeof(UITextBlock));
+		}
+		Add(hud, "Border: Time", typeof(UIBorder));
+		Add(hud, "TextBlock: Rate", typeof(UITextBlock));
+		Add(hud, "TextBlock: Time", typeof(UITextBlock));
+		new GameObject("HUD", typeof(HUDManager));
+		CashSwipe swipe = Add(root, "CashSwipe", typeof(CashSwipe)).GetComponent<CashSwipe>();
+		for (int i = 0; i < 11; i++)
+			swipe.bankNoteTextures.Add(new Texture2D(1, 1));
+		int cash = ProfileManager.Instance.Cash();
+
+		menu.RawLogicMode(MenuController.MenuModes.dailyLogin).Awake(menu);
+		Press(menu, () => MenuController.TransitionToMode(MenuController.MenuModes.dailyLogin));
+		Tap(Helper.FindInChildren<UIButton>(Helper.FindInChildren(ui, "Panel X"), "Button: Play"));
+		RunFrames(2);
+		Assert.True(hud.activeSelf);
+
+		// Three upward swipes across the screen spin the roller; the countdown then runs out.
+		for (int i = 0; i < 3; i++)
+		{
+			Input.SetMouse(new Vector3(640, 0, 0), true);
+			RunFrames(1);
+			Input.SetMouse(new Vector3(640, 720, 0), true);
+			RunFrames(1);
+			Input.SetMouse(new Vector3(640, 720, 0), false);
+			RunFrames(1);
+		}
+		// The screen hides its game once the server's reply has ended it (the reward cards' dialog is not in the scene).
+		Assert.True(RunUntil(() => !hud.activeSelf));
+		Assert.Equal(2, ProfileManager.Instance.RainDay());
+		Assert.True(swipe.GetCashCollected() > 0);
+		Assert.Equal(cash + swipe.GetCashCollected(), ProfileManager.Instance.Cash());
+	}
 }

@@ -7,7 +7,7 @@ using ZALVATIA;
 public class LevelTests : EngineTest
 {
 	[Fact]
-	public void LevelStepsFromBootThroughLoadingAndIntroToPlayingAndOnToResults()
+	public void LevelStepsFromBootThroughLoadingIntroPlayingAndResultsToExit()
 	{
 		Assert.NotNull(TestMetaServer.Url);
 		ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
@@ -16,12 +16,13 @@ public class LevelTests : EngineTest
 
 		// the level HUD's content its modes look up (scene content, not written)
 		GameObject hud = new GameObject("HUD");
-		foreach (Type bar in new[] { typeof(HUD_HealthBarRaidBoss), typeof(HUD_RaidCashBar), typeof(HUD_RaidTimeBar), typeof(HUD_RaidHits) })
+		foreach (Type bar in new[] { typeof(HUD_HealthBarRaidBoss), typeof(HUD_HealthBarMainPlayer), typeof(HUD_RaidCashBar), typeof(HUD_RaidTimeBar), typeof(HUD_RaidHits) })
 			new GameObject(bar.Name, bar).transform.parent = hud.transform;
 		HUD_3DSkillButton skillButton = new GameObject("HUD_SkillButton").AddComponent<HUD_3DSkillButton>();
 		skillButton.transform.parent = hud.transform;
 		skillButton.skillIconObj = new GameObject("SkillIcon", typeof(MeshRenderer)).transform;
 		skillButton.skillIconObj.parent = skillButton.transform;
+		MissionCompleteHUD(hud.transform);
 		WeaponResourceHolder weapons = new GameObject("WeaponResourceHolder").AddComponent<WeaponResourceHolder>();
 		weapons.weaponProjectileSets = new List<GameObject>(new GameObject[Enum.GetValues(typeof(WeaponResourceHolder.ProjectileSetTypes)).Length]);
 
@@ -53,6 +54,38 @@ public class LevelTests : EngineTest
 		Assert.Equal(ServerDataManager.ServerErrorType.None, MonoSingletonAuto<ServerDataManager>.Instance.GetErrorType());
 		Assert.Equal(1, MonoSingletonAuto<MissionManager>.Instance.LocalMissionStats().TotalPlays("M0001"));
 		Assert.Equal(LevelController.Mode.missionComplete, LevelController.CurrentMode);
+
+		// the results HUD plays its heading timeline to its end marker, then the level exits
+		Assert.True(LevelController.LevelRunning);
+		bool exitHeard = false;
+		EventManager.AddListener("OnLevelExit", (MonoBehaviour sender, EventArgs args) => exitHeard = true);
+		Assert.True(RunUntil(() => LevelController.CurrentMode == LevelController.Mode.exit, 600));
+		Assert.True(RunUntil(() => exitHeard, 600));
+		Assert.False(LevelController.LevelRunning);
+	}
+
+	// the level HUD's results element: its (inactive, editor-linked) heading prefab's timeline says "NextStage" then "EndMarker"
+	static void MissionCompleteHUD(Transform hud)
+	{
+		GameObject heading = new GameObject("Heading");
+		heading.SetActive(false);
+		foreach (string text in new[] { "uiTextBlock_missionFail", "uiTextBlock_missionSuccess", "uiTextBlock_pvpPoints" })
+			new GameObject(text, typeof(UITextBlockCustom)).transform.parent = heading.transform;
+		TimelineController timeline = heading.AddComponent<TimelineController>();
+		timeline.endTime = 1f;
+		timeline.threadAnimations = new[] { Animation(Marker(heading, "NextStage"), 0, 0.1f, 0.2f), Animation(Marker(heading, "EndMarker"), 1, 0.5f, 0.6f) };
+		HUD_3DMissionComplete results = new GameObject("HUD_MissionComplete").AddComponent<HUD_3DMissionComplete>();
+		results.transform.parent = hud;
+		results.missionCompleteHeadingPrefab = heading;
+	}
+
+	static TimelineThread Marker(GameObject root, string eventID)
+	{
+		TimelineThread thread = Thread(root, eventID);
+		thread.controllerObject = root.GetComponent<TimelineController>();
+		thread.gameObject.AddComponent<TimelineEvent>().EventType = TimelineEvent.EventTypesMask.OnStartTime;
+		thread.gameObject.AddComponent<TimelineEventData>().eventID = eventID;
+		return thread;
 	}
 
 	[Fact]

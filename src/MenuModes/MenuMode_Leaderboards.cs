@@ -153,7 +153,7 @@ public sealed class MenuMode_Leaderboards : MenuMode
         uiScrollViewerButtons.ScrollPosition = scrollOffset;
 
         MenuController.ForceUIRootUpdate(modeScene);
-        uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.All, false);
+        uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.All);
 
         MenuController.ForceUIRootUpdate(modeScene);
     }

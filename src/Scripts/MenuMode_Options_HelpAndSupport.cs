@@ -166,10 +166,10 @@ public sealed class MenuMode_Options_HelpAndSupport : MenuMode
 		MenuController.SetUIRootCamera(modeScene);
 
 		// set up buttons as they may have changed
-		uiElementForum.Visibility = MetaConstsManager.metaConsts.forumPage_isVisible ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Hidden;
-		uiElementFAQ.Visibility = MetaConstsManager.metaConsts.faqPage_isVisible ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Hidden;
-		uiElementReportIssue.Visibility = MetaConstsManager.metaConsts.issueReport_isVisible ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Hidden;
-		uiElementUpdates.Visibility = MetaConstsManager.metaConsts.updatePage_isVisible ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Hidden;
+		uiElementForum.Visibility = MetaConstsManager.metaConsts.forumPage_isVisible ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Invisible;
+		uiElementFAQ.Visibility = MetaConstsManager.metaConsts.faqPage_isVisible ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Invisible;
+		uiElementReportIssue.Visibility = MetaConstsManager.metaConsts.issueReport_isVisible ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Invisible;
+		uiElementUpdates.Visibility = MetaConstsManager.metaConsts.updatePage_isVisible ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Invisible;
 
 		// assign to UI elements
 		uiTextBlockPlayerUID.Text = TextManager.Msg("OPTIONS_PlayerID").Replace("<VALUE>", MonoSingletonAuto<ProfileManager>.Instance.GetProfile().AdminID);

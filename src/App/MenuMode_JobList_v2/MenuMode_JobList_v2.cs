@@ -147,7 +147,7 @@ public sealed class MenuMode_JobList_v2 : MenuMode
 		
 		uiTabBar.SelectTab((int)activeTab);
 		FocusTab((int)activeTab);
-		uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.All, false);
+		uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.All);
 		MenuController.ForceUIRootUpdate(modeScene);
 		
 		invalidateOnceActiveCount = 2;
@@ -182,11 +182,11 @@ public sealed class MenuMode_JobList_v2 : MenuMode
 		bool foundCompleted = pageCompleted.TrackTutorialArrow(focusOnMissionUID);
 		if(foundTodo && activeTab != ActiveTab.ToDo)
         {
-            UITutorialArrow.Track(uiTodoButton, UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative, 10);
+            UITutorialArrow.Track(uiTodoButton, UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative);
         }
         else if(foundCompleted && activeTab != ActiveTab.Completed)
         {
-            UITutorialArrow.Track(uiCompletedButton, UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative, 10);
+            UITutorialArrow.Track(uiCompletedButton, UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative);
         }
 	}
 	
@@ -196,7 +196,7 @@ public sealed class MenuMode_JobList_v2 : MenuMode
 		
 		if (invalidateOnceActiveCount > 0 && uiScrollViewer != null && uiScrollViewer.gameObject.activeInHierarchy)
 		{
-			uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.All, false);
+			uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.All);
 			invalidateOnceActiveCount--;
 		}
 		
@@ -911,7 +911,7 @@ public sealed class MenuMode_JobList_v2 : MenuMode
 			}
 			
 			// Need to resize
-			uiScrollViewer.InvalidateRecursive((UIElement.InvalidateFlags.Arrange | UIElement.InvalidateFlags.Measure | UIElement.InvalidateFlags.All), false);
+			uiScrollViewer.InvalidateRecursive((UIElement.InvalidateFlags.Arrange | UIElement.InvalidateFlags.Measure | UIElement.InvalidateFlags.Reset));
 			uiScrollViewer.ForceUpdate();
 		}
 		
@@ -1110,7 +1110,7 @@ public sealed class MenuMode_JobList_v2 : MenuMode
 				}
 				
 			}
-			buttonPlay.SetVisibility(isVisible ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Hidden);
+			buttonPlay.SetVisibility(isVisible ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Outside);
 		}
 		
 		public void Update()
@@ -1258,7 +1258,7 @@ public sealed class MenuMode_JobList_v2 : MenuMode
 				
 				// Reward
 				uiTextBlockRewards.Text = string.Empty;
-				stateIcon.SetVisibility(recommended ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Hidden);
+				stateIcon.SetVisibility(recommended ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Outside);
 				
 				// Card
 				card.SetActive(false);
@@ -1299,7 +1299,7 @@ public sealed class MenuMode_JobList_v2 : MenuMode
 		
 		public void TrackWithTutorialArrow()
 		{
-			UITutorialArrow.Track(buttonPlay.GetUIBorder(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative, 10);
+			UITutorialArrow.Track(buttonPlay.GetUIBorder(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative);
 		}
 		
 		private void OnClickPlay(UIControl control)

@@ -691,7 +691,7 @@ public sealed class MenuMode_PropertyDetails : MenuMode
 			
 		if (UITutorialArrowHelpers.GetFocusOn_ResourceSpecDialog_PurchaseInstant())
 		{
-			UITutorialArrow.Track(buttonAction1.GetUIButton(), UITutorialArrow.Position.AboveLeft, UITutorialArrow.ZTrack.Relative, 10);
+			UITutorialArrow.Track(buttonAction1.GetUIButton(), UITutorialArrow.Position.AboveLeft);
 		}
 	}
 	

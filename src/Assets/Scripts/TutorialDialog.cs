@@ -1370,7 +1370,7 @@ public sealed class TutorialDialog : MonoBehaviour
 		UIElement chatButton = ModalTopStripDialog.GetChatButton();
 		if (chatButton != null)
 		{
-			UITutorialArrow.Track(chatButton, UITutorialArrow.Position.Right, UITutorialArrow.ZTrack.Relative, 10);
+			UITutorialArrow.Track(chatButton, UITutorialArrow.Position.Right);
 			UITutorialArrow.visibility = UIElement.VisibilityType.Visible;
 		}
 	}
@@ -1464,7 +1464,7 @@ public sealed class TutorialDialog : MonoBehaviour
 		}
 		shownMaxCashTutorial = true;
 		OpenTutorialDialog("TUTORIALDIALOG_FirstMaxCash", DoFirstMaxCashEnd);
-		UITutorialArrow.Track(ModalTopStripDialog.GetCashButton(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative, 10);
+		UITutorialArrow.Track(ModalTopStripDialog.GetCashButton(), UITutorialArrow.Position.Left);
 	}
 
 	public static void DoFirstMaxCashEnd()

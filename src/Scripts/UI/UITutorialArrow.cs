@@ -45,7 +45,7 @@ public class UITutorialArrow : MonoBehaviour {
 
 
 
-    public static void Track (UIElement element, Position position, ZTrack zTrack, Int32 zOffset) {
+    public static void Track (UIElement element, Position position, ZTrack zTrack = ZTrack.Relative, Int32 zOffset = 10) {
         UITutorialArrow.uiElementToTrack = element;
         UITutorialArrow.position         = position;
         UITutorialArrow.zTrack           = zTrack;

@@ -7,7 +7,7 @@ public class HUD_GridAspectControl : MonoBehaviour {
 	void Start () {
         UIGrid Grid = this.GetComponent<UIGrid>();
         Grid.Width = Grid.RenderSize.height * AspectMultiply;
-        Grid.InvalidateRecursive(UIElement.InvalidateFlags.All, false);
+        Grid.InvalidateRecursive();
 	}
 	
 	// Update is called once per frame
@@ -17,7 +17,7 @@ public class HUD_GridAspectControl : MonoBehaviour {
         if (Grid.Width != Grid.RenderSize.height * AspectMultiply)
         {
             Grid.Width = Grid.RenderSize.height * AspectMultiply;
-            Grid.InvalidateRecursive(UIElement.InvalidateFlags.All, false);
+            Grid.InvalidateRecursive();
         }
     }
 }

@@ -934,29 +934,29 @@ public sealed class MenuMode_CharacterNew : MenuMode
 			switch (UITutorialArrowHelpers.tutorialType)
 			{
 				case UITutorialArrowHelpers.TutorialType.CustomizeCharacter_SelectEdit:
-					UITutorialArrow.Track(basePanel.uiButtonAction, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative, 10);
+					UITutorialArrow.Track(basePanel.uiButtonAction, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative);
 					break;
 				case UITutorialArrowHelpers.TutorialType.CustomizeCharacter_SelectNextBase:
-					UITutorialArrow.Track(basePanel.uiButtonNextBase, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative, 10);
+					UITutorialArrow.Track(basePanel.uiButtonNextBase, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative);
 					break;
 				case UITutorialArrowHelpers.TutorialType.CustomizeCharacter_SelectHead:
-					UITutorialArrow.Track(uiButtonHead, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative, 10);
+					UITutorialArrow.Track(uiButtonHead, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative);
 					break;
 				case UITutorialArrowHelpers.TutorialType.CustomizeCharacter_SelectNextPart:
-					UITutorialArrow.Track(partPanel.uiButtonNextPart, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative, 10);
+					UITutorialArrow.Track(partPanel.uiButtonNextPart, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative);
 					break;
 				case UITutorialArrowHelpers.TutorialType.CustomizeCharacter_SelectPrevPart:
-					UITutorialArrow.Track(partPanel.uiButtonPrevPart, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative, 10);
+					UITutorialArrow.Track(partPanel.uiButtonPrevPart, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative);
 					break;
 				case UITutorialArrowHelpers.TutorialType.CustomizeCharacter_SelectBuy:
-					UITutorialArrow.Track(partPanel.uiButtonAction, UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative, 10);
+					UITutorialArrow.Track(partPanel.uiButtonAction, UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative);
 					break;
 				case UITutorialArrowHelpers.TutorialType.CustomizeCharacter_NextJob:
 				case UITutorialArrowHelpers.TutorialType.CustomizeCharacter_SelectCloseEdit:
-					UITutorialArrow.Track(ModalTopStripDialog.GetUIBackButton(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative, 10);
+					UITutorialArrow.Track(ModalTopStripDialog.GetUIBackButton(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative);
 					break;
 				case UITutorialArrowHelpers.TutorialType.CustomizeCharacter_SelectCloseCharacter:
-					UITutorialArrow.Track(ModalTopStripDialog.GetUIBackButton(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative, 10);
+					UITutorialArrow.Track(ModalTopStripDialog.GetUIBackButton(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative);
 					break;
 				case UITutorialArrowHelpers.TutorialType.None:
 					UITutorialArrow.Remove();
@@ -977,7 +977,7 @@ public sealed class MenuMode_CharacterNew : MenuMode
 
 						if (editingCraftCharacter != characterDefinition.bodyType)
 						{
-							UITutorialArrow.Track(basePanel.uiButtonNextBase, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative, 10);
+							UITutorialArrow.Track(basePanel.uiButtonNextBase, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative);
 						}
 						else
 						{
@@ -986,7 +986,7 @@ public sealed class MenuMode_CharacterNew : MenuMode
 					}
 					else
 					{
-						UITutorialArrow.Track(ModalTopStripDialog.GetUIBackButton(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative, 10);
+						UITutorialArrow.Track(ModalTopStripDialog.GetUIBackButton(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative);
 					}
 				}
 			}
@@ -995,7 +995,7 @@ public sealed class MenuMode_CharacterNew : MenuMode
 			{
 				if (numNextClicks < MonoSingletonAuto<CharacterManager>.Instance.AvailableCharacterTypes.Count())
 				{
-					UITutorialArrow.Track(basePanel.uiButtonNextBase, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative, 10);
+					UITutorialArrow.Track(basePanel.uiButtonNextBase, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative);
 				}
 				else
 				{

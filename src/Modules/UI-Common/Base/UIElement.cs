@@ -85,7 +85,8 @@ public class UIElement : MonoBehaviour {
         ParentMeasure = 0x20,
         ParentArrange = 0x40,
         ParentRender = 0x80,
-        Size = Measure, Layout = Measure | Arrange, Visual = Render | Mesh, All = Measure | Arrange | Render | RenderRecursive | Mesh
+        Size = Measure, Layout = Measure | Arrange, Visual = Render | Mesh, All = Measure | Arrange | Render | RenderRecursive | Mesh,
+        Reset = All, Init = All, Refresh = Render | RenderRecursive, Arrange_Self = Arrange, UpdateMeasure = Measure, UpdateLayout = Layout, UpdateVisibility = Render, Alignment = Arrange, Texture = Visual
     } // InvalidateFlags
 
     /// <summary>
@@ -94,7 +95,8 @@ public class UIElement : MonoBehaviour {
     public enum VisibilityType {
         Visible,
         Hidden,
-        Collapsed
+        Collapsed,
+        Outside = Hidden, Invisible = Hidden
     } // VisibilityType
 
     /// <summary>
@@ -431,7 +433,7 @@ public class UIElement : MonoBehaviour {
         }
     }
 
-    public void InvalidateRecursive(InvalidateFlags flags, bool refreshRelationships) {
+    public void InvalidateRecursive(InvalidateFlags flags = InvalidateFlags.All, bool refreshRelationships = false) {
         Invalidate(flags);
         if (refreshRelationships) {
             RefreshParentChildRelationships();

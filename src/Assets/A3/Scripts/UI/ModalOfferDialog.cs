@@ -188,7 +188,7 @@ public class ModalOfferDialog : ModalDialogBase
     UIManager.ProcessControlEvents = true;
     BindDialog();
     ShowDialog(true);
-    uiDialogRoot.InvalidateRecursive(UIElement.InvalidateFlags.All, true);
+    uiDialogRoot.InvalidateRecursive((UIElement.InvalidateFlags.Init | UIElement.InvalidateFlags.Layout | UIElement.InvalidateFlags.Refresh), true);
     uiDialogRoot.ForceUpdate();
 
     MonoSingleton<MenuController>.Instance.PushBackButtonDelegate(OnAndroidBackButton);

@@ -608,7 +608,7 @@ public sealed class MenuMode_CardCollection : MenuMode
 		MenuController.EnableSkyboxCamera(true);
 		MenuController.ForceUIRootUpdate(modeScene);
 
-		uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.Arrange, false);
+		uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.Arrange_Self);
 		MenuController.ForceUIRootUpdate(modeScene);
 	}
 

@@ -1296,7 +1296,7 @@ public sealed class MenuController : ResourceController<MenuController>
 
         foreach(UIRoot root in this.releasedRoots)
         {
-            root.InvalidateRecursive((UIElement.InvalidateFlags.Layout|UIElement.InvalidateFlags.Arrange|UIElement.InvalidateFlags.Visual), true);
+            root.InvalidateRecursive((UIElement.InvalidateFlags.Layout|UIElement.InvalidateFlags.Alignment|UIElement.InvalidateFlags.Texture), true);
             root.ForceUpdate();
         }
 

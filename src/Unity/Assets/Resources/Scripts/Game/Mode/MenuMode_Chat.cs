@@ -511,7 +511,7 @@ public sealed class MenuMode_Chat : MenuMode
 		MenuController.EnableSkyboxCamera(true);
 		MenuController.ForceUIRootUpdate(modeScene);
 		DoUpdate();
-		uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.Measure | UIElement.InvalidateFlags.Layout, false);
+		uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.UpdateMeasure | UIElement.InvalidateFlags.UpdateLayout, false);
 		MenuController.ForceUIRootUpdate(modeScene);
 	}
 
@@ -2694,7 +2694,7 @@ public sealed class MenuMode_Chat : MenuMode
 				panel.CleanUp();
 				messagePanels.Remove(panel);
 				uiStackPanel.DestroyChild(panel.goPanel.GetComponent<UIElement>());
-				uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.Layout | UIElement.InvalidateFlags.Render, false);
+				uiScrollViewer.InvalidateRecursive(UIElement.InvalidateFlags.UpdateLayout | UIElement.InvalidateFlags.UpdateVisibility, false);
 				uiTextBlockEmpty.gameObject.SetActive(messagePanels.Count == 0);
 			}
 		}

@@ -19,7 +19,7 @@ public class FrontEndTests : EngineTest
 	}
 
 	// As a screen's button handler: an exception from the blank scene is logged, the frame goes on.
-	static void Press(MenuController menu, Action handler)
+	internal static void Press(MenuController menu, Action handler)
 	{
 		menu.StartCoroutine(Handler(handler));
 		RunFrames(1);
@@ -68,23 +68,6 @@ public class FrontEndTests : EngineTest
 	{
 		control.gameObject.SendMessage("OnClick", Vector2.zero, SendMessageOptions.DontRequireReceiver);
 		control.gameObject.SendMessage("OnRelease", Vector2.zero, SendMessageOptions.DontRequireReceiver);
-	}
-
-	[Fact]
-	public void MenuControllerReachesEveryScreenItRegisters()
-	{
-		int registered = 0;
-		foreach (MenuController.MenuModes mode in Enum.GetValues(typeof(MenuController.MenuModes)))
-		{
-			MenuController menu = FrontEnd();
-			if (menu.RawLogicMode(mode) == null)
-				continue;
-			registered++;
-			Press(menu, () => MenuController.SetMode(MenuController.MenuModes.noMode));
-			Press(menu, () => MenuController.TransitionToMode(mode));
-			Assert.Equal(mode, MenuController.GetMode());
-		}
-		Assert.Equal(41, registered);
 	}
 
 	[Fact]

@@ -19,12 +19,23 @@ public class GameFlowTests : EngineTest
 	}
 
 	[Fact]
-	public void MissionStartSetsTheLevelToLoadAndTheFrontEndExitsTowardsIt()
+	public void MissionStartedFromTheJobCardsSetsTheLevelToLoadAndConsumesTheShuffleTutorialOnLeaving()
 	{
 		Assert.NotNull(TestMetaServer.Url);
 		new GameObject("Boot").AddComponent<GameFlowController>();
 		Assert.True(RunUntil(() => MonoSingleton<MenuController>.ValidInstance(false)));
+		MenuController menu = MonoSingleton<MenuController>.Instance;
 		Assert.NotNull(MonoSingletonAuto<ProfileManager>.Instance.GetProfile());
+
+		// the job cards screen is up with the tutorial of the first card shuffle (the server's tutorial data is empty)
+		TutorialEventManager tutorials = MonoSingletonAuto<TutorialEventManager>.Instance;
+		tutorials.LoadData();
+		Assert.True(MetaDataTests.FeedDataFile("HeistTutorialData.JSON", "[{'onBoardingSet':[0],'friendlyID':'" + TutorialEventManager.FirstCardShuffle() + "','profileID':'T1','criteria':[],'data':[]}]"));
+		Assert.True(tutorials.IsActive(TutorialEventManager.FirstCardShuffle()));
+		MenuMode_JobCards jobCards = menu.RawLogicMode<MenuMode_JobCards>();
+		jobCards.SetMissionData(MonoSingletonAuto<MissionManager>.Instance.Mission("M0001"), false, false, null, null);
+		FrontEndTests.Press(menu, () => MenuController.SetMode(MenuController.MenuModes.jobCards));
+		Assert.Equal(MenuController.MenuModes.jobCards, MenuController.GetMode());
 
 		// the raid bars the mission start resets are HUD scene content (not written)
 		GameObject hud = new GameObject("HUD");
@@ -38,10 +49,10 @@ public class GameFlowTests : EngineTest
 		Assert.Equal("M0001", MissionManager.ActiveMissionInstance.missionUID);
 		Assert.Equal("Mission Shell", GameFlowController.LevelToLoad);
 
-		// Last reachable step: MenuMode_Exit's ExitLevel stops in MenuController.Shutdown, as the modes whose
-		// Awake binds their blank scenes (weapon, character, language, jobs, pvp...) were never awoken,
-		// so OnFrontEndExit is not broadcast and the level is not brought up.
-		MenuController.SetMode(MenuController.MenuModes.exit);
-		Assert.Equal(MenuController.MenuModes.exit, MenuController.GetMode());
+		// As the screen's start answer leaves it: into the mission, the tutorial used up. (MenuMode_Exit's ExitLevel
+		// then stops in MenuController.Shutdown, as the modes whose Awake binds their blank scenes were never awoken,
+		// so OnFrontEndExit is not broadcast and the level is not brought up.)
+		FrontEndTests.Press(menu, () => MenuController.SetMode(MenuController.MenuModes.exit));
+		Assert.False(tutorials.IsActive(TutorialEventManager.FirstCardShuffle()));
 	}
 }

@@ -6,13 +6,14 @@ using ZALVATIA;
 
 public class LevelTests : EngineTest
 {
-	[Fact]
-	public void LevelStepsFromBootThroughLoadingIntroPlayingAndResultsToExit()
+	// A mission's level as the game plays it: the boot scene's GameFlowController has logged in and brought up
+	// the front end, the mission is started and its level brought up as GameFlowController brings up the level
+	// it was given (the front end's own exit into it stops on the blank scenes); played once it has loaded.
+	static void PlayMission()
 	{
 		Assert.NotNull(TestMetaServer.Url);
-		ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
-		profile.StartCoroutine(profile.WaitForInit());
-		Assert.True(RunUntil(() => profile.logInStatus == ProfileManager.LogInStatus.Complete));
+		new GameObject("Boot").AddComponent<GameFlowController>();
+		Assert.True(RunUntil(() => MonoSingleton<MenuController>.ValidInstance(false)));
 
 		// the level HUD's content its modes look up (scene content, not written)
 		GameObject hud = new GameObject("HUD");
@@ -32,8 +33,6 @@ public class LevelTests : EngineTest
 		Assert.True(RunUntil(() => answered));
 		Assert.False(failed);
 
-		// brought up as GameFlowController brings up the level it was given
-		new GameObject("Boot").AddComponent<LevelData>();
 		GameObject level = MonoSingleton<LevelData>.Instance.GetSceneGroup(GameFlowController.LevelToLoad).gameObject;
 		level.transform.parent = null;
 		level.AddComponent<LevelController>();
@@ -41,27 +40,44 @@ public class LevelTests : EngineTest
 		RunFrames(2);
 		Assert.Equal(LevelController.Mode.loading, LevelController.CurrentMode);
 
-		// 3 s of minimum loading (with no GameFlowController, no wait for the level content's OnLevelLoadFinalised)
+		// 3 s of minimum loading, then the wait until GameFlowController finalises the level's load
 		Assert.True(RunUntil(() => LevelController.CurrentMode != LevelController.Mode.loading, 2500));
 		Assert.Equal(LevelController.Mode.missionIntro, LevelController.CurrentMode);
 		RunFrames(2);
 		Assert.Equal(LevelController.Mode.playing, LevelController.CurrentMode);
+	}
 
-		// results: the end of the mission goes to the meta server
-		LevelController.EndLevel(LevelController.LevelExitReason.missionComplete);
-		Assert.Equal(LevelController.Mode.missionComplete, LevelController.CurrentMode);
+	// The end of the mission goes to the meta server; once it has answered, the results HUD plays its heading
+	// timeline to its end marker, then the level exits.
+	static void EndMission(LevelController.LevelExitReason reason, LevelController.Mode results)
+	{
+		LevelController.EndLevel(reason);
+		Assert.Equal(results, LevelController.CurrentMode);
 		Assert.True(RunUntil(() => LevelController.Instance.ExitResponseValid));
 		Assert.Equal(ServerDataManager.ServerErrorType.None, MonoSingletonAuto<ServerDataManager>.Instance.GetErrorType());
-		Assert.Equal(1, MonoSingletonAuto<MissionManager>.Instance.LocalMissionStats().TotalPlays("M0001"));
-		Assert.Equal(LevelController.Mode.missionComplete, LevelController.CurrentMode);
+		Assert.Equal(results, LevelController.CurrentMode);
 
-		// the results HUD plays its heading timeline to its end marker, then the level exits
 		Assert.True(LevelController.LevelRunning);
 		bool exitHeard = false;
 		EventManager.AddListener("OnLevelExit", (MonoBehaviour sender, EventArgs args) => exitHeard = true);
 		Assert.True(RunUntil(() => LevelController.CurrentMode == LevelController.Mode.exit, 600));
 		Assert.True(RunUntil(() => exitHeard, 600));
 		Assert.False(LevelController.LevelRunning);
+	}
+
+	[Fact]
+	public void LevelStepsFromBootThroughLoadingIntroPlayingAndResultsToExit()
+	{
+		PlayMission();
+		EndMission(LevelController.LevelExitReason.missionComplete, LevelController.Mode.missionComplete);
+		Assert.Equal(1, MonoSingletonAuto<MissionManager>.Instance.LocalMissionStats().TotalPlays("M0001"));
+	}
+
+	[Fact]
+	public void FailedMissionGoesToGameOverAndExitsOnceTheServerHasAnswered()
+	{
+		PlayMission();
+		EndMission(LevelController.LevelExitReason.missionFail, LevelController.Mode.gameOver);
 	}
 
 	// the level HUD's results element: its (inactive, editor-linked) heading prefab's timeline says "NextStage" then "EndMarker"

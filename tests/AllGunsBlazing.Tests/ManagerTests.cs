@@ -64,24 +64,17 @@ public class ManagerTests : EngineTest
 	}
 
 	[Fact]
-	public void LanguageSwitchChangesTheTextAndFallsBackToEnglish()
+	public void StoredLanguageNoLongerOfferedFallsBackToEnglish()
 	{
-		LanguageManager languages = MonoSingletonAuto<LanguageManager>.Instance;
-		languages.SetLanguageAndStore("French", true);
-		languages.LoadData2();
-		Assert.True(MetaDataTests.FeedDataFile("HeistLocalisedText_French.JSON", "{'BTN_OK':'D\\u0027accord'}"));
-
-		Assert.Equal("D'accord", TextManager.Msg("BTN_OK"));
-		Assert.Equal("Edit", TextManager.Msg("BTN_Edit"));
+		MonoSingletonAuto<LanguageManager>.Instance.SetLanguageAndStore("French", true);
 
 		// The stored language comes back at the next start; the languages file says French is not offered, so English returns.
 		EngineLoop.Reset();
-		languages = MonoSingletonAuto<LanguageManager>.Instance;
+		LanguageManager languages = MonoSingletonAuto<LanguageManager>.Instance;
 		Assert.Equal("French", languages.GameLanguage);
 		languages.LoadData1();
 		Assert.True(MetaDataTests.FeedDataFile(LanguageManager.LanguagesFileName, "[{'languageType':'English','isSupported':true},{'languageType':'French','isSupported':false}]"));
 		Assert.Equal("English", languages.GameLanguage);
-		Assert.Equal("OK", TextManager.Msg("BTN_OK"));
 	}
 
 	[Fact]

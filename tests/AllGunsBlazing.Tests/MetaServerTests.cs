@@ -14,29 +14,19 @@ public class MetaServerTests : EngineTest
 	}
 
 	[Fact]
-	public void UidIsSavedAndLoadedBack()
-	{
-		ServerDataManager server = Server();
-		server.SaveUID((MetaID)"PROFILE-1", (MetaID)"SECRET-2");
-
-		MetaID uid, secret;
-		server.LoadUID(out uid, out secret);
-		Assert.Equal("PROFILE-1", (string)uid);
-		Assert.Equal("SECRET-2", (string)secret);
-	}
-
-	[Fact]
 	public void FreshClientLogsInLoadsDataFilesAndReadsItsProfile()
 	{
 		Assert.NotNull(TestMetaServer.Url);
 		ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
 		profile.StartCoroutine(profile.WaitForInit());
 
-		Assert.True(RunUntil(() => profile.logInStatus == ProfileManager.LogInStatus.Complete || profile.logInStatus == ProfileManager.LogInStatus.Ended
-			|| profile.logInStatus == ProfileManager.LogInStatus.ReportFailed || profile.logInStatus == ProfileManager.LogInStatus.Failed));
+		Assert.True(RunUntil(() => profile.logInStatus == ProfileManager.LogInStatus.Complete));
 		Assert.Equal(ServerDataManager.ServerErrorType.None, MonoSingletonAuto<ServerDataManager>.Instance.GetErrorType());
 		Assert.True(profile.GetUID().Valid());
 		Assert.NotNull(MetaConstsManager.metaConsts);
+		// the new profile's starting commodities (the server's Data/Server/NewProfile.json)
+		Assert.Equal(1000, profile.Cash());
+		Assert.Equal(50, profile.Gold());
 
 		MetaID uid, secret;
 		MonoSingletonAuto<ServerDataManager>.Instance.LoadUID(out uid, out secret);

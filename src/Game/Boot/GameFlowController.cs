@@ -47,12 +47,17 @@ public sealed class GameFlowController : MonoSingleton<GameFlowController>
 		EventManager.AddListener("OnLevelExit", (MonoBehaviour obj, EventArgs args) => { levelExited = true; });
 
 		// The front end is ready once MenuMode_Boot has loaded it: on to its first screen.
+		// A level brought up here is ready once its loading has said so: its load is finalised.
 		EventManager.AddListener("OnSceneReady", (MonoBehaviour obj, EventArgs args) =>
 			{
 				if (obj is MenuController)
 				{
 					Debug.Log("GameFlowController: front end ready");
 					MenuController.SetFrontendInitialMode();
+				}
+				else if (obj is LevelController)
+				{
+					EventManager.BroadcastEvent("OnLevelLoadFinalised", this);
 				}
 			});
 	}

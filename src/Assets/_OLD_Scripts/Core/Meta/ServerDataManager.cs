@@ -867,6 +867,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager> {
     private DateTime testConnectivityTimer = DateTime.UtcNow.AddSeconds(-30);
 
     private IEnumerator iTestConnectivity() {
+        metaConnectivity = MetaConnectivity.InProgress;
         DateTime startTime = DateTime.Now;
         WWW www = new WWW(serverURL + "TC/?P=" + UnityEngine.Random.Range(0, System.Int32.MaxValue).ToString());
         while (!www.isDone) {

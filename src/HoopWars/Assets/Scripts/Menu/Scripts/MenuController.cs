@@ -68,7 +68,8 @@ public sealed class MenuController : ResourceController<MenuController>
 		weaponExternal,
 		leaderboards,
         dailyLogin,
-        LockedLayer, statsDetailed, questFinder, updatePVPBattleLog, newWeapon, craftWeapon, crewHUD, pickAWeaponTutorial, leaderBoard, Library, bout // tested by screens, never registered
+        LockedLayer, statsDetailed, questFinder, updatePVPBattleLog, craftWeapon, crewHUD, pickAWeaponTutorial, Library, // tested by screens, never registered
+        newWeapon = weapon, leaderBoard = leaderboards, bout = exit // the registered screens under their older names
     }
 
 	// public
@@ -703,7 +704,7 @@ public sealed class MenuController : ResourceController<MenuController>
     // ------------------------------------------------------------------------
     public void AwakeLogicModes()
     {
-        foreach(MenuModes enumMode in System.Enum.GetValues(typeof(MenuModes)))
+        foreach(MenuModes enumMode in System.Linq.Enumerable.Distinct((MenuModes[])System.Enum.GetValues(typeof(MenuModes)))) // once each: the older names are aliases
         {
             this.AwakeLogicMode(enumMode);
         }

@@ -68,6 +68,7 @@ namespace GameServer
 			bool goodToGo = player.MissionCheat || Number(sheet, "playCap") == 0 || stage.Played < Number(sheet, "playCap");
 			if (goodToGo && !player.MissionCheat)
 			{
+				player.CheckGive(data, Strings(sheet, "entryConsume"), -1);
 				foreach (string cost in Strings(sheet, "entryConsume"))
 				{
 					player.Give(data, cost, -1);
@@ -99,13 +100,15 @@ namespace GameServer
 			JsonNode sheet = Spreadsheet(stage);
 			bool won = request.Int(0) != 0;
 			int cashCap = Number(sheet, "cashCap");
-			stage.Played++;
+			string[] rewards = won ? Strings(sheet, stage.Completed ? "replayRewards" : "rewards").ToArray() : new string[0];
+			player.CheckGive(data, rewards);
 			player.AddCommodity(Player.Cash, cashCap > 0 ? Math.Min(request.Int(2), cashCap) : request.Int(2));
+			stage.Played++;
 			player.Profile.Health = Math.Max(0, player.Profile.Health - request.Int(3));
 			player.Profile.LastHealthUpdate = ServerTime.Now();
 			if (won)
 			{
-				foreach (string reward in Strings(sheet, stage.Completed ? "replayRewards" : "rewards"))
+				foreach (string reward in rewards)
 				{
 					player.Give(data, reward);
 				}
@@ -147,8 +150,8 @@ namespace GameServer
 				throw new MetaError("Server refused:No box " + request.Int(0));
 			}
 			string reward = rewards[random.Next(rewards.Length)].Trim();
-			stage.TakenBoxes.Add(request.Int(0));
 			player.Give(data, reward);
+			stage.TakenBoxes.Add(request.Int(0));
 			reply.Generic(new[] { reward });
 		}
 

@@ -93,10 +93,12 @@ namespace GameServer
 				throw new MetaError("Server refused:Plot " + id + " busy");
 			}
 			TimeSpan time = TimeSpan.FromSeconds(Number(building, "buildTime") + Number(building, "buildDays") * 86400);
+			int gold = immediate ? TimeToGold(time) : 0;
+			player.Afford(Player.Gold, gold);
 			player.AddCommodity(Player.Cash, -Number(building, "cost"));
 			if (immediate)
 			{
-				player.AddCommodity(Player.Gold, -TimeToGold(time));
+				player.AddCommodity(Player.Gold, -gold);
 				time = TimeSpan.Zero;
 			}
 			Accumulate(plot);
@@ -167,6 +169,7 @@ namespace GameServer
 			{
 				throw new MetaError("Server refused:Plot " + plot.ID + " has no reward");
 			}
+			player.CheckGive(data, Strings(Building(plot.ExternalID), "buildReward"));
 			foreach (string reward in Strings(Building(plot.ExternalID), "buildReward"))
 			{
 				player.Give(data, reward);
@@ -209,6 +212,8 @@ namespace GameServer
 			}
 			if (collect)
 			{
+				player.CheckGive(data, chest.Requests ?? new string[0], -1);
+				player.CheckGive(data, chest.Rewards ?? new string[0]);
 				foreach (string cost in chest.Requests ?? new string[0])
 				{
 					player.Give(data, cost, -1);

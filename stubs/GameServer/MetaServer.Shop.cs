@@ -16,10 +16,10 @@ namespace GameServer
 			handlers["PurchaseValidateGoogle"] = (request, player, reply) => Unpaid(player);
 			handlers["PurchaseHealth"] = PurchaseHealth;
 			handlers["PurchaseHealthSegment"] = PurchaseHealthSegment;
-			handlers["CashForGold"] = (request, player, reply) => { player.AddCommodity(Player.Gold, -CashToGold(request.Int(0))); player.AddCommodity(Player.Cash, request.Int(0)); };
+			handlers["CashForGold"] = (request, player, reply) => { player.Afford(Player.Cash, -request.Int(0)); player.AddCommodity(Player.Gold, -CashToGold(request.Int(0))); player.AddCommodity(Player.Cash, request.Int(0)); };
 			handlers["DailyReward"] = DailyReward;
 
-			handlers["DebugAddReward"] = (request, player, reply) => { foreach (string reward in request.Strs) { player.Give(data, reward); } };
+			handlers["DebugAddReward"] = (request, player, reply) => { player.CheckGive(data, request.Strs); foreach (string reward in request.Strs) { player.Give(data, reward); } };
 			handlers["DebugSpendCommodity"] = (request, player, reply) => player.AddCommodity(request.Int(1), -request.Int(0));
 			handlers["DebugRemoveCard"] = (request, player, reply) => player.RemoveCard(player.Find(request.UID(0)));
 			handlers["DebugRemoveAllCards"] = (request, player, reply) => { foreach (Player.Card card in player.Cards.Where(c => !Player.IsCommodity(c.ExternalID)).ToList()) { player.RemoveCard(card); } };
@@ -86,11 +86,12 @@ namespace GameServer
 			}
 			string[] costs = Strings(item, "costs").ToArray();
 			string cost = new[] { "commodityGold", "commodityCash", "commodityToken" }.Select(c => costs.FirstOrDefault(s => s.Contains(c))).FirstOrDefault(s => s != null);
+			string[] items = Strings(item, "items").ToArray();
+			player.CheckGive(data, items);
 			if (cost != null)
 			{
 				player.Give(data, cost, -1);
 			}
-			string[] items = Strings(item, "items").ToArray();
 			foreach (string reward in items)
 			{
 				player.Give(data, reward);
@@ -101,16 +102,18 @@ namespace GameServer
 		// Fills health for healthTokensForRecovery tokens.
 		private void PurchaseHealth(Request request, Player player, Reply reply)
 		{
+			int pool = HealthPool(player);
 			player.AddCommodity(Player.Token, -(int)Tweak("healthTokensForRecovery"));
-			player.Profile.Health = HealthPool(player);
+			player.Profile.Health = pool;
 			player.Profile.LastHealthUpdate = ServerTime.Now();
 		}
 
 		// ints: tokens: each restores playerHealthPerToken health, up to the pool.
 		private void PurchaseHealthSegment(Request request, Player player, Reply reply)
 		{
+			float health = Math.Min(HealthPool(player), player.Profile.Health + request.Int(0) * (float)Tweak("playerHealthPerToken"));
 			player.AddCommodity(Player.Token, -request.Int(0));
-			player.Profile.Health = Math.Min(HealthPool(player), player.Profile.Health + request.Int(0) * (float)Tweak("playerHealthPerToken"));
+			player.Profile.Health = health;
 			player.Profile.LastHealthUpdate = ServerTime.Now();
 		}
 
@@ -121,6 +124,7 @@ namespace GameServer
 			{
 				throw new MetaError("Server refused:Daily reward taken");
 			}
+			player.Afford(Player.Gold, -request.Int(1));
 			player.AddCommodity(Player.Cash, request.Int(0));
 			player.AddCommodity(Player.Gold, request.Int(1));
 			player.Profile.RainDay++;

@@ -91,7 +91,7 @@ namespace GameServer
 			handlers["PostBox"] = (request, player, reply) => reply.Data(CardMessageResponseID.ResponseMessages, player.Messages);
 			handlers["GlobalPostBoxQ"] = (request, player, reply) => reply.Data(CardMessageResponseID.ResponseMessages, globalPost);
 			handlers["PostBoxNumQ"] = (request, player, reply) => reply.Generic(ints: new[] { player.Messages.Count(m => m.OpenedDate == ServerTime.Empty) });
-			handlers["ActionPost"] = (request, player, reply) => { foreach (Player.Message message in Posts(player, request)) { ActionPost(player, message); player.Messages.Remove(message); } };
+			handlers["ActionPost"] = (request, player, reply) => { List<Player.Message> posts = Posts(player, request); player.CheckGive(data, posts.Where(m => m.MsgType == MsgTypeCard || m.MsgType == MsgTypeNewCard).Select(m => m.Strs[2])); foreach (Player.Message message in posts) { ActionPost(player, message); player.Messages.Remove(message); } };
 			handlers["DismissPost"] = (request, player, reply) => { foreach (Player.Message message in Posts(player, request)) { player.Messages.Remove(message); } };
 			handlers["ReadPost"] = (request, player, reply) => { foreach (Player.Message message in Posts(player, request)) { message.OpenedDate = ServerTime.Now(); } };
 			handlers["DebugAddPost"] = (request, player, reply) => Post(player, request.Int(0) != 0 ? MsgTypeCard : MsgTypeText, request.Int(1) != 0, request.Strs);
@@ -328,6 +328,7 @@ namespace GameServer
 				throw new MetaError("Server refused:No card request " + request.UID(0));
 			}
 			string card = Reply.FromBase85(line.Strs[index]);
+			players[line.ProfileID].CheckGive(data, new[] { card });
 			player.Give(data, card, -1);
 			players[line.ProfileID].Give(data, card);
 			players[line.ProfileID].Changed.Clear();

@@ -324,12 +324,10 @@ namespace GameServer
 		private void CheckXPReward(Request request, Player player, Reply reply)
 		{
 			int xp = player.Commodity(Player.XP);
-			foreach (JsonNode level in data.Read("PromotionRewards.JSON").AsArray().OrderBy(l => (int)l["neededXP"]))
+			List<JsonNode> levels = data.Read("PromotionRewards.JSON").AsArray().Where(l => (int)l["neededXP"] <= xp && (int)l["level"] > player.Profile.LastXPReward).OrderBy(l => (int)l["neededXP"]).ToList();
+			player.CheckGive(data, levels.SelectMany(l => l["rewards"].AsArray().Select(r => (string)r)));
+			foreach (JsonNode level in levels)
 			{
-				if ((int)level["neededXP"] > xp || (int)level["level"] <= player.Profile.LastXPReward)
-				{
-					continue;
-				}
 				player.Profile.LastXPReward = (int)level["level"];
 				foreach (JsonNode reward in level["rewards"].AsArray())
 				{

@@ -197,14 +197,20 @@ namespace GameServer
 			return card == null ? 0 : int.Parse(card.Data[0]);
 		}
 
-		// Adds (or with a negative amount spends) a commodity; refuses to go below zero.
-		public void AddCommodity(int externalID, int amount)
+		// Refuses when the player has less than amount of the commodity.
+		public void Afford(int externalID, int amount)
 		{
-			int value = Commodity(externalID) + amount;
-			if (value < 0)
+			if (Commodity(externalID) < amount)
 			{
 				throw new MetaError("Server refused:Not enough " + externalID);
 			}
+		}
+
+		// Adds (or with a negative amount spends) a commodity; refuses to go below zero.
+		public void AddCommodity(int externalID, int amount)
+		{
+			Afford(externalID, -amount);
+			int value = Commodity(externalID) + amount;
 			Card card = Cards.FirstOrDefault(c => c.ExternalID == externalID);
 			if (card == null)
 			{
@@ -240,6 +246,23 @@ namespace GameServer
 					throw new MetaError("Server refused:No " + parts[0]);
 				}
 				RemoveCard(card);
+			}
+		}
+
+		// Refuses, before anything is given, what Give would refuse part way through the rewards (with sign -1, the costs): a card it does not know, or more than the player has.
+		public void CheckGive(DataFiles data, IEnumerable<string> rewards, int sign = 1)
+		{
+			Dictionary<int, int> left = new Dictionary<int, int>();
+			foreach (string reward in rewards)
+			{
+				string[] parts = reward.Split(':');
+				int externalID = data.ExternalID(parts[0]);
+				int have = left.ContainsKey(externalID) ? left[externalID] : IsCommodity(externalID) ? Commodity(externalID) : Cards.Count(c => c.ExternalID == externalID);
+				left[externalID] = have + (IsCommodity(externalID) ? sign * (parts.Length > 1 ? int.Parse(parts[1]) : 1) : Math.Min(sign, 0));
+				if (left[externalID] < 0)
+				{
+					throw new MetaError(IsCommodity(externalID) ? "Server refused:Not enough " + externalID : "Server refused:No " + parts[0]);
+				}
 			}
 		}
 

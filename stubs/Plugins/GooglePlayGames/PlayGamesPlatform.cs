@@ -45,11 +45,6 @@ namespace GooglePlayGames
 			Answer(callback);
 		}
 
-		public void Authenticate(ILocalUser unused, Action<bool> callback)
-		{
-			Authenticate(callback, false);
-		}
-
 		// Nobody is signed in, so there is no one to sign out.
 		public void SignOut()
 		{
@@ -103,11 +98,6 @@ namespace GooglePlayGames
 			}
 
 			public string id
-			{
-				get { return string.Empty; }
-			}
-
-			public string userName
 			{
 				get { return string.Empty; }
 			}

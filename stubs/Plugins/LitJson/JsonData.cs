@@ -15,10 +15,6 @@ namespace LitJson
 		private Dictionary<string, JsonData> members;
 		private List<JsonData> items;
 
-		public JsonData()
-		{
-		}
-
 		private JsonData(JsonType type, object value)
 		{
 			this.type = type;
@@ -39,28 +35,6 @@ namespace LitJson
 				}
 				throw new InvalidOperationException("Instance of JsonData is not a collection");
 			}
-		}
-
-		public ICollection<string> Keys
-		{
-			get
-			{
-				EnsureObject();
-				return members.Keys;
-			}
-		}
-
-		public bool IsObject { get { return type == JsonType.Object; } }
-		public bool IsArray { get { return type == JsonType.Array; } }
-		public bool IsString { get { return type == JsonType.String; } }
-		public bool IsInt { get { return type == JsonType.Int; } }
-		public bool IsLong { get { return type == JsonType.Long; } }
-		public bool IsDouble { get { return type == JsonType.Double; } }
-		public bool IsBoolean { get { return type == JsonType.Boolean; } }
-
-		public JsonType GetJsonType()
-		{
-			return type;
 		}
 
 		public void SetJsonType(JsonType newType)
@@ -120,13 +94,6 @@ namespace LitJson
 				EnsureArray();
 				items[index] = value;
 			}
-		}
-
-		public int Add(JsonData item)
-		{
-			EnsureArray();
-			items.Add(item);
-			return items.Count - 1;
 		}
 
 		public string ToJson()
@@ -251,50 +218,6 @@ namespace LitJson
 		public static explicit operator int(JsonData data)
 		{
 			return (int)Held(data, JsonType.Int, "an int");
-		}
-
-		public static explicit operator long(JsonData data)
-		{
-			if (data.type == JsonType.Int)
-			{
-				return (int)data.value;
-			}
-			return (long)Held(data, JsonType.Long, "a long");
-		}
-
-		public static explicit operator double(JsonData data)
-		{
-			return (double)Held(data, JsonType.Double, "a double");
-		}
-
-		public static explicit operator bool(JsonData data)
-		{
-			return (bool)Held(data, JsonType.Boolean, "a boolean");
-		}
-
-		public static implicit operator JsonData(string text)
-		{
-			return new JsonData(JsonType.String, text);
-		}
-
-		public static implicit operator JsonData(int number)
-		{
-			return new JsonData(JsonType.Int, number);
-		}
-
-		public static implicit operator JsonData(long number)
-		{
-			return new JsonData(JsonType.Long, number);
-		}
-
-		public static implicit operator JsonData(double number)
-		{
-			return new JsonData(JsonType.Double, number);
-		}
-
-		public static implicit operator JsonData(bool flag)
-		{
-			return new JsonData(JsonType.Boolean, flag);
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the MiniJSON library's MiniJSON.Json: JSON text to Dictionary<string, object> / List<object> / string / long / double / bool / null and back.
+// Stand-in for the MiniJSON library's MiniJSON.Json: JSON text to Dictionary<string, object> / List<object> / string / long / double / bool / null.
 using System.Collections.Generic;
 using PluginJson;
 
@@ -28,11 +28,6 @@ namespace MiniJSON
 		public static object Deserialize(string json, bool option1, bool option2)
 		{
 			return Deserialize(json);
-		}
-
-		public static string Serialize(object obj)
-		{
-			return JsonCore.Serialize(obj);
 		}
 	}
 }

@@ -23,11 +23,6 @@ namespace UnityEngine
 			get { return true; }
 		}
 
-		public static bool isEditor
-		{
-			get { return false; }
-		}
-
 		public static bool runInBackground { get; set; }
 
 		public static int targetFrameRate { get; set; } = -1;
@@ -44,11 +39,6 @@ namespace UnityEngine
 		public static string persistentDataPath
 		{
 			get { return DataFolder("Persistent"); }
-		}
-
-		public static string temporaryCachePath
-		{
-			get { return DataFolder("Cache"); }
 		}
 
 		internal static void SetDataRoot(string root)
@@ -81,19 +71,6 @@ namespace UnityEngine
 			{
 				handlers(condition, stackTrace, type);
 			}
-		}
-
-		public static void LoadLevel(string name)
-		{
-			EngineLoop.s_PendingLevel = name;
-		}
-
-		public static AsyncOperation LoadLevelAsync(string name)
-		{
-			AsyncOperation operation = new AsyncOperation();
-			EngineLoop.s_PendingLevel = name;
-			EngineLoop.s_PendingLevelOperation = operation;
-			return operation;
 		}
 
 		public static void LoadLevelAdditive(string name)

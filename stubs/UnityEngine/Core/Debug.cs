@@ -15,17 +15,7 @@ namespace UnityEngine
 			Write(LogType.Log, ToText(message), null);
 		}
 
-		public static void Log(object message, Object context)
-		{
-			Write(LogType.Log, ToText(message), null);
-		}
-
 		public static void LogWarning(object message)
-		{
-			Write(LogType.Warning, ToText(message), null);
-		}
-
-		public static void LogWarning(object message, Object context)
 		{
 			Write(LogType.Warning, ToText(message), null);
 		}
@@ -33,16 +23,6 @@ namespace UnityEngine
 		public static void LogError(object message)
 		{
 			Write(LogType.Error, ToText(message), Environment.StackTrace);
-		}
-
-		public static void LogError(object message, Object context)
-		{
-			Write(LogType.Error, ToText(message), Environment.StackTrace);
-		}
-
-		public static void LogException(Exception exception)
-		{
-			LogException(exception, null);
 		}
 
 		public static void LogException(Exception exception, Object context)
@@ -55,31 +35,7 @@ namespace UnityEngine
 			// Pauses the Editor only; a player carries on.
 		}
 
-		public static void DrawLine(Vector3 start, Vector3 end)
-		{
-		}
-
 		public static void DrawLine(Vector3 start, Vector3 end, Color color)
-		{
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-		{
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
 		{
 		}
 

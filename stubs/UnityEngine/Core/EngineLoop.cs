@@ -7,8 +7,6 @@ namespace UnityEngine
 {
 	public static class EngineLoop
 	{
-		internal static string s_PendingLevel;
-		internal static AsyncOperation s_PendingLevelOperation;
 		internal static readonly List<Tuple<string, AsyncOperation>> s_PendingAdditive = new List<Tuple<string, AsyncOperation>>();
 		static bool s_QuitSent;
 		internal static bool s_InFrame;
@@ -74,8 +72,6 @@ namespace UnityEngine
 			Coroutines.Clear();
 			Invoker.Clear();
 			Resources.Clear();
-			s_PendingLevel = null;
-			s_PendingLevelOperation = null;
 			s_PendingAdditive.Clear();
 			Application.loadedLevelName = string.Empty;
 			QuitRequested = false;
@@ -131,27 +127,6 @@ namespace UnityEngine
 
 		static void LoadPendingLevels()
 		{
-			if (s_PendingLevel != null)
-			{
-				string level = s_PendingLevel;
-				AsyncOperation operation = s_PendingLevelOperation;
-				s_PendingLevel = null;
-				s_PendingLevelOperation = null;
-				foreach (GameObject go in SceneRegistry.GameObjects.ToArray())
-				{
-					if (!go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad)
-					{
-						Lifecycle.DestroyNow(go);
-					}
-				}
-				new GameObject(level);
-				Application.loadedLevelName = level;
-				Time.s_LevelLoadTime = Time.s_Time;
-				if (operation != null)
-				{
-					operation.SetDone();
-				}
-			}
 			foreach (Tuple<string, AsyncOperation> additive in s_PendingAdditive.ToArray())
 			{
 				s_PendingAdditive.Remove(additive);

@@ -34,11 +34,6 @@ namespace UnityEngine
 			s_Entries.RemoveAll(e => e.Cancelled);
 		}
 
-		internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-		{
-			return s_Entries.Exists(e => e.Owner == (object)owner && !e.Cancelled && (methodName == null || e.MethodName == methodName));
-		}
-
 		internal static void Clear()
 		{
 			s_Entries.Clear();

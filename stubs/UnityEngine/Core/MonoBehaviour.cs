@@ -37,16 +37,6 @@ namespace UnityEngine
 			return Coroutines.Start(this, routine, methodName);
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			Coroutines.Stop(this, c => c.m_Routine == routine);
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			Coroutines.Stop(this, c => c == routine);
-		}
-
 		public void StopCoroutine(string methodName)
 		{
 			Coroutines.Stop(this, c => c.m_MethodName == methodName);
@@ -57,39 +47,9 @@ namespace UnityEngine
 			Coroutines.Stop(this, c => true);
 		}
 
-		public void Invoke(string methodName, float time)
-		{
-			Invoker.Add(this, methodName, time, -1f);
-		}
-
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
 			Invoker.Add(this, methodName, time, repeatRate);
-		}
-
-		public void CancelInvoke()
-		{
-			Invoker.Cancel(this, null);
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			Invoker.Cancel(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return Invoker.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return Invoker.IsInvoking(this, methodName);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 }

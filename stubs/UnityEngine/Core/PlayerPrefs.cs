@@ -83,11 +83,6 @@ namespace UnityEngine
 			return Values.TryGetValue(key, out value) && value is int ? (int)value : defaultValue;
 		}
 
-		public static float GetFloat(string key)
-		{
-			return GetFloat(key, 0f);
-		}
-
 		public static float GetFloat(string key, float defaultValue)
 		{
 			object value;

@@ -9,7 +9,6 @@ namespace UnityEngine
 		internal static double s_Time;
 		internal static double s_UnscaledTime;
 		internal static double s_FixedTime;
-		internal static double s_LevelLoadTime;
 		internal static int s_FrameCount;
 		internal static bool s_InFixedStep;
 
@@ -21,11 +20,6 @@ namespace UnityEngine
 		public static float deltaTime
 		{
 			get { return s_InFixedStep ? fixedDeltaTime : FrameStep * timeScale; }
-		}
-
-		public static float unscaledDeltaTime
-		{
-			get { return FrameStep; }
 		}
 
 		public static float fixedDeltaTime { get; set; } = DefaultFixedDeltaTime;
@@ -42,11 +36,6 @@ namespace UnityEngine
 			get { return (float)s_UnscaledTime; }
 		}
 
-		public static float timeSinceLevelLoad
-		{
-			get { return (float)(s_Time - s_LevelLoadTime); }
-		}
-
 		internal static void Advance()
 		{
 			s_FrameCount++;
@@ -59,7 +48,6 @@ namespace UnityEngine
 			s_Time = 0;
 			s_UnscaledTime = 0;
 			s_FixedTime = 0;
-			s_LevelLoadTime = 0;
 			s_FrameCount = 0;
 			s_InFixedStep = false;
 			fixedDeltaTime = DefaultFixedDeltaTime;

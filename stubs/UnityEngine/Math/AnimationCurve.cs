@@ -13,10 +13,6 @@ namespace UnityEngine
 			this.keys = keys;
 		}
 
-		public AnimationCurve()
-		{
-		}
-
 		public WrapMode preWrapMode { get; set; }
 		public WrapMode postWrapMode { get; set; }
 
@@ -33,25 +29,6 @@ namespace UnityEngine
 		public int length { get { return m_Keys.Count; } }
 
 		public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-		public int AddKey(float time, float value)
-		{
-			return AddKey(new Keyframe(time, value));
-		}
-
-		public int AddKey(Keyframe key)
-		{
-			for (int i = 0; i < m_Keys.Count; i++)
-			{
-				if (m_Keys[i].time == key.time)
-				{
-					return -1;
-				}
-			}
-			m_Keys.Add(key);
-			SortKeys();
-			return m_Keys.IndexOf(key);
-		}
 
 		public float Evaluate(float time)
 		{

@@ -22,8 +22,8 @@ namespace UnityEngine
 
 		public void SetMinMax(Vector3 min, Vector3 max)
 		{
+			m_Center = (min + max) * 0.5f;
 			m_Extents = (max - min) * 0.5f;
-			m_Center = min + m_Extents;
 		}
 
 		public void Encapsulate(Vector3 point)
@@ -33,19 +33,8 @@ namespace UnityEngine
 
 		public void Encapsulate(Bounds bounds)
 		{
-			Encapsulate(bounds.center - bounds.extents);
-			Encapsulate(bounds.center + bounds.extents);
-		}
-
-		public void Expand(float amount)
-		{
-			amount *= 0.5f;
-			m_Extents += new Vector3(amount, amount, amount);
-		}
-
-		public void Expand(Vector3 amount)
-		{
-			m_Extents += amount * 0.5f;
+			Encapsulate(bounds.min);
+			Encapsulate(bounds.max);
 		}
 
 		public bool Contains(Vector3 point)
@@ -53,21 +42,6 @@ namespace UnityEngine
 			Vector3 lo = min;
 			Vector3 hi = max;
 			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-		}
-
-		public bool Intersects(Bounds bounds)
-		{
-			return min.x <= bounds.max.x && max.x >= bounds.min.x && min.y <= bounds.max.y && max.y >= bounds.min.y && min.z <= bounds.max.z && max.z >= bounds.min.z;
-		}
-
-		public static bool operator ==(Bounds lhs, Bounds rhs)
-		{
-			return lhs.center == rhs.center && lhs.extents == rhs.extents;
-		}
-
-		public static bool operator !=(Bounds lhs, Bounds rhs)
-		{
-			return !(lhs == rhs);
 		}
 
 		public bool Equals(Bounds other)
@@ -82,7 +56,7 @@ namespace UnityEngine
 
 		public override int GetHashCode()
 		{
-			return m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
+			return HashCode.Combine(m_Center, m_Extents);
 		}
 
 		public override string ToString()

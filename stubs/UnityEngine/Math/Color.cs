@@ -27,32 +27,6 @@ namespace UnityEngine
 			a = 1f;
 		}
 
-		public float this[int index]
-		{
-			get
-			{
-				switch (index)
-				{
-					case 0: return r;
-					case 1: return g;
-					case 2: return b;
-					case 3: return a;
-					default: throw new IndexOutOfRangeException("Invalid Color index!");
-				}
-			}
-			set
-			{
-				switch (index)
-				{
-					case 0: r = value; break;
-					case 1: g = value; break;
-					case 2: b = value; break;
-					case 3: a = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Color index!");
-				}
-			}
-		}
-
 		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
 		public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
 		public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
@@ -61,48 +35,11 @@ namespace UnityEngine
 		public static Color yellow { get { return new Color(1f, 0.9215686f, 0.01568628f, 1f); } }
 		public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
 		public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
-		public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
 		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-		public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-
-		public Color linear { get { return new Color(GammaToLinear(r), GammaToLinear(g), GammaToLinear(b), a); } }
-
-		public Color gamma { get { return new Color(LinearToGamma(r), LinearToGamma(g), LinearToGamma(b), a); } }
 
 		public static Color Lerp(Color a, Color b, float t)
 		{
-			t = Mathf.Clamp01(t);
-			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-		}
-
-		private static float GammaToLinear(float c)
-		{
-			if (c <= 0.04045f)
-			{
-				return c / 12.92f;
-			}
-			return (float)Math.Pow((c + 0.055f) / 1.055f, 2.4f);
-		}
-
-		private static float LinearToGamma(float c)
-		{
-			if (c <= 0.0031308f)
-			{
-				return c * 12.92f;
-			}
-			return 1.055f * (float)Math.Pow(c, 1f / 2.4f) - 0.055f;
-		}
-
-		public static Color operator +(Color a, Color b)
-		{
-			return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-		}
-
-		public static Color operator -(Color a, Color b)
-		{
-			return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
+			return new Color(Mathf.Lerp(a.r, b.r, t), Mathf.Lerp(a.g, b.g, t), Mathf.Lerp(a.b, b.b, t), Mathf.Lerp(a.a, b.a, t));
 		}
 
 		public static Color operator *(Color a, Color b)
@@ -120,11 +57,6 @@ namespace UnityEngine
 			return new Color(a.r * b, a.g * b, a.b * b, a.a * b);
 		}
 
-		public static Color operator /(Color a, float b)
-		{
-			return new Color(a.r / b, a.g / b, a.b / b, a.a / b);
-		}
-
 		public static bool operator ==(Color lhs, Color rhs)
 		{
 			return (Vector4)lhs == (Vector4)rhs;
@@ -140,11 +72,6 @@ namespace UnityEngine
 			return new Vector4(c.r, c.g, c.b, c.a);
 		}
 
-		public static implicit operator Color(Vector4 v)
-		{
-			return new Color(v.x, v.y, v.z, v.w);
-		}
-
 		public bool Equals(Color other)
 		{
 			return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
@@ -157,7 +84,7 @@ namespace UnityEngine
 
 		public override int GetHashCode()
 		{
-			return ((Vector4)this).GetHashCode();
+			return HashCode.Combine(r, g, b, a);
 		}
 
 		public override string ToString()

@@ -12,18 +12,6 @@ namespace UnityEngine
 			m_Distance = -Vector3.Dot(m_Normal, inPoint);
 		}
 
-		public Plane(Vector3 inNormal, float d)
-		{
-			m_Normal = inNormal.normalized;
-			m_Distance = d;
-		}
-
-		public Plane(Vector3 a, Vector3 b, Vector3 c)
-		{
-			m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-			m_Distance = -Vector3.Dot(m_Normal, a);
-		}
-
 		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
 		public float distance { get { return m_Distance; } set { m_Distance = value; } }
 
@@ -43,16 +31,16 @@ namespace UnityEngine
 			return GetDistanceToPoint(inPt) > 0f;
 		}
 
+		// enter: how far along the ray it meets the plane; false when the ray runs along the plane or meets it behind the origin.
 		public bool Raycast(Ray ray, out float enter)
 		{
-			float vdot = Vector3.Dot(ray.direction, m_Normal);
-			float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
-			if (Mathf.Approximately(vdot, 0f))
+			float approach = Vector3.Dot(ray.direction, m_Normal);
+			if (Mathf.Approximately(approach, 0f))
 			{
 				enter = 0f;
 				return false;
 			}
-			enter = ndot / vdot;
+			enter = -GetDistanceToPoint(ray.origin) / approach;
 			return enter > 0f;
 		}
 

@@ -6,8 +6,6 @@ namespace UnityEngine
 {
 	public struct Quaternion : IEquatable<Quaternion>
 	{
-		public const float kEpsilon = 1e-6f;
-
 		public float x;
 		public float y;
 		public float z;
@@ -21,32 +19,6 @@ namespace UnityEngine
 			this.w = w;
 		}
 
-		public float this[int index]
-		{
-			get
-			{
-				switch (index)
-				{
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					case 3: return w;
-					default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-				}
-			}
-			set
-			{
-				switch (index)
-				{
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					case 3: w = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-				}
-			}
-		}
-
 		public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
 		public Vector3 eulerAngles
@@ -55,36 +27,9 @@ namespace UnityEngine
 			set { this = Euler(value); }
 		}
 
-		public void Set(float newX, float newY, float newZ, float newW)
-		{
-			x = newX;
-			y = newY;
-			z = newZ;
-			w = newW;
-		}
-
-		public void SetLookRotation(Vector3 view)
-		{
-			this = LookRotation(view);
-		}
-
 		public void SetLookRotation(Vector3 view, Vector3 up)
 		{
 			this = LookRotation(view, up);
-		}
-
-		public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection)
-		{
-			this = FromToRotation(fromDirection, toDirection);
-		}
-
-		public void ToAngleAxis(out float angle, out Vector3 axis)
-		{
-			Quaternion q = Normalize(this);
-			float halfAngle = (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f));
-			angle = halfAngle * 2f * Mathf.Rad2Deg;
-			float s = (float)Math.Sin(halfAngle);
-			axis = s > kEpsilon ? new Vector3(q.x / s, q.y / s, q.z / s) : Vector3.right;
 		}
 
 		public static Quaternion Euler(float x, float y, float z)
@@ -174,20 +119,25 @@ namespace UnityEngine
 			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 		}
 
+		// The angle in degrees of the rotation that turns a into b.
 		public static float Angle(Quaternion a, Quaternion b)
 		{
-			float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			return dot > 1f - kEpsilon ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
+			float cosHalf = Math.Abs(Dot(a, b));
+			if (cosHalf >= 1f)
+			{
+				return 0f;
+			}
+			return 2f * (float)Math.Acos(cosHalf) * Mathf.Rad2Deg;
 		}
 
 		public static Quaternion Normalize(Quaternion q)
 		{
-			float mag = (float)Math.Sqrt(Dot(q, q));
-			if (mag < Mathf.Epsilon)
+			float length = (float)Math.Sqrt(Dot(q, q));
+			if (length == 0f)
 			{
 				return identity;
 			}
-			return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
+			return new Quaternion(q.x / length, q.y / length, q.z / length, q.w / length);
 		}
 
 		public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
@@ -230,16 +180,6 @@ namespace UnityEngine
 			return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
 		}
 
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float angle = Angle(from, to);
-			if (angle == 0f)
-			{
-				return to;
-			}
-			return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
-		}
-
 		public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
 		{
 			return new Quaternion(
@@ -249,34 +189,12 @@ namespace UnityEngine
 				lhs.w * rhs.w - lhs.x * rhs.x - lhs.y * rhs.y - lhs.z * rhs.z);
 		}
 
+		// point rotated by the unit quaternion: with u its vector part and t = 2 (u x point), point + w t + u x t.
 		public static Vector3 operator *(Quaternion rotation, Vector3 point)
 		{
-			float x2 = rotation.x * 2f;
-			float y2 = rotation.y * 2f;
-			float z2 = rotation.z * 2f;
-			float xx = rotation.x * x2;
-			float yy = rotation.y * y2;
-			float zz = rotation.z * z2;
-			float xy = rotation.x * y2;
-			float xz = rotation.x * z2;
-			float yz = rotation.y * z2;
-			float wx = rotation.w * x2;
-			float wy = rotation.w * y2;
-			float wz = rotation.w * z2;
-			return new Vector3(
-				(1f - (yy + zz)) * point.x + (xy - wz) * point.y + (xz + wy) * point.z,
-				(xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z,
-				(xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
-		}
-
-		public static bool operator ==(Quaternion lhs, Quaternion rhs)
-		{
-			return Dot(lhs, rhs) > 1f - kEpsilon;
-		}
-
-		public static bool operator !=(Quaternion lhs, Quaternion rhs)
-		{
-			return !(lhs == rhs);
+			Vector3 u = new Vector3(rotation.x, rotation.y, rotation.z);
+			Vector3 t = 2f * Vector3.Cross(u, point);
+			return point + rotation.w * t + Vector3.Cross(u, t);
 		}
 
 		// Rotation whose matrix has the columns right, up, forward.
@@ -361,7 +279,7 @@ namespace UnityEngine
 
 		public override int GetHashCode()
 		{
-			return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+			return HashCode.Combine(x, y, z, w);
 		}
 
 		public override string ToString()

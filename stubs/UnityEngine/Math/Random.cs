@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Random: static random numbers from a seedable System.Random (float Range inclusive, int Range max-exclusive).
+// Stand-in for Unity's UnityEngine.Random: static random numbers from a System.Random (float Range inclusive, int Range max-exclusive).
 using System;
 
 namespace UnityEngine
@@ -7,18 +7,6 @@ namespace UnityEngine
 	{
 		private static int s_Seed = Environment.TickCount;
 		private static System.Random s_Rng = new System.Random(s_Seed);
-
-		public static int seed
-		{
-			get { return s_Seed; }
-			set { InitState(value); }
-		}
-
-		public static void InitState(int seed)
-		{
-			s_Seed = seed;
-			s_Rng = new System.Random(seed);
-		}
 
 		public static float value
 		{
@@ -57,29 +45,6 @@ namespace UnityEngine
 		public static Vector3 insideUnitSphere
 		{
 			get { return onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0); }
-		}
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				float angle = Range(0f, Mathf.PI * 2f);
-				float r = (float)Math.Sqrt(value);
-				return new Vector2(r * (float)Math.Cos(angle), r * (float)Math.Sin(angle));
-			}
-		}
-
-		public static Quaternion rotation
-		{
-			get
-			{
-				float u1 = value;
-				float u2 = Range(0f, Mathf.PI * 2f);
-				float u3 = Range(0f, Mathf.PI * 2f);
-				float a = (float)Math.Sqrt(1f - u1);
-				float b = (float)Math.Sqrt(u1);
-				return new Quaternion(a * (float)Math.Sin(u2), a * (float)Math.Cos(u2), b * (float)Math.Sin(u3), b * (float)Math.Cos(u3));
-			}
 		}
 	}
 }

@@ -20,9 +20,6 @@ namespace UnityEngine
 			this.bottom = bottom;
 		}
 
-		public int horizontal { get { return left + right; } }
-		public int vertical { get { return top + bottom; } }
-
 		public override string ToString()
 		{
 			return "RectOffset (l:" + left + " r:" + right + " t:" + top + " b:" + bottom + ")";

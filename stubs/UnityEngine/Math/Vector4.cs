@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Vector4: 4D vector with Unity's operators and its implicit conversions to/from Vector2 and Vector3.
+// Stand-in for Unity's UnityEngine.Vector4: 4D vector with Unity's operators and its implicit conversion from Vector3.
 using System;
 using System.Globalization;
 
@@ -21,22 +21,6 @@ namespace UnityEngine
 			this.w = w;
 		}
 
-		public Vector4(float x, float y, float z)
-		{
-			this.x = x;
-			this.y = y;
-			this.z = z;
-			w = 0f;
-		}
-
-		public Vector4(float x, float y)
-		{
-			this.x = x;
-			this.y = y;
-			z = 0f;
-			w = 0f;
-		}
-
 		public float this[int index]
 		{
 			get
@@ -47,7 +31,7 @@ namespace UnityEngine
 					case 1: return y;
 					case 2: return z;
 					case 3: return w;
-					default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
+					default: throw new IndexOutOfRangeException("Vector4 has no component " + index);
 				}
 			}
 			set
@@ -58,25 +42,14 @@ namespace UnityEngine
 					case 1: y = value; break;
 					case 2: z = value; break;
 					case 3: w = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
+					default: throw new IndexOutOfRangeException("Vector4 has no component " + index);
 				}
 			}
 		}
 
-		public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
 		public static Vector4 one { get { return new Vector4(1f, 1f, 1f, 1f); } }
 
-		public float magnitude { get { return (float)Math.Sqrt(Dot(this, this)); } }
 		public float sqrMagnitude { get { return Dot(this, this); } }
-
-		public Vector4 normalized
-		{
-			get
-			{
-				float mag = magnitude;
-				return mag > kEpsilon ? this / mag : zero;
-			}
-		}
 
 		public void Set(float newX, float newY, float newZ, float newW)
 		{
@@ -86,55 +59,14 @@ namespace UnityEngine
 			w = newW;
 		}
 
-		public void Normalize()
-		{
-			this = normalized;
-		}
-
 		public static float Dot(Vector4 a, Vector4 b)
 		{
 			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 		}
 
-		public static Vector4 Lerp(Vector4 a, Vector4 b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return new Vector4(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-		}
-
-		public static Vector4 Scale(Vector4 a, Vector4 b)
-		{
-			return new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
-		}
-
-		public static Vector4 operator +(Vector4 a, Vector4 b)
-		{
-			return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-		}
-
 		public static Vector4 operator -(Vector4 a, Vector4 b)
 		{
 			return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-		}
-
-		public static Vector4 operator -(Vector4 a)
-		{
-			return new Vector4(-a.x, -a.y, -a.z, -a.w);
-		}
-
-		public static Vector4 operator *(Vector4 a, float d)
-		{
-			return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-		}
-
-		public static Vector4 operator *(float d, Vector4 a)
-		{
-			return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-		}
-
-		public static Vector4 operator /(Vector4 a, float d)
-		{
-			return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
 		}
 
 		public static bool operator ==(Vector4 lhs, Vector4 rhs)
@@ -152,21 +84,6 @@ namespace UnityEngine
 			return new Vector4(v.x, v.y, v.z, 0f);
 		}
 
-		public static implicit operator Vector3(Vector4 v)
-		{
-			return new Vector3(v.x, v.y, v.z);
-		}
-
-		public static implicit operator Vector4(Vector2 v)
-		{
-			return new Vector4(v.x, v.y, 0f, 0f);
-		}
-
-		public static implicit operator Vector2(Vector4 v)
-		{
-			return new Vector2(v.x, v.y);
-		}
-
 		public bool Equals(Vector4 other)
 		{
 			return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
@@ -179,7 +96,7 @@ namespace UnityEngine
 
 		public override int GetHashCode()
 		{
-			return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+			return HashCode.Combine(x, y, z, w);
 		}
 
 		public override string ToString()

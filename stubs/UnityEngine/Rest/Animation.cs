@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Animation: the legacy player of named clips: Play/Stop/Rewind/IsPlaying over its AnimationStates (see AnimationState for timing); there are no curves to sample.
+// Stand-in for Unity's UnityEngine.Animation: the legacy player of named clips: Play/Stop/Rewind over its clips' playback states (see AnimationState.Playback for timing); there are no curves to sample.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -28,33 +28,12 @@ namespace UnityEngine
 			}
 		}
 
-		public AnimationState this[string name]
-		{
-			get { return IndexOf(name) >= 0 ? new AnimationState(this, name) : null; }
-		}
-
-		public bool isPlaying
-		{
-			get
-			{
-				for (int i = 0; i < m_States.Count; i++)
-				{
-					if (Read(i).enabled)
-					{
-						return true;
-					}
-				}
-				return false;
-			}
-		}
-
 		public void AddClip(AnimationClip clip, string newName)
 		{
 			AnimationState.Playback playback = new AnimationState.Playback();
 			playback.name = newName;
 			playback.clip = clip;
 			playback.speed = 1f;
-			playback.weight = 1f;
 			playback.wrapMode = wrapMode != WrapMode.Default ? wrapMode : clip.wrapMode;
 			int index = IndexOf(newName);
 			if (index >= 0)
@@ -65,17 +44,6 @@ namespace UnityEngine
 			{
 				m_States.Add(playback);
 			}
-		}
-
-		public AnimationClip GetClip(string name)
-		{
-			int index = IndexOf(name);
-			return index >= 0 ? m_States[index].clip : null;
-		}
-
-		public int GetClipCount()
-		{
-			return m_States.Count;
 		}
 
 		public bool Play()
@@ -90,11 +58,6 @@ namespace UnityEngine
 				return false;
 			}
 			return Play(m_Clip.name, mode);
-		}
-
-		public bool Play(string animation)
-		{
-			return Play(animation, PlayMode.StopSameLayer);
 		}
 
 		public bool Play(string animation, PlayMode mode)
@@ -126,26 +89,11 @@ namespace UnityEngine
 			return true;
 		}
 
-		public bool IsPlaying(string name)
-		{
-			int index = IndexOf(name);
-			return index >= 0 && Read(index).enabled;
-		}
-
 		public void Stop()
 		{
 			for (int i = 0; i < m_States.Count; i++)
 			{
 				Change(i, StopPlayback);
-			}
-		}
-
-		public void Stop(string name)
-		{
-			int index = IndexOf(name);
-			if (index >= 0)
-			{
-				Change(index, StopPlayback);
 			}
 		}
 
@@ -157,43 +105,14 @@ namespace UnityEngine
 			}
 		}
 
-		public void Rewind(string name)
-		{
-			int index = IndexOf(name);
-			if (index >= 0)
-			{
-				Change(index, (ref AnimationState.Playback p) => p.time = 0f);
-			}
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			List<AnimationState> states = new List<AnimationState>();
 			foreach (AnimationState.Playback playback in m_States)
 			{
-				states.Add(new AnimationState(this, playback.name));
+				states.Add(new AnimationState(playback.name));
 			}
 			return states.GetEnumerator();
-		}
-
-		internal AnimationState.Playback Read(string name)
-		{
-			int index = IndexOf(name);
-			if (index < 0)
-			{
-				throw new System.InvalidOperationException("The animation state " + name + " has been removed.");
-			}
-			return Read(index);
-		}
-
-		internal void Change(string name, Edit edit)
-		{
-			int index = IndexOf(name);
-			if (index < 0)
-			{
-				throw new System.InvalidOperationException("The animation state " + name + " has been removed.");
-			}
-			Change(index, edit);
 		}
 
 		AnimationState.Playback Read(int index)

@@ -16,16 +16,6 @@ namespace UnityEngine
 
 		public WrapMode wrapMode { get; set; }
 
-		public AnimationEvent[] events
-		{
-			get { return m_Events.ToArray(); }
-			set
-			{
-				m_Events.Clear();
-				m_Events.AddRange(value);
-			}
-		}
-
 		public void AddEvent(AnimationEvent evt)
 		{
 			m_Events.Add(evt);

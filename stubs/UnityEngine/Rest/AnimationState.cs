@@ -1,14 +1,12 @@
-// Stand-in for Unity's UnityEngine.AnimationState: a handle on one clip's playback in an Animation: enabled while playing, its time advancing with game time x speed; a non-looping state stops at the clip's end.
+// Stand-in for Unity's UnityEngine.AnimationState: the name of one clip's state in an Animation; its Playback is enabled while playing, its time advancing with game time x speed; a non-looping state stops at the clip's end.
 namespace UnityEngine
 {
 	public sealed class AnimationState : TrackedReference
 	{
-		readonly Animation m_Animation;
 		readonly string m_Name;
 
-		internal AnimationState(Animation animation, string name)
+		internal AnimationState(string name)
 		{
-			m_Animation = animation;
 			m_Name = name;
 		}
 
@@ -17,7 +15,6 @@ namespace UnityEngine
 			public string name;
 			public AnimationClip clip;
 			public float speed;
-			public float weight;
 			public WrapMode wrapMode;
 			public float time;
 			public float since;
@@ -48,56 +45,6 @@ namespace UnityEngine
 		public string name
 		{
 			get { return m_Name; }
-		}
-
-		public AnimationClip clip
-		{
-			get { return m_Animation.Read(m_Name).clip; }
-		}
-
-		public float length
-		{
-			get { return m_Animation.Read(m_Name).Length; }
-		}
-
-		public float speed
-		{
-			get { return m_Animation.Read(m_Name).speed; }
-			set { m_Animation.Change(m_Name, (ref Playback p) => p.speed = value); }
-		}
-
-		public float weight
-		{
-			get { return m_Animation.Read(m_Name).weight; }
-			set { m_Animation.Change(m_Name, (ref Playback p) => p.weight = value); }
-		}
-
-		public WrapMode wrapMode
-		{
-			get { return m_Animation.Read(m_Name).wrapMode; }
-			set { m_Animation.Change(m_Name, (ref Playback p) => p.wrapMode = value); }
-		}
-
-		public bool enabled
-		{
-			get { return m_Animation.Read(m_Name).enabled; }
-			set { m_Animation.Change(m_Name, (ref Playback p) => p.enabled = value); }
-		}
-
-		public float time
-		{
-			get { return m_Animation.Read(m_Name).time; }
-			set { m_Animation.Change(m_Name, (ref Playback p) => p.time = value); }
-		}
-
-		public float normalizedTime
-		{
-			get
-			{
-				float l = length;
-				return l > 0f ? time / l : 0f;
-			}
-			set { time = value * length; }
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Animator: parameters kept by name hash, Play puts a layer in a state (1 s long, advanced by game time x speed), IK and look-at goals kept, MatchTarget moves the object when completed. There is no state graph: triggers stay set until reset.
+// Stand-in for Unity's UnityEngine.Animator: parameters kept by name hash, Play puts a layer in a state (1 s long, advanced by game time x speed), IK and look-at goals kept, MatchTarget moves the object when completed. There is no state graph: triggers stay set.
 using System.Collections.Generic;
 using System.Text;
 
@@ -73,11 +73,6 @@ namespace UnityEngine
 			return (int)~crc;
 		}
 
-		public void SetFloat(string name, float value)
-		{
-			SetFloat(StringToHash(name), value);
-		}
-
 		public void SetFloat(int id, float value)
 		{
 			m_Floats[id] = value;
@@ -94,19 +89,9 @@ namespace UnityEngine
 			return m_Floats.TryGetValue(id, out value) ? value : 0f;
 		}
 
-		public void SetInteger(string name, int value)
-		{
-			SetInteger(StringToHash(name), value);
-		}
-
 		public void SetInteger(int id, int value)
 		{
 			m_Integers[id] = value;
-		}
-
-		public int GetInteger(string name)
-		{
-			return GetInteger(StringToHash(name));
 		}
 
 		public int GetInteger(int id)
@@ -115,19 +100,9 @@ namespace UnityEngine
 			return m_Integers.TryGetValue(id, out value) ? value : 0;
 		}
 
-		public void SetBool(string name, bool value)
-		{
-			SetBool(StringToHash(name), value);
-		}
-
 		public void SetBool(int id, bool value)
 		{
 			m_Bools[id] = value;
-		}
-
-		public bool GetBool(string name)
-		{
-			return GetBool(StringToHash(name));
 		}
 
 		public bool GetBool(int id)
@@ -136,24 +111,9 @@ namespace UnityEngine
 			return m_Bools.TryGetValue(id, out value) && value;
 		}
 
-		public void SetTrigger(string name)
-		{
-			SetBool(name, true);
-		}
-
 		public void SetTrigger(int id)
 		{
 			SetBool(id, true);
-		}
-
-		public void ResetTrigger(string name)
-		{
-			SetBool(name, false);
-		}
-
-		public void ResetTrigger(int id)
-		{
-			SetBool(id, false);
 		}
 
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
@@ -217,21 +177,9 @@ namespace UnityEngine
 			m_IKPositions[goal] = goalPosition;
 		}
 
-		public Vector3 GetIKPosition(AvatarIKGoal goal)
-		{
-			Vector3 value;
-			return m_IKPositions.TryGetValue(goal, out value) ? value : Vector3.zero;
-		}
-
 		public void SetIKPositionWeight(AvatarIKGoal goal, float value)
 		{
 			m_IKPositionWeights[goal] = Mathf.Clamp01(value);
-		}
-
-		public float GetIKPositionWeight(AvatarIKGoal goal)
-		{
-			float value;
-			return m_IKPositionWeights.TryGetValue(goal, out value) ? value : 0f;
 		}
 
 		public void SetLookAtPosition(Vector3 lookAtPosition)

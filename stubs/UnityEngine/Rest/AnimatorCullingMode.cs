@@ -3,8 +3,6 @@ namespace UnityEngine
 {
 	public enum AnimatorCullingMode
 	{
-		AlwaysAnimate = 0,
-		BasedOnRenderers = 1,
-		CullCompletely = 2
+		AlwaysAnimate = 0
 	}
 }

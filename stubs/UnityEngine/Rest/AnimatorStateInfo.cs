@@ -8,10 +8,5 @@ namespace UnityEngine
 		public float normalizedTime { get; internal set; }
 
 		public float length { get; internal set; }
-
-		public bool IsName(string name)
-		{
-			return Animator.StringToHash(name) == nameHash;
-		}
 	}
 }

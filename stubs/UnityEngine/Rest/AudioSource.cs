@@ -11,8 +11,6 @@ namespace UnityEngine
 
 		public bool loop { get; set; }
 
-		public float volume { get; set; } = 1f;
-
 		public bool isPlaying
 		{
 			get

@@ -3,11 +3,6 @@ namespace UnityEngine
 {
 	public enum AvatarTarget
 	{
-		Root = 0,
-		Body = 1,
-		LeftFoot = 2,
-		RightFoot = 3,
-		LeftHand = 4,
-		RightHand = 5
+		Root = 0
 	}
 }

@@ -24,8 +24,6 @@ namespace UnityEngine
 
 		public float orthographicSize { get; set; } = 5f;
 
-		public float depth { get; set; }
-
 		public int cullingMask { get; set; } = -1;
 
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -46,16 +44,6 @@ namespace UnityEngine
 			set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
 		}
 
-		public float pixelWidth
-		{
-			get { return pixelRect.width; }
-		}
-
-		public float pixelHeight
-		{
-			get { return pixelRect.height; }
-		}
-
 		public float aspect
 		{
 			get
@@ -74,11 +62,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void ResetAspect()
-		{
-			m_AspectSet = false;
-		}
-
 		public static Camera main
 		{
 			get
@@ -94,11 +77,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Camera[] allCameras
-		{
-			get { return ActiveCameras().ToArray(); }
-		}
-
 		static List<Camera> ActiveCameras()
 		{
 			List<Camera> cameras = new List<Camera>();
@@ -111,63 +89,6 @@ namespace UnityEngine
 				}
 			}
 			return cameras;
-		}
-
-		public Matrix4x4 projectionMatrix
-		{
-			get
-			{
-				Matrix4x4 m = new Matrix4x4();
-				float near = nearClipPlane;
-				float far = farClipPlane;
-				if (orthographic)
-				{
-					float top = orthographicSize;
-					float right = top * aspect;
-					m.m00 = 1f / right;
-					m.m11 = 1f / top;
-					m.m22 = -2f / (far - near);
-					m.m23 = -(far + near) / (far - near);
-					m.m33 = 1f;
-				}
-				else
-				{
-					float f = 1f / Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-					m.m00 = f / aspect;
-					m.m11 = f;
-					m.m22 = -(far + near) / (far - near);
-					m.m23 = -2f * far * near / (far - near);
-					m.m32 = -1f;
-				}
-				return m;
-			}
-		}
-
-		public Matrix4x4 worldToCameraMatrix
-		{
-			get
-			{
-				Quaternion rotation = transform.rotation;
-				Vector3 position = transform.position;
-				Vector3 right = rotation * Vector3.right;
-				Vector3 up = rotation * Vector3.up;
-				Vector3 back = rotation * Vector3.back;
-				Matrix4x4 m = new Matrix4x4();
-				m.m00 = right.x;
-				m.m01 = right.y;
-				m.m02 = right.z;
-				m.m03 = -Vector3.Dot(right, position);
-				m.m10 = up.x;
-				m.m11 = up.y;
-				m.m12 = up.z;
-				m.m13 = -Vector3.Dot(up, position);
-				m.m20 = back.x;
-				m.m21 = back.y;
-				m.m22 = back.z;
-				m.m23 = -Vector3.Dot(back, position);
-				m.m33 = 1f;
-				return m;
-			}
 		}
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
@@ -218,11 +139,6 @@ namespace UnityEngine
 		public Ray ScreenPointToRay(Vector3 position)
 		{
 			return ViewportPointToRay(ScreenToViewportPoint(position));
-		}
-
-		public void Render()
-		{
-			// Nothing is drawn: there is no target to render into.
 		}
 
 		float HalfHeightAt(float distance)

@@ -7,11 +7,6 @@ namespace UnityEngine
 
 		public bool isTrigger { get; set; }
 
-		public Rigidbody attachedRigidbody
-		{
-			get { return GetComponentInParent<Rigidbody>(); }
-		}
-
 		public virtual Bounds bounds
 		{
 			get { return new Bounds(transform.position, Vector3.zero); }

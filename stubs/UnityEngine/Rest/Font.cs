@@ -20,11 +20,6 @@ namespace UnityEngine
 			material.mainTexture = new Texture2D(TextureSize, TextureSize);
 		}
 
-		public Font(string name) : this()
-		{
-			this.name = name;
-		}
-
 		public Material material { get; set; }
 
 		public FontTextureRebuildCallback textureRebuildCallback { get; set; }

@@ -8,11 +8,6 @@ namespace UnityEngine
 			name = string.Empty;
 		}
 
-		public GUIStyle(GUIStyle other)
-		{
-			name = other.name;
-		}
-
 		public string name { get; set; }
 
 		public static implicit operator GUIStyle(string str)

@@ -9,11 +9,6 @@ namespace UnityEngine
 
 		public float[] coefficients { get; set; } = new float[0];
 
-		public int count
-		{
-			get { return positions.Length; }
-		}
-
 		public void GetInterpolatedLightProbe(Vector3 position, Renderer renderer, float[] coefficients)
 		{
 			if (coefficients == null || coefficients.Length < 27)

@@ -5,11 +5,6 @@ namespace UnityEngine
 	{
 		Vector3[] positions = new Vector3[0];
 
-		public int positionCount
-		{
-			get { return positions.Length; }
-		}
-
 		public void SetVertexCount(int count)
 		{
 			System.Array.Resize(ref positions, Mathf.Max(0, count));
@@ -18,11 +13,6 @@ namespace UnityEngine
 		public void SetPosition(int index, Vector3 position)
 		{
 			positions[index] = position;
-		}
-
-		public Vector3 GetPosition(int index)
-		{
-			return positions[index];
 		}
 	}
 }

@@ -83,16 +83,6 @@ namespace UnityEngine
 			return m_Floats.TryGetValue(propertyName, out value) ? value : 0f;
 		}
 
-		public void SetInt(string propertyName, int value)
-		{
-			SetFloat(propertyName, value);
-		}
-
-		public int GetInt(string propertyName)
-		{
-			return (int)GetFloat(propertyName);
-		}
-
 		public void SetTexture(string propertyName, Texture value)
 		{
 			m_Textures[propertyName] = value;

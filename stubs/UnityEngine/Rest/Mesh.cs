@@ -1,10 +1,9 @@
-// Stand-in for Unity's UnityEngine.Mesh: vertex, index, uv and colour arrays kept as given, with bounds and normals worked out from them.
+// Stand-in for Unity's UnityEngine.Mesh: vertex, index, uv and colour arrays kept as given, with bounds worked out from them.
 namespace UnityEngine
 {
 	public sealed class Mesh : Object
 	{
 		Vector3[] m_Vertices = new Vector3[0];
-		Vector3[] m_Normals = new Vector3[0];
 		Vector2[] m_Uv = new Vector2[0];
 		Vector2[] m_Uv2 = new Vector2[0];
 		Color[] m_Colors = new Color[0];
@@ -15,11 +14,6 @@ namespace UnityEngine
 
 		public Bounds bounds { get; set; }
 
-		public int vertexCount
-		{
-			get { return m_Vertices.Length; }
-		}
-
 		public Vector3[] vertices
 		{
 			get { return (Vector3[])m_Vertices.Clone(); }
@@ -28,12 +22,6 @@ namespace UnityEngine
 				m_Vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0];
 				RecalculateBounds();
 			}
-		}
-
-		public Vector3[] normals
-		{
-			get { return (Vector3[])m_Normals.Clone(); }
-			set { m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
 		}
 
 		public Vector2[] uv
@@ -76,7 +64,6 @@ namespace UnityEngine
 		public void Clear()
 		{
 			m_Vertices = new Vector3[0];
-			m_Normals = new Vector3[0];
 			m_Uv = new Vector2[0];
 			m_Uv2 = new Vector2[0];
 			m_Colors = new Color[0];
@@ -101,32 +88,11 @@ namespace UnityEngine
 			bounds = new Bounds((min + max) * 0.5f, max - min);
 		}
 
-		public void RecalculateNormals()
-		{
-			Vector3[] normals = new Vector3[m_Vertices.Length];
-			for (int i = 0; i + 2 < m_Triangles.Length; i += 3)
-			{
-				int a = m_Triangles[i];
-				int b = m_Triangles[i + 1];
-				int c = m_Triangles[i + 2];
-				Vector3 faceNormal = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-				normals[a] += faceNormal;
-				normals[b] += faceNormal;
-				normals[c] += faceNormal;
-			}
-			for (int i = 0; i < normals.Length; i++)
-			{
-				normals[i] = normals[i].normalized;
-			}
-			m_Normals = normals;
-		}
-
 		internal static Mesh Copy(Mesh source)
 		{
 			Mesh copy = new Mesh();
 			copy.name = source.name + " Instance";
 			copy.m_Vertices = source.m_Vertices;
-			copy.m_Normals = source.m_Normals;
 			copy.m_Uv = source.m_Uv;
 			copy.m_Uv2 = source.m_Uv2;
 			copy.m_Colors = source.m_Colors;

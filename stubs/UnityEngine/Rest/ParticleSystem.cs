@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.ParticleSystem: keeps its emission settings and playback state; time runs with game time x playbackSpeed while playing, a non-looping system stops after its duration. No particles are simulated: Emit counts them until Clear.
+// Stand-in for Unity's UnityEngine.ParticleSystem: keeps its emission settings and playback state; time runs with game time x playbackSpeed while playing, a non-looping system stops after its duration. No particles are simulated.
 namespace UnityEngine
 {
 	public sealed class ParticleSystem : Component
@@ -16,17 +16,6 @@ namespace UnityEngine
 		public float duration { get; set; } = 5f;
 
 		public bool loop { get; set; } = true;
-
-		public int particleCount { get; private set; }
-
-		public bool isPlaying
-		{
-			get
-			{
-				Advance();
-				return m_Playing;
-			}
-		}
 
 		public bool isStopped
 		{
@@ -67,19 +56,6 @@ namespace UnityEngine
 				system.m_Playing = false;
 				system.m_Time = 0f;
 			}
-		}
-
-		public void Clear(bool withChildren = true)
-		{
-			foreach (ParticleSystem system in Systems(withChildren))
-			{
-				system.particleCount = 0;
-			}
-		}
-
-		public void Emit(int count)
-		{
-			particleCount += count;
 		}
 
 		ParticleSystem[] Systems(bool withChildren)

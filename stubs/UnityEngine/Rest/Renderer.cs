@@ -15,11 +15,6 @@ namespace UnityEngine
 
 		public Transform lightProbeAnchor { get; set; }
 
-		public bool isVisible
-		{
-			get { return enabled && gameObject.activeInHierarchy; }
-		}
-
 		public Material sharedMaterial
 		{
 			get { return m_SharedMaterials.Length > 0 ? m_SharedMaterials[0] : null; }

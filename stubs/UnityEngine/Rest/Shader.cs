@@ -36,21 +36,9 @@ namespace UnityEngine
 			s_GlobalColors[propertyName] = color;
 		}
 
-		public static Color GetGlobalColor(string propertyName)
-		{
-			Color value;
-			return s_GlobalColors.TryGetValue(propertyName, out value) ? value : new Color(0f, 0f, 0f, 0f);
-		}
-
 		public static void SetGlobalVector(string propertyName, Vector4 vec)
 		{
 			s_GlobalVectors[propertyName] = vec;
-		}
-
-		public static Vector4 GetGlobalVector(string propertyName)
-		{
-			Vector4 value;
-			return s_GlobalVectors.TryGetValue(propertyName, out value) ? value : Vector4.zero;
 		}
 
 		public static void WarmupAllShaders()

@@ -14,22 +14,6 @@ namespace UnityEngine
 			m_Pixels = new Color[width * height];
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			x = Mathf.Clamp(x, 0, m_Width - 1);
-			y = Mathf.Clamp(y, 0, m_Height - 1);
-			return m_Pixels[y * m_Width + x];
-		}
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height)
-			{
-				return;
-			}
-			m_Pixels[y * m_Width + x] = color;
-		}
-
 		public Color[] GetPixels()
 		{
 			return (Color[])m_Pixels.Clone();
@@ -71,14 +55,6 @@ namespace UnityEngine
 		public void Apply()
 		{
 			// The pixels kept here are what is "uploaded": there is no GPU copy to refresh.
-		}
-
-		public bool Resize(int width, int height)
-		{
-			m_Width = width;
-			m_Height = height;
-			m_Pixels = new Color[width * height];
-			return true;
 		}
 
 		void CheckBlock(int x, int y, int blockWidth, int blockHeight)

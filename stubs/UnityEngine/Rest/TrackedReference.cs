@@ -3,9 +3,5 @@ namespace UnityEngine
 {
 	public class TrackedReference
 	{
-		public static implicit operator bool(TrackedReference exists)
-		{
-			return !ReferenceEquals(exists, null);
-		}
 	}
 }

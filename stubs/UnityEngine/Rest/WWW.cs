@@ -32,11 +32,6 @@ namespace UnityEngine
 			get { return m_IsDone; }
 		}
 
-		public float progress
-		{
-			get { return m_IsDone ? 1f : 0f; }
-		}
-
 		public string error
 		{
 			get { return m_IsDone ? m_Error : null; }
@@ -103,11 +98,6 @@ namespace UnityEngine
 				}
 			}
 			return escaped.ToString();
-		}
-
-		public static string UnEscapeURL(string s)
-		{
-			return s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' '));
 		}
 
 		public void Dispose()

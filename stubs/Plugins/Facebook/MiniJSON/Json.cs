@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK's Facebook.MiniJSON.Json (MenuMode_Invite reads FB results with it): MiniJSON's parse and serialize, handed on to the MiniJSON stand-in.
+// Stand-in for the Facebook SDK's Facebook.MiniJSON.Json (MenuMode_Invite reads FB results with it): MiniJSON's parse, handed on to the MiniJSON stand-in.
 namespace Facebook.MiniJSON
 {
 	public static class Json
@@ -6,11 +6,6 @@ namespace Facebook.MiniJSON
 		public static object Deserialize(string json)
 		{
 			return global::MiniJSON.Json.Deserialize(json);
-		}
-
-		public static string Serialize(object obj)
-		{
-			return global::MiniJSON.Json.Serialize(obj);
 		}
 	}
 }

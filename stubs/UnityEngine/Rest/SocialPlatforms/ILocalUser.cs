@@ -7,8 +7,6 @@ namespace UnityEngine.SocialPlatforms
 	{
 		string id { get; }
 
-		string userName { get; }
-
 		bool authenticated { get; }
 
 		void Authenticate(Action<bool> callback);

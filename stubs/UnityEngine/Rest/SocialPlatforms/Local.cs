@@ -66,11 +66,6 @@ namespace UnityEngine.SocialPlatforms
 				get { return string.Empty; }
 			}
 
-			public string userName
-			{
-				get { return string.Empty; }
-			}
-
 			public bool authenticated
 			{
 				get { return false; }

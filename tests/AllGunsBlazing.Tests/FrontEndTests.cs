@@ -56,7 +56,7 @@ public class FrontEndTests : EngineTest
 	}
 
 	// The log-in as GameFlowController starts it: profile, data files and the player's state from the meta server.
-	static void LogIn()
+	internal static void LogIn()
 	{
 		ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
 		profile.StartCoroutine(profile.WaitForInit());
@@ -153,7 +153,7 @@ public class FrontEndTests : EngineTest
 	}
 
 	[Fact]
-	public void ShopPurchaseTheStoreAnswersUnpaidIsRefused()
+	public void ShopPurchasePaidByTheStoreIsRefusedByTheServersValidation()
 	{
 		Assert.NotNull(TestMetaServer.Url);
 		MenuController menu = FrontEnd();
@@ -190,9 +190,10 @@ public class FrontEndTests : EngineTest
 
 		Tap(pack);
 		Assert.False(UIManager.ProcessControlEvents);
-		RunFrames(2);
+		MonoSingletonAuto<PurchaseManager>.Instance.StorePurchasePaid("receipt", "signature");
+		Assert.True(RunUntil(() => UIManager.ProcessControlEvents));
 
-		Assert.True(UIManager.ProcessControlEvents);
+		Assert.Equal("PurchaseValidateGoogle", MonoSingletonAuto<ServerDataManager>.Instance.lastRequestType);
 		Assert.False(shop.GetComponent<ModalShopDialog>().Showing());
 		Assert.Empty(purchases);
 		Assert.Equal(gold, ProfileManager.Instance.Gold());

@@ -85,10 +85,9 @@ public class ManagerTests : EngineTest
 	}
 
 	[Fact]
-	public void PurchaseIsAnsweredUnpaidUnlessTheStoreSaysPaid()
+	public void PurchaseIsPreValidatedThenAnsweredUnpaidByTheStore()
 	{
-		// The log-in starts by setting up the ServerDataManager that runs in the frames below.
-		ProfileManager.Instance.ClearCards();
+		FrontEndTests.LogIn();
 		MetaConstsManager.LoadData();
 		Assert.True(MetaDataTests.FeedDataFile("NewHeistTweak.JSON", "[{'goldTiersA':'gold_small,100,1|gold_big,1200,2'}]"));
 		PurchaseManager purchases = MonoSingletonAuto<PurchaseManager>.Instance;
@@ -100,14 +99,9 @@ public class ManagerTests : EngineTest
 		purchases.RequestPurchase(item, (code, text) => answers.Add(code));
 		purchases.RequestPurchase(item, (code, text) => answers.Add(code));
 		Assert.Equal(1200, purchases.PurchaseGoldQuantity);
-		RunFrames(2);
+		Assert.True(RunUntil(() => answers.Count == 2));
 		Assert.Equal(new[] { PurchaseManager.PurchaseErrorCodes.PreFailed, PurchaseManager.PurchaseErrorCodes.Failed }, answers);
-
-		purchases.RequestPurchase(item, (code, text) => answers.Add(code));
-		purchases.StorePurchaseAnswer(true, string.Empty);
-		RunFrames(2);
-		Assert.Equal(PurchaseManager.PurchaseErrorCodes.Completed, answers[2]);
-		Assert.Equal(3, answers.Count);
+		Assert.Equal("PurchasePreValidate", MonoSingletonAuto<ServerDataManager>.Instance.lastRequestType);
 	}
 
 	[Fact]

@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // In-app purchases of gold packs. The packs come from MetaConsts.goldTiersA
-// ("productId,goldQuantity,priceTier" entries joined by '|'); the store is SmartIAPListener, the
-// billing service stand-in: it lists no prices (itemInfo stays null) and answers a purchase unpaid
-// on the next frame unless its answer (StorePurchaseAnswer) came first.
+// ("productId,goldQuantity,priceTier" entries joined by '|'). A purchase is pre-validated with the
+// meta server, then the store is asked, then the store's receipt is validated with the meta server,
+// whose reply gives the gold. The store is SmartIAPListener, the billing service stand-in: it lists no
+// prices (itemInfo stays null) and answers a purchase unpaid unless its answer (StorePurchasePaid) came first.
 public sealed class PurchaseManager : MonoSingletonAuto<PurchaseManager>
 {
 	public enum PurchaseErrorCodes
@@ -47,6 +48,8 @@ public sealed class PurchaseManager : MonoSingletonAuto<PurchaseManager>
 	string iapCacheSource;
 	IapItem pendingItem;
 	PurchaseDelegate pendingDelegate;
+	string storeReceipt;
+	string storeSignature;
 
 	public IapItem[] IapCacheItems { get { return iapCacheItems; } }
 
@@ -141,36 +144,75 @@ public sealed class PurchaseManager : MonoSingletonAuto<PurchaseManager>
 
 		pendingItem = item;
 		pendingDelegate = del;
+		storeReceipt = null;
+		storeSignature = null;
 		MonoSingletonAuto<AnalyticsDataManager>.Instance.IapAction("PurchaseStart", PurchaseErrorCodes.None, string.Empty);
+
+		MonoSingletonAuto<ProfileManager>.Instance.RequestPurchasePreValidate(item.productId, PurchaseCurrencyCode, item.lm_formatted_price, PurchaseGoldQuantity, delegate(bool error)
+		{
+			if (error)
+			{
+				PurchaseAnswer(PurchaseErrorCodes.PreFailed, MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString());
+			}
+			else if (storeReceipt == null)
+			{
+				PurchaseAnswer(PurchaseErrorCodes.Failed, SmartIAPListener.UnpaidAnswer);
+			}
+			else
+			{
+				ValidatePurchase();
+			}
+		});
 	}
 
-	// The store's answer to the purchase in progress: paid or not.
-	public void StorePurchaseAnswer(bool paid, string errorText)
+	// The store's answer that the purchase in progress is paid: the purchase's receipt and its signature.
+	public void StorePurchasePaid(string receipt, string signature)
 	{
-		if (pendingItem == null)
+		if (pendingItem != null)
 		{
-			return;
+			storeReceipt = receipt;
+			storeSignature = signature;
 		}
+	}
 
-		PurchaseErrorCodes errorCode = paid ? PurchaseErrorCodes.Completed : PurchaseErrorCodes.Failed;
-		if (paid && pendingItem.itemInfo != null)
+	// The meta server checks the store's receipt and, if it accepts, its reply gives the gold.
+	void ValidatePurchase()
+	{
+		if (pendingItem.itemInfo != null)
 		{
 			PurchaseTotalPricePaid = pendingItem.itemInfo.priceValue;
 		}
+
+		ServerDataManager.ServerResponseDel validated = delegate(bool error)
+		{
+			if (!error)
+			{
+				PurchaseAnswer(PurchaseErrorCodes.Completed, string.Empty);
+			}
+			else if (MonoSingletonAuto<ServerDataManager>.Instance.GetErrorType() == ServerDataManager.ServerErrorType.NetworkError)
+			{
+				PurchaseAnswer(PurchaseErrorCodes.InvalidCanRetry, MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString());
+			}
+			else
+			{
+				PurchaseAnswer(PurchaseErrorCodes.Invalid, MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString());
+			}
+		};
+#if UNITY_ANDROID
+		MonoSingletonAuto<ProfileManager>.Instance.RequestPurchaseValidateGoogle(storeSignature, storeReceipt, validated);
+#else
+		MonoSingletonAuto<ProfileManager>.Instance.RequestPurchaseValidateApple(storeReceipt, validated);
+#endif
+	}
+
+	void PurchaseAnswer(PurchaseErrorCodes errorCode, string errorText)
+	{
 		PurchaseDelegate del = pendingDelegate;
 		pendingItem = null;
 		pendingDelegate = null;
 
 		MonoSingletonAuto<AnalyticsDataManager>.Instance.IapAction("VerifyEnd", errorCode, errorText);
 		del(errorCode, errorText);
-	}
-
-	void Update()
-	{
-		if (pendingItem != null)
-		{
-			StorePurchaseAnswer(false, SmartIAPListener.UnpaidAnswer);
-		}
 	}
 
 	static IapItem[] ParseGoldTiers(string goldTiers)

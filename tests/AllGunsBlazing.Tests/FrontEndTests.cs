@@ -255,4 +255,46 @@ public class FrontEndTests : EngineTest
 		Assert.True(swipe.GetCashCollected() > 0);
 		Assert.Equal(cash + swipe.GetCashCollected(), ProfileManager.Instance.Cash());
 	}
+
+	[Fact]
+	public void OfferAtATriggerPointIsShownInItsDialogAndCompletesOnceClosed()
+	{
+		Assert.NotNull(TestMetaServer.Url);
+		MenuController menu = FrontEnd();
+		LogIn();
+
+		// The offer dialog, hidden in the overlays scene.
+		LoadScenes(menu, "MenuScene_Overlays");
+		GameObject overlays = MenuController.GetSceneRootNode("MenuScene_Overlays");
+		GameObject dialog = Add(overlays, "UIRoot:ContentOfferDialog2", typeof(UIRoot), typeof(ModalOfferDialog));
+		UITextBlock title = Add(dialog, "TextBlock:Title", typeof(UITextBlock)).GetComponent<UITextBlock>();
+		UIButton back = Add(dialog, "Button: Back", typeof(UIButton)).GetComponent<UIButton>();
+		Add(dialog, "Button:Action", typeof(UIButton));
+		dialog.GetComponent<UIRoot>().Deactivate();
+
+		// The offer arrives once the log-in has ended, as the server's experiment message; it triggers
+		// on the return to the front end that MenuMode_Boot records.
+		MetaConstsManager.LoadData();
+		Assert.True(MetaDataTests.FeedDataFile("NewHeistTweak.JSON", "[{'activeOffers':['offerTest'],'offerContent':['content1'],'playerHealthRemap':[0,0,1000,1000],'playerRecoveryRemap':[0,0,1000,1000]}]"));
+		MonoSingletonAuto<OfferContentManager>.Instance.LoadData2();
+		string offer = "UID=offer1|storageKey=7|contentID=content1|skuID=pack1|activeTimeMinutes=60|triggerEvents=ReturnToUI|triggerExpression=timesShown < 1";
+		ProfileManager.Instance.HandleMessages(LitJson.JsonMapper.ToObject("{\"CID\":" + (int)CardMessageResponseID.ResponseExperiment
+			+ ",\"DataObject\":" + LitJson.JsonMapper.ToJson(LitJson.JsonMapper.ToJson(new[] { new MetaExperiment { Name = "offerTest", Id = "1", Value = offer } })) + "}"));
+		OfferManager offers = MonoSingletonAuto<OfferManager>.Instance;
+		offers.InitOffers();
+
+		List<bool> completed = new List<bool>();
+		Press(menu, () => MenuMode_Helpers.ProcessOfferTriggerPoint(OfferManager.triggerPointID_OnMainMenu_Begin, completed.Add));
+		RunFrames(2);
+		Assert.True(dialog.GetComponent<ModalOfferDialog>().Showing());
+		Assert.True(offers.presentingOffer);
+		Assert.Equal("content1_TextBlock:Title", title.Text);
+		Assert.Empty(completed);
+
+		Tap(back);
+		RunFrames(2);
+		Assert.False(dialog.GetComponent<ModalOfferDialog>().Showing());
+		Assert.Equal(new[] { false }, completed);
+		Assert.Equal(1, MonoSingletonAuto<AnalyticsDataManager>.Instance.GetOfferCounter("offer1"));
+	}
 }

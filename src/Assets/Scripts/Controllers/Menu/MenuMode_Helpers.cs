@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -250,8 +251,9 @@ public static class MenuMode_Helpers
 		return string.Format("LeaguePlayer_{0:00}_Large", index);
 	}
 
-	// Presents the offer the trigger point selects, if any; onComplete is called straight away
-	// when there is none. Returns whether an offer was presented.
+	// Presents the offer the trigger point selects, if any. onComplete hears whether the offer was
+	// taken once its dialog is closed or acted on, or false straight away when no offer is
+	// presented. Returns whether an offer was presented.
 	public static bool ProcessOfferTriggerPoint(string triggerPointID, ServerDataManager.ServerResponseDel onComplete = null)
 	{
 		string offerUID = MonoSingletonAuto<OfferManager>.Instance.ProcessTriggerPoint(triggerPointID);
@@ -263,25 +265,65 @@ public static class MenuMode_Helpers
 			}
 			return false;
 		}
-		PresentOffer(offerUID);
-		if (onComplete != null)
+		return PresentOffer(offerUID, onComplete);
+	}
+
+	// Shows the offer's dialog as the menu shows its modal dialogs: found by name, given the scene's
+	// camera, its text and images loaded, then invoked. The dialog counts the offer as shown and
+	// clears OfferManager.presentingOffer when it is closed or acted on.
+	public static bool PresentOffer(string offerUID, ServerDataManager.ServerResponseDel onComplete = null)
+	{
+		ModalOfferDialog dialog = ModalDialog.FindDialogObject<ModalOfferDialog>("UIRoot:ContentOfferDialog2");
+		if (dialog == null || !dialog.SetDialogCamera(MenuController.CurrentPrimaryMenuScene()))
 		{
-			onComplete(false);
+			if (onComplete != null)
+			{
+				onComplete(false);
+			}
+			return false;
 		}
+		OfferManager offers = MonoSingletonAuto<OfferManager>.Instance;
+		offers.presentingOffer = true;
+		dialog.BindOffer(offers.GetOfferContentFriendlyID(offerUID), offerUID);
+		offers.StartCoroutine(PresentOffer_Async(dialog, onComplete));
 		return true;
 	}
 
-	// Shows the offer dialog bound to the offer and records that the offer was shown.
-	public static void PresentOffer(string offerUID)
+	// The dialog is not shown when its images fail to load. The offer is taken when the dialog's
+	// action is pressed; the dialog goes away on its own once that is done with.
+	private static IEnumerator PresentOffer_Async(ModalOfferDialog dialog, ServerDataManager.ServerResponseDel onComplete)
 	{
 		OfferManager offers = MonoSingletonAuto<OfferManager>.Instance;
-		ModalOfferDialog dialog = UnityEngine.Object.FindObjectOfType<ModalOfferDialog>();
-		if (dialog != null)
+		bool loaded = false;
+		bool loadError = false;
+		dialog.LoadAssets((bool error) =>
+			{
+				loaded = true;
+				loadError = error;
+			});
+		while (!loaded)
 		{
-			dialog.BindOffer(offers.GetOfferContentFriendlyID(offerUID), offerUID);
-			dialog.InvokeDialog();
+			yield return null;
 		}
-		offers.OnOfferShown(offerUID);
+
+		bool taken = false;
+		if (loadError)
+		{
+			offers.presentingOffer = false;
+		}
+		else
+		{
+			dialog.InvokeDialog();
+			Helper.FindInChildren<UIButton>(dialog.gameObject, "Button:Action").onReleaseEvent += x => taken = true;
+			while (offers.presentingOffer)
+			{
+				yield return null;
+			}
+		}
+		if (onComplete != null)
+		{
+			onComplete(taken);
+		}
 	}
 
 	public static void RecordAnalyticsForCardReward(List<MetaCard> rewardCards, string rewardReason, string sourceID)

@@ -314,11 +314,14 @@ public static class MenuMode_Helpers
 		else
 		{
 			dialog.InvokeDialog();
-			Helper.FindInChildren<UIButton>(dialog.gameObject, "Button:Action").onReleaseEvent += x => taken = true;
+			UIButton action = Helper.FindInChildren<UIButton>(dialog.gameObject, "Button:Action");
+			Action<UIControl> onAction = x => taken = true;
+			action.onReleaseEvent += onAction;
 			while (offers.presentingOffer)
 			{
 				yield return null;
 			}
+			action.onReleaseEvent -= onAction;
 		}
 		if (onComplete != null)
 		{

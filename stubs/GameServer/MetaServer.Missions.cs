@@ -68,11 +68,7 @@ namespace GameServer
 			bool goodToGo = player.MissionCheat || Number(sheet, "playCap") == 0 || stage.Played < Number(sheet, "playCap");
 			if (goodToGo && !player.MissionCheat)
 			{
-				player.CheckGive(data, Strings(sheet, "entryConsume"), -1);
-				foreach (string cost in Strings(sheet, "entryConsume"))
-				{
-					player.Give(data, cost, -1);
-				}
+				player.GiveAll(data, Strings(sheet, "entryConsume"), -1);
 			}
 			if (goodToGo)
 			{

@@ -169,11 +169,7 @@ namespace GameServer
 			{
 				throw new MetaError("Server refused:Plot " + plot.ID + " has no reward");
 			}
-			player.CheckGive(data, Strings(Building(plot.ExternalID), "buildReward"));
-			foreach (string reward in Strings(Building(plot.ExternalID), "buildReward"))
-			{
-				player.Give(data, reward);
-			}
+			player.GiveAll(data, Strings(Building(plot.ExternalID), "buildReward"));
 			plot.RewardTaken = true;
 			reply.Data(CardMessageResponseID.ResponsePlot, plot);
 		}

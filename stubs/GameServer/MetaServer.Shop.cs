@@ -19,7 +19,7 @@ namespace GameServer
 			handlers["CashForGold"] = (request, player, reply) => { player.Afford(Player.Cash, -request.Int(0)); player.AddCommodity(Player.Gold, -CashToGold(request.Int(0))); player.AddCommodity(Player.Cash, request.Int(0)); };
 			handlers["DailyReward"] = DailyReward;
 
-			handlers["DebugAddReward"] = (request, player, reply) => { player.CheckGive(data, request.Strs); foreach (string reward in request.Strs) { player.Give(data, reward); } };
+			handlers["DebugAddReward"] = (request, player, reply) => player.GiveAll(data, request.Strs);
 			handlers["DebugSpendCommodity"] = (request, player, reply) => player.AddCommodity(request.Int(1), -request.Int(0));
 			handlers["DebugRemoveCard"] = (request, player, reply) => player.RemoveCard(player.Find(request.UID(0)));
 			handlers["DebugRemoveAllCards"] = (request, player, reply) => { foreach (Player.Card card in player.Cards.Where(c => !Player.IsCommodity(c.ExternalID)).ToList()) { player.RemoveCard(card); } };

@@ -266,6 +266,16 @@ namespace GameServer
 			}
 		}
 
+		// Gives all the rewards (with sign -1, takes all the costs), or refuses before any is given.
+		public void GiveAll(DataFiles data, IEnumerable<string> rewards, int sign = 1)
+		{
+			CheckGive(data, rewards, sign);
+			foreach (string reward in rewards)
+			{
+				Give(data, reward, sign);
+			}
+		}
+
 		public Stage CurrentStage()
 		{
 			List<Stage> stages;

@@ -21,10 +21,7 @@ public class GameFlowTests : EngineTest
 	[Fact]
 	public void MissionStartedFromTheJobCardsSetsTheLevelToLoadAndConsumesTheShuffleTutorialOnLeaving()
 	{
-		Assert.NotNull(TestMetaServer.Url);
-		new GameObject("Boot").AddComponent<GameFlowController>();
-		Assert.True(RunUntil(() => MonoSingleton<MenuController>.ValidInstance(false)));
-		MenuController menu = MonoSingleton<MenuController>.Instance;
+		MenuController menu = Boot();
 		Assert.NotNull(MonoSingletonAuto<ProfileManager>.Instance.GetProfile());
 
 		// the job cards screen is up with the tutorial of the first card shuffle (the server's tutorial data is empty)
@@ -37,15 +34,7 @@ public class GameFlowTests : EngineTest
 		FrontEndTests.Press(menu, () => MenuController.SetMode(MenuController.MenuModes.jobCards));
 		Assert.Equal(MenuController.MenuModes.jobCards, MenuController.GetMode());
 
-		// the raid bars the mission start resets are HUD scene content (not written)
-		GameObject hud = new GameObject("HUD");
-		foreach (Type bar in new[] { typeof(HUD_HealthBarRaidBoss), typeof(HUD_RaidCashBar), typeof(HUD_RaidTimeBar), typeof(HUD_RaidHits) })
-			new GameObject(bar.Name, bar).transform.parent = hud.transform;
-		bool answered = false;
-		bool failed = true;
-		MonoSingletonAuto<MissionManager>.Instance.RequestStartMission("M0001", 0, error => { answered = true; failed = error; });
-		Assert.True(RunUntil(() => answered));
-		Assert.False(failed);
+		StartMission();
 		Assert.Equal("M0001", MissionManager.ActiveMissionInstance.missionUID);
 		Assert.Equal("Mission Shell", GameFlowController.LevelToLoad);
 
@@ -54,5 +43,29 @@ public class GameFlowTests : EngineTest
 		// so OnFrontEndExit is not broadcast and the level is not brought up.)
 		FrontEndTests.Press(menu, () => MenuController.SetMode(MenuController.MenuModes.exit));
 		Assert.False(tutorials.IsActive(TutorialEventManager.FirstCardShuffle()));
+	}
+
+	// The game as it starts: the boot scene's GameFlowController logs in and brings up the front end.
+	internal static MenuController Boot()
+	{
+		Assert.NotNull(TestMetaServer.Url);
+		new GameObject("Boot").AddComponent<GameFlowController>();
+		Assert.True(RunUntil(() => MonoSingleton<MenuController>.ValidInstance(false)));
+		return MonoSingleton<MenuController>.Instance;
+	}
+
+	// The start of mission M0001 on the meta server. The bars it resets are HUD scene content (not written):
+	// the HUD holding them is handed back.
+	internal static GameObject StartMission()
+	{
+		GameObject hud = new GameObject("HUD");
+		foreach (Type bar in new[] { typeof(HUD_HealthBarRaidBoss), typeof(HUD_HealthBarMainPlayer), typeof(HUD_RaidCashBar), typeof(HUD_RaidTimeBar), typeof(HUD_RaidHits) })
+			new GameObject(bar.Name, bar).transform.parent = hud.transform;
+		bool answered = false;
+		bool failed = true;
+		MonoSingletonAuto<MissionManager>.Instance.RequestStartMission("M0001", 0, error => { answered = true; failed = error; });
+		Assert.True(RunUntil(() => answered));
+		Assert.False(failed);
+		return hud;
 	}
 }

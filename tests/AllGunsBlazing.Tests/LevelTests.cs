@@ -11,14 +11,10 @@ public class LevelTests : EngineTest
 	// it was given (the front end's own exit into it stops on the blank scenes); played once it has loaded.
 	static void PlayMission()
 	{
-		Assert.NotNull(TestMetaServer.Url);
-		new GameObject("Boot").AddComponent<GameFlowController>();
-		Assert.True(RunUntil(() => MonoSingleton<MenuController>.ValidInstance(false)));
+		GameFlowTests.Boot();
 
 		// the level HUD's content its modes look up (scene content, not written)
-		GameObject hud = new GameObject("HUD");
-		foreach (Type bar in new[] { typeof(HUD_HealthBarRaidBoss), typeof(HUD_HealthBarMainPlayer), typeof(HUD_RaidCashBar), typeof(HUD_RaidTimeBar), typeof(HUD_RaidHits) })
-			new GameObject(bar.Name, bar).transform.parent = hud.transform;
+		GameObject hud = GameFlowTests.StartMission();
 		HUD_3DSkillButton skillButton = new GameObject("HUD_SkillButton").AddComponent<HUD_3DSkillButton>();
 		skillButton.transform.parent = hud.transform;
 		skillButton.skillIconObj = new GameObject("SkillIcon", typeof(MeshRenderer)).transform;
@@ -26,12 +22,6 @@ public class LevelTests : EngineTest
 		MissionCompleteHUD(hud.transform);
 		WeaponResourceHolder weapons = new GameObject("WeaponResourceHolder").AddComponent<WeaponResourceHolder>();
 		weapons.weaponProjectileSets = new List<GameObject>(new GameObject[Enum.GetValues(typeof(WeaponResourceHolder.ProjectileSetTypes)).Length]);
-
-		bool answered = false;
-		bool failed = true;
-		MonoSingletonAuto<MissionManager>.Instance.RequestStartMission("M0001", 0, error => { answered = true; failed = error; });
-		Assert.True(RunUntil(() => answered));
-		Assert.False(failed);
 
 		GameObject level = MonoSingleton<LevelData>.Instance.GetSceneGroup(GameFlowController.LevelToLoad).gameObject;
 		level.transform.parent = null;

@@ -702,6 +702,8 @@ public sealed class MenuMode_JobList_v2 : MenuMode
 		{
 			base.Populate();
 			
+			CleanUp();
+			
 			MonoSingleton<MenuController>.Instance.StartCoroutine(Populate_Async(itemList));
 			
 			uiScrollViewer.ScrollPosition = lastGoodScrollPosition;

@@ -1122,6 +1122,10 @@ public sealed class MissionData
 
                     stageBoxesOpened.Add( MonoSingletonAuto<ProfileManager>.Instance.BoxStatuses.Count );
                 }
+                else
+                {
+                    stageBoxesOpened.Add( 0 );
+                }
 
                 bool showAsCompleted = stage.Completed;
                 if ( MonoSingletonAuto<MissionManager>.Instance.IsRaidType( stage.StageSS.type ) )
@@ -1517,7 +1521,7 @@ public sealed class MissionData
 
             if ( requestError )
             {
-                del( false );
+                del( true );
                 yield break;
             }
 

@@ -41,7 +41,7 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
         this.delReject = delReject;
         this.delHide = delHide;
         this.isActive = true;
-        this.text = string.Empty;
+        this.text = initialText ?? string.Empty;
 
         onScreenKeyboard = TouchScreenKeyboard.Open(text, TouchScreenKeyboardType.Default, false, false, false, false, string.Empty);
     }
@@ -72,7 +72,7 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
                     int lastSpaceIndex = 0;
                     for (int i = 0; i < newCharCount; i++)
                     {
-                        string cc = StringInfo.GetNextTextElement(str, i);
+                        string cc = strInfo.SubstringByTextElements(i, 1);
                         if (cc == " ")
                         {
                             lastSpaceIndex = i;
@@ -87,7 +87,7 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
                             int maxWordIndex = lastSpaceIndex + wordMaxLength + 1;
                             for (int i = 0; i < newCharCount; i++)
                             {
-                                string cc = StringInfo.GetNextTextElement(str, i);
+                                string cc = strInfo.SubstringByTextElements(i, 1);
                                 sb.Append(cc);
                                 if (i == maxWordIndex)
                                 {

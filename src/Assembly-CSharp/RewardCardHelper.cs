@@ -84,7 +84,7 @@ public sealed class RewardCardHelper
                     if(oldCard == null || card.GetValue() > oldCard.GetValue())
                     {
                         rewardCards.Add(card);
-                        break;
+                        continue;
                     }
                 }
                 else if (card.IsAccessCard())
@@ -94,7 +94,7 @@ public sealed class RewardCardHelper
                     if (accessCard == null || card.GetValue() > accessCard.GetValue())
                     {
                         rewardCards.Add(card);
-                        break;
+                        continue;
                     }
                 }
                 else

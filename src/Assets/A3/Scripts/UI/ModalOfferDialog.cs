@@ -162,7 +162,7 @@ public class ModalOfferDialog : ModalDialogBase
     {
       Material tempMat = image.ImageMaterial;
       image.ImageMaterial = imageMaterialMap[image];
-      Destroy(tempMat);
+      if (tempMat != imageMaterialMap[image]) Destroy(tempMat);
     }
   }
 

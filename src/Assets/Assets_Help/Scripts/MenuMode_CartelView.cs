@@ -90,6 +90,7 @@ public sealed class MenuMode_CartelView : MenuMode
 		
 		if (responseError)
 		{
+			UIHelper.DismissServerWaitDialog();
 			ServerErrorHandler.ProcessServerError();
 			yield break;
 		}
@@ -114,6 +115,7 @@ public sealed class MenuMode_CartelView : MenuMode
 
 		if (responseError)
 		{
+			UIHelper.DismissServerWaitDialog();
 			ServerErrorHandler.ProcessServerError();
 			yield break;
 		}
@@ -137,6 +139,7 @@ public sealed class MenuMode_CartelView : MenuMode
 
 			if (responseError)
 			{
+				UIHelper.DismissServerWaitDialog();
 				ServerErrorHandler.ProcessServerError();
 				yield break;
 			}

@@ -196,9 +196,9 @@ public class UIDragControl : UIControl
 
 			if (constrainToDragParent)
 			{
-				if (dragRootElement)
+				if (DragTarget)
 				{
-					constraintElement = dragRootElement.Parent;
+					constraintElement = DragTarget.Parent;
 				}
 			}
 			else
@@ -243,9 +243,9 @@ public class UIDragControl : UIControl
 			
 			if (constrainToDragParent)
 			{
-				if (dragRootElement)
+				if (DragTarget)
 				{
-					constraintElement = dragRootElement.Parent;
+					constraintElement = DragTarget.Parent;
 				}
 			}
 			else

@@ -7,6 +7,8 @@ public class DestructiblePart : MonoBehaviour
 	
 	private	int							currentState = 0;
 
+	private	bool						partDestroyed = false;
+
 	private	DestructibleScene			parentScene = null;
 	
 	
@@ -62,8 +64,9 @@ public class DestructiblePart : MonoBehaviour
 			partStates[currentState].EnablePart();
 		}
 		
-		if (bIsDestroyed)
+		if (bIsDestroyed && !partDestroyed)
 		{
+			partDestroyed = true;
 			ParentScene.OnPartDestroyed();
 		}
 	}

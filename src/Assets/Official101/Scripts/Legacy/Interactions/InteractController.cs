@@ -57,7 +57,7 @@ public class InteractController : MonoBehaviour
 	
 	void OnDestroy()
 	{
-		if (MonoSingletonAuto<TargetMarkerManager>.ValidInstance())
+		if (MonoSingletonAuto<InteractManager>.ValidInstance())
 		{
 			MonoSingletonAuto<InteractManager>.Instance.RemoveInteractObj(this);
 		}

@@ -165,6 +165,11 @@ public class LootDrop : MonoBehaviour, IItemHit
 						DropLoot(currentDropBox, transform.position);
 					}
 				}
+
+				if (lootDropped[currentDropBox])
+				{
+					currentDropBox++;
+				}
 			}
 		}
 	}

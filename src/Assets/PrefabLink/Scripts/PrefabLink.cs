@@ -616,6 +616,8 @@ namespace ZALVATIA
 						
 						object target = component;
 						Type targetType = GetAssemblyType(aPrefabComponentInfo.typeReference).assemblyType;
+						List<FieldInfo> fieldChain = new List<FieldInfo>();
+						List<object> targetChain = new List<object>();
 						
 						try
 						{
@@ -633,16 +635,26 @@ namespace ZALVATIA
 								{
 									object convertedValue = ConvertToValueObject(targetType, aComponentFieldInfo.valueData, cultureInfo);
 									if (convertedValue != null)
+									{
 										propertyInfo.SetValue(target, convertedValue);
+										for (int k = fieldChain.Count - 1; k >= 0; k--)
+										{
+											if (fieldChain[k].FieldType.IsValueType)
+												fieldChain[k].SetValue(targetChain[k], target);
+											target = targetChain[k];
+										}
+									}
 									break;
 								}
 								
+								fieldChain.Add(propertyInfo);
+								targetChain.Add(target);
 								target = propertyInfo.GetValue(target);
 							}
 						}
 						catch (Exception)
 						{
-							break;
+							continue;
 						}
 					}
 					for (; propertyIndex < componentPropertyInfo.Length; propertyIndex++)

@@ -164,6 +164,8 @@ public class Projectile : MonoBehaviour, IPauseable, IPoolRecycleable
 					prioritize = false;
 					if (lastCharCtrl != cb.GetCharController())
 					{
+						if (iPriorityIndex >= 0)
+							hitList.Add(hits[iPriorityIndex]);
 						iPriorityIndex = iIndex;
 						lastCharCtrl = cb.GetCharController();
 						iMaxWeights = cb.GetRaycastSelectWeight();
@@ -178,12 +180,12 @@ public class Projectile : MonoBehaviour, IPauseable, IPoolRecycleable
 					lastCharCtrl = null;
 			}
 
-			if (iPriorityIndex >= 0 && (prioritize == false))
+			if (iPriorityIndex >= 0 && (prioritize == true))
 			{
 				hitList.Add(hits[iPriorityIndex]);
 				iPriorityIndex = -1;
 			}
-			else if (prioritize == true)
+			if (prioritize == true)
 				hitList.Add(rchit);
 
 			iIndex++;

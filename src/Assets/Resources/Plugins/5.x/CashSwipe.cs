@@ -617,7 +617,7 @@ public class CashSwipe : MonoSingleton<CashSwipe>
 		if(spinRotation > spinAmountForReward)
 		{
 			float m = Mathf.Min(multCurrent, mirData.maxMultiplier);
-			cashAwardTotal = Mathf.Min(cashAwardTotal + (mirData.cashValue * ((int)multCurrent)), mirData.cashCap);
+			cashAwardTotal = Mathf.Min(cashAwardTotal + (mirData.cashValue * ((int)m)), mirData.cashCap);
 			
 			spinRotation-=spinAmountForReward;
 			
@@ -632,7 +632,7 @@ public class CashSwipe : MonoSingleton<CashSwipe>
 		
 		float amountPerSec = ((spinRate_Modified / spinAmountForReward) * mirData.cashValue);
 		
-		cashAwardRate = (amountPerSec * ((int)multCurrent));
+		cashAwardRate = (amountPerSec * ((int)Mathf.Min(multCurrent, mirData.maxMultiplier)));
 		
 		cashAwardRateDisplayUpdate-= Time.deltaTime;
 		

@@ -577,17 +577,17 @@ public class XUICard : UnityEngine.Object
 					textMsgParsed = textMsgParsed.Substring(0, textMsgParsed.Length - iconCashToken.Length);
 					ShowBottomTextIcon(uiImageBottomTextIcon_Right, "DollarSmall", iconCashTint);
 				}
-				else if (textMsg.EndsWith(iconGoldToken))
+				else if (textMsgParsed.EndsWith(iconGoldToken))
 				{
 					textMsgParsed = textMsgParsed.Substring(0, textMsgParsed.Length - iconGoldToken.Length);
 					ShowBottomTextIcon(uiImageBottomTextIcon_Right, "GoldSmall", iconGoldTint);
 				}
-				else if (textMsg.EndsWith(iconTokenToken))
+				else if (textMsgParsed.EndsWith(iconTokenToken))
 				{
 					textMsgParsed = textMsgParsed.Substring(0, textMsgParsed.Length - iconTokenToken.Length);
 					ShowBottomTextIcon(uiImageBottomTextIcon_Right, "TokensSmall_Icon", iconTokenTint);
 				}
-				else if (textMsg.EndsWith(iconTrophyToken))
+				else if (textMsgParsed.EndsWith(iconTrophyToken))
 				{
 					textMsgParsed = textMsgParsed.Substring(0, textMsgParsed.Length - iconTrophyToken.Length);
 					ShowBottomTextIcon(uiImageBottomTextIcon_Right, "ButtonIcons_Trophy", iconTrophyTint);

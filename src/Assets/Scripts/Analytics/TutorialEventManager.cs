@@ -99,6 +99,11 @@ public class TutorialEventManager : MonoSingletonAuto<TutorialEventManager>
 		{
 			yield return null;
 		}
+		if (requestError)
+		{
+			ServerErrorHandler.ProcessServerError();
+			yield break;
+		}
 		tutorialStatus.Clear();
 		
 		if (MonoSingletonAuto<ProfileManager>.Instance.ClientData != null && MonoSingletonAuto<ProfileManager>.Instance.ClientData.Length > 0)

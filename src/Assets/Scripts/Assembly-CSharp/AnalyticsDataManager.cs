@@ -417,8 +417,8 @@ public sealed class AnalyticsDataManager : MonoSingletonAuto<AnalyticsDataManage
 
     public int RollingDailyLoginBits
     {
-        get { return (int)(GetDicVal(rollingDailyLoginId) & 31); }
-        set { SetDicVal(rollingDailyLoginId, value & 31); }
+        get { return (int)GetDicVal(rollingDailyLoginId); }
+        set { SetDicVal(rollingDailyLoginId, value); }
     }
 
     public int GetOfferCounter(string offerUID)
@@ -774,7 +774,7 @@ public sealed class AnalyticsDataManager : MonoSingletonAuto<AnalyticsDataManage
                                 if (details.Length >= 1 && details[0].Trim() == "TRUE")
                                 {
                                     int.TryParse(values[0], out ratio);
-                                    if (details.Length == 2)
+                                    if (details.Length >= 2)
                                     {
                                         int.TryParse(details[1], out analyticsBucketMax);
                                     }

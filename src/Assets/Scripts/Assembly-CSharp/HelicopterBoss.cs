@@ -450,7 +450,9 @@ public sealed class HelicopterBoss : MonoBehaviour
 
     private void StartFireDeterminisitic()
     {
-        shotsToFire += weapons[0].GetClipCapacity(); // Both weapons have to fire off all shots
+        WeaponProjectile clipWeapon = weapons[0] ? weapons[0] : weapons[1];
+        if (clipWeapon)
+            shotsToFire += clipWeapon.GetClipCapacity(); // Both weapons have to fire off all shots
         SetFireDelay();
     }
 

@@ -47,6 +47,9 @@ public static class PlayerPromotionData {
 	}
 
 	public static int GetXPRequiredForNextLevel(int xp) {
+		if (promotionInfo == null) {
+			return 0;
+		}
 		foreach (var v in promotionInfo) {
 			if (xp < v.neededXP) {
 				return v.neededXP - xp;
@@ -74,6 +77,9 @@ public static class PlayerPromotionData {
 	}
 
 	public static bool GetIsPromotionLevel(int level) {
+		if (promotionInfo == null) {
+			return false;
+		}
 		var info = promotionInfo.Find( (x) => x.level == level );
 		if (info != null) {
 			return info.golden;
@@ -82,6 +88,9 @@ public static class PlayerPromotionData {
 	}
 
 	public static int GetNextPromotionLevel(int level) {
+		if (promotionInfo == null) {
+			return 99;
+		}
 		int nextLevel = level + 1;
 		while (true) {
 			var info = promotionInfo.Find( (x) => x.level == nextLevel );
@@ -113,6 +122,9 @@ public static class PlayerPromotionData {
 	}
 
 	public static string[] GetRewardsForPromotionLevel(int level) {
+		if (promotionInfo == null) {
+			return new string[] { };
+		}
 		var info = promotionInfo.Find( (x) => x.level == level );
 		if (info != null && info.golden) {
 			return info.rewards;
@@ -122,6 +134,9 @@ public static class PlayerPromotionData {
 
 	public static int GetMaxAttributeLevel(ProfileManager.Attribute att) {
 		Info info = null;
+		if (promotionInfo == null) {
+			return 0;
+		}
 		foreach(var v in promotionInfo) {
 			if (ProfileManager.Instance.XP() < v.neededXP) {
 				break;

@@ -142,7 +142,7 @@ public sealed class CharacterManager : MonoSingletonAuto<CharacterManager>
 			int curPart = equippedParts[partType];
 			List<int> avPartList = availableParts[partType];
 			int curIndex = avPartList.FindIndex(delegate(int x) { return (x == curPart); });
-			int newIndex = curIndex == 0  ? avPartList.Count-1 : curIndex - 1;
+			int newIndex = curIndex <= 0  ? avPartList.Count-1 : curIndex - 1;
 			int newPart = avPartList[newIndex];
 			equippedParts[partType] = newPart;
 

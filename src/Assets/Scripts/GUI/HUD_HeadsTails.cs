@@ -13,7 +13,7 @@ public class HUD_HeadsTails : MonoBehaviour {
 	void Update () {
         if (Tails)
         {
-            this.transform.Rotate(new Vector3(0.0f, 180.0f, 0.0f));
+            this.transform.localEulerAngles = new Vector3(this.transform.localEulerAngles.x, 180.0f, this.transform.localEulerAngles.z);
         }
 	}
 }

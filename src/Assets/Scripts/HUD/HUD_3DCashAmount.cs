@@ -16,6 +16,10 @@ public sealed class HUD_3DCashAmount : HUD_3DTextBase
             {
                 diff = Mathf.Max(diff,1) ;
             }
+            else if (targetCash - displayCash < 0.0f)
+            {
+                diff = Mathf.Min(diff,-1) ;
+            }
 
             displayCash += diff ;
             if (curr != (int)displayCash)

@@ -448,6 +448,7 @@ public sealed class WeaponThrown : Weapon, IPauseable, IPoolRecycleable
 
     bool CalculateLaunchSpeed( float launchAngle, float gravity, Vector3 launchPos, Vector3 targetPos )
     {
+        launchAngle *= Mathf.Deg2Rad;
         float sin = Mathf.Sin( launchAngle );
         float sin2 = Mathf.Sin( launchAngle );
         if(sin2 == 0)

@@ -429,6 +429,10 @@ public class AIBrain : MonoBehaviour
 
 		trackWeight = Mathf.Lerp(trackWeight, trackTargetWeight, trackRate);
 		trackTargetWeight = 0.0f;
+	}
+
+	void OnAnimatorIK(int layerIndex)
+	{
 		if (ownerAnim != null)
 		{
 			ownerAnim.SetLookAtWeight(trackWeight);

@@ -362,6 +362,8 @@ public static class MetaConstsManager
 		{
 			if (ranges[i] > value)
 			{
+				if (i == 0)
+					return ranges[1];
 				return Lerp(ranges[i], ranges[i - 2], ranges[i + 1], ranges[i - 1], value);
 			}
 		}
@@ -375,6 +377,8 @@ public static class MetaConstsManager
 		{
 			if (ranges[i] > value)
 			{
+				if (i == 0)
+					return ranges[1];
 				return Lerp(ranges[i], ranges[i - 2], ranges[i + 1], ranges[i - 1], value);
 			}
 		}

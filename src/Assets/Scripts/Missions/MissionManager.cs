@@ -638,6 +638,7 @@ public sealed class MissionManager : MonoSingletonAuto<MissionManager>
 				if (responseError)
 				{
 					ServerErrorHandler.ProcessServerError();
+					ActiveMissionInstance.ReleaseRaidSyncRef ();
 					yield break;
 				}
 			}
@@ -652,6 +653,7 @@ public sealed class MissionManager : MonoSingletonAuto<MissionManager>
 			if (responseError)
 			{
 				ServerErrorHandler.ProcessServerError();
+				ActiveMissionInstance.ReleaseRaidSyncRef ();
 				yield break;
 			}
 
@@ -1599,7 +1601,7 @@ public sealed class MissionManager : MonoSingletonAuto<MissionManager>
 			{
 				maxCiviliansKillsAllowed = testValue;
 				int civies = MissionManager.GetCiviliansKilled();
-				return (civies < testValue);
+				return (civies <= testValue);
 			}			
 			default:
 			{

@@ -3614,6 +3614,11 @@ public class Player : CharController
 		// Deal with firing
 		switch( pos )
 		{
+		case SniperPressPos.Exit:
+			// Quickly exit out of the zoom, which will automatically revert back to the cover state
+			sniperExitMode = true;
+			scopeCameraController.DeactivateScopeCamera();
+			break;
 		//Player has pressed near the middle, attempt to fire
 		case SniperPressPos.Fire:
 			firstShotFromCover = false;

@@ -39,7 +39,7 @@ public class RemapPropToRig : MonoBehaviour
 			{
 				if (!rigBoneMap.TryGetValue(propSMR.bones[i].gameObject.name , out newBones[i]))
 				{					
-					break;
+					newBones[i] = propSMR.bones[i];
 				}
 			}
 			propSMR.bones = newBones;

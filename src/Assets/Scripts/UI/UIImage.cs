@@ -233,6 +233,7 @@ public sealed class UIImage : UIElement, IAtlas
 		{
 			// Select the material
 			Material sharedMaterial = null;
+			Material mappedMaterial = null;
 			Vector2[] uvs = new Vector2[4];
 			switch(type)
 			{
@@ -254,7 +255,7 @@ public sealed class UIImage : UIElement, IAtlas
 						}
 						if ((imageMaterial != null) && (sharedMaterial != null))
 						{
-							Material mappedMaterial = new Material(imageMaterial);
+							mappedMaterial = new Material(imageMaterial);
 							if (mappedMaterial)
 							{
 								mappedMaterial.mainTexture = sharedMaterial.mainTexture;
@@ -405,6 +406,10 @@ public sealed class UIImage : UIElement, IAtlas
 				material.SetColor("_TintColor", tintColour * 0.5f);
 			}
 			meshRenderer.sharedMaterial = material;
+			if (mappedMaterial && (mappedMaterial != material))
+			{
+				Destroy(mappedMaterial);
+			}
 		}
 	}
 

@@ -8,6 +8,8 @@ public sealed class UIUniformGrid : UIPanel {
 	protected int columns;
 	[SerializeField]
 	protected int firstColumn;
+	private int computedRows;
+	private int computedColumns;
 	
 	public UIUniformGrid() {}
 	
@@ -52,7 +54,7 @@ public sealed class UIUniformGrid : UIPanel {
 	
 	protected override Size MeasureOverride(Size constraint) {
 		this.UpdateComputedValues();
-		Size availableSize = new Size(constraint.width / this.columns, constraint.height / this.rows);
+		Size availableSize = new Size(constraint.width / this.computedColumns, constraint.height / this.computedRows);
 		float width = 0f;
 		float height = 0f;
 		
@@ -70,11 +72,11 @@ public sealed class UIUniformGrid : UIPanel {
 				height = childSize.height;
 			}
 		}
-		return new Size(width * this.columns, height * this.rows);
+		return new Size(width * this.computedColumns, height * this.computedRows);
 	}
 	
 	protected override Size ArrangeOverride(Size arrangeSize) {
-		Rect finalRect = new Rect(0f, 0f, arrangeSize.width / this.columns, arrangeSize.height / this.rows);
+		Rect finalRect = new Rect(0f, 0f, arrangeSize.width / this.computedColumns, arrangeSize.height / this.computedRows);
 		float dx = finalRect.width;
 		float max = arrangeSize.width - 1f;
 		finalRect.x += finalRect.width * this.FirstColumn;
@@ -96,6 +98,8 @@ public sealed class UIUniformGrid : UIPanel {
 	}
 	
 	private void UpdateComputedValues() {
+		this.computedRows = this.rows;
+		this.computedColumns = this.columns;
 		if(this.FirstColumn >= this.columns)
 		{
 			this.FirstColumn = 0;
@@ -120,21 +124,21 @@ public sealed class UIUniformGrid : UIPanel {
 			{
 				if((this.columns > 0))
 				{
-					this.rows = (((count + this.FirstColumn) + (this.columns - 1)) / this.columns);
+					this.computedRows = (((count + this.FirstColumn) + (this.columns - 1)) / this.columns);
 				}
 				else
 				{
-					this.rows = (int)Mathf.Sqrt((float)count);
-					if((this.rows * this.rows) < count)
+					this.computedRows = (int)Mathf.Sqrt((float)count);
+					if((this.computedRows * this.computedRows) < count)
 					{
-						this.rows++;
+						this.computedRows++;
 					}
-					this.columns = this.rows;
+					this.computedColumns = this.computedRows;
 				}
 			}
 			else if((this.columns == 0))
 			{
-				this.columns = ((count + (this.rows - 1)) / this.rows);
+				this.computedColumns = ((count + (this.rows - 1)) / this.rows);
 			}
 		}
 	}

@@ -130,9 +130,9 @@ public class GooglePlaySingleton : MonoSingletonAuto<GooglePlaySingleton> {
 			progressCompleted = (double)currentStepValue / (double)maxStepValue;
 		}
 		if ( progressCompleted >= 1.0 ) {
-			progressCompleted = 100.0;
+			progressCompleted = 1.0;
 		}
-		ReportAchievementProgress( achievementID, progressCompleted );
+		ReportAchievementProgress( achievementID, progressCompleted * 100.0 );
 	}
 
 	public void ReportAchievementProgress( string achievementID, double progressCompleted ) {
@@ -254,6 +254,9 @@ public class GooglePlaySingleton : MonoSingletonAuto<GooglePlaySingleton> {
 				authComplete = true;
 			});
 		}
+#else
+		authError = true;
+		authComplete = true;
 #endif
 		// block
 		while ( !authComplete ) { yield return Core.WaitForEndOfFrame; }

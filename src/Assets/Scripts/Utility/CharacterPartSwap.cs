@@ -87,7 +87,7 @@ public sealed class CharacterPartSwap : MonoBehaviour
 							{
 								if (Application.isPlaying)
 								{
-									Destroy(component);
+									DestroyImmediate(component);
 								}
 								else
 								{

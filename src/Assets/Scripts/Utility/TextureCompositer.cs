@@ -56,7 +56,10 @@ public sealed class TextureCompositer : MonoBehaviour
                         }
                     }
 
-                    CombineTextureLayers(composite.textureLayers[i], result, result);
+                    if (result != null && composite.textureLayers[i].texture)
+                    {
+                        CombineTextureLayers(composite.textureLayers[i], result, result);
+                    }
                 }
 			}
 		}

@@ -817,7 +817,7 @@ public sealed class JobReadyNotificationTask : ZALVATIANotificationTask
 	public static bool IsAlarmSet( string id )
 	{
 		string json = PlayerPrefs.GetString( GetJobAlarmListKey(), string.Empty );
-		bool isSet = json.Contains( id );
+		bool isSet = json.Length > 0 && ExtractAlarmIds().Contains( id );
 		return isSet;
 	}
 	

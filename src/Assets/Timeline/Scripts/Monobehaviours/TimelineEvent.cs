@@ -81,9 +81,13 @@ namespace ZALVATIA
 		public Component EventDataComponent
 		{
 			get {
-				if( eventDataComponent == null && eventDataComponentType != null )
+				if( eventDataComponent == null && !string.IsNullOrEmpty( eventDataComponentType ) )
 				{
-					eventDataComponent = GetComponent( Type.GetType( eventDataComponentType ));
+					Type t = Type.GetType( eventDataComponentType );
+					if( t != null )
+					{
+						eventDataComponent = GetComponent( t );
+					}
 				}
 				return eventDataComponent;
 			}

@@ -10,6 +10,7 @@ public sealed class HUD_Particle : MonoBehaviour {
 	private Vector3 RandomVect;
 	
 	private bool ResetPos;
+	private bool OrigPosSet;
 	
 	public float InitialOffset;
 	public float ScaleAdd;
@@ -17,11 +18,19 @@ public sealed class HUD_Particle : MonoBehaviour {
 	private Vector3 InitialVector;
 	
 	void Start () {
-		OrigPos = transform.localPosition;
+		if(!OrigPosSet) {
+			OrigPos = transform.localPosition;
+			OrigPosSet = true;
+		}
 	}
 	
 	void OnEnable() {
 		ResetPos = true;
+		
+		if(!OrigPosSet) {
+			OrigPos = transform.localPosition;
+			OrigPosSet = true;
+		}
 		
 		float TempRand = Random.Range(0.0f, 0.4f);
 		

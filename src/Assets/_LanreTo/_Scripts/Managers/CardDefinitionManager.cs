@@ -71,7 +71,10 @@ public class CardDefinitionManager : MonoSingletonAuto<CardDefinitionManager>
 			foreach (CardDefinition def in previous)
 			{
 				externalIDToDefinition.Remove(def.externalID);
-				friendlyIDToDefinition.Remove(def.friendlyID);
+				if (def.friendlyID != null)
+				{
+					friendlyIDToDefinition.Remove(def.friendlyID);
+				}
 			}
 		}
 

@@ -191,6 +191,11 @@ public class CardMaterialManager : MonoSingletonAuto<CardMaterialManager>
         {
 			if ( cardLoadingAssetIndex != -1 )
 			{
+				foreach ( AssetManager.AssetLoadedDelegate del in cardLoadingAssets[cardLoadingAssetIndex].assetLoadedDelegates )
+				{
+					del( aref );
+				}
+				
 				cardLoadingAssets.RemoveAt( cardLoadingAssetIndex );
 				preLoadCount--;
 			}

@@ -49,7 +49,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode
                     GameObject goAttacked = null;
                     foreach (var component in componentsInChildren)
                     {
-                        if (component.name.Contains("MexicanCartelMansion"))
+                        if (component.name.Contains("MexicanCartelMansion") && !component.name.Contains("MexicanCartelMansionDestroyed"))
                         {
                             go = component.gameObject;
                         }

@@ -74,7 +74,7 @@ public class RaceCar : MonoBehaviour
 	{
 		if (this != null && gameObject != null)
 		{
-			transform.position = startPoint + transform.forward * distance;
+			transform.position = startPoint + transform.forward * (distance - startDistance);
 		}
 	}
 

@@ -223,9 +223,9 @@ public class LootDropManager : MonoSingletonAuto<LootDropManager>
 
 		if(loot != numLootDrops)
 		{
-			drops.AddRange(levelMultiDropItems);
+			drops.AddRange(levelMultiDropItems.Where(x => levelMultiDropCashLootMap[x].loot == -1));
 
-			for(; loot < numLootDrops; loot++)
+			for(; loot < numLootDrops && drops.Count > 0; loot++)
 			{
 				LootDrop lootDrop = drops.PopRandom();
 				levelMultiDropCashLootMap[lootDrop].loot = loot;

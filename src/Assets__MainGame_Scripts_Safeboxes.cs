@@ -147,7 +147,7 @@ public class Safeboxes : MonoBehaviour
 		}
 
 		// handle input and card presentation...
-		if ( openingBoxIndex == -1 )
+		if ( openingBoxIndex == -1 && allBoxesOpen == false )
 		{
 			Player.mainPlayerStatic.DisableAiming = true;
 
@@ -301,7 +301,7 @@ public class Safeboxes : MonoBehaviour
 
 		goRarityPrefabInstance.transform.parent        = gameObject.transform; // parent to the safe box for cleanliness
 		goRarityPrefabInstance.transform.position      = playerCameraPos + playerCameraDirection * 1.5f;											// constant distance in front of camera
-		goRarityPrefabInstance.transform.localRotation = Camera.main.transform.rotation;															// align with the camera
+		goRarityPrefabInstance.transform.rotation      = Camera.main.transform.rotation;															// align with the camera
 		goRarityPrefabInstance.transform.localScale    = new Vector3 (0.002f, 0.002f, 0.002f);														// best fit at a distance of about 1.5
 
 		rarityTimelineController = goRarityPrefabInstance.GetComponent<TimelineController>();

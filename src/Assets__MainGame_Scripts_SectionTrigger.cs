@@ -64,7 +64,7 @@ public class ScrollSection : MonoBehaviour, IPoolRecycleable
 		sectionInfosBounds = new Bounds[sectionInfos.Length];
 		for(int i = 0; i < sectionInfosBounds.Length; ++i)
 		{
-			sectionInfosBounds[i] = new Bounds((sectionInfos[i].maxPos - sectionInfos[i].minPos) / 2.0f,	2.0f*sectionInfos[i].maxPos);
+			sectionInfosBounds[i] = new Bounds((sectionInfos[i].maxPos - sectionInfos[i].minPos) / 2.0f,	sectionInfos[i].maxPos - sectionInfos[i].minPos);
 
 		}
 

@@ -368,7 +368,8 @@ public class CharController : MonoBehaviour, IPauseable
 			{
 				if(weapon[i] != null)
 				{
-					weaponProjectile[i].StopFire();
+					if(weaponProjectile[i] != null)
+						weaponProjectile[i].StopFire();
 					SceneManager.AddToPartition(weapon[i], PartitionID.Enemy);
 					weapon[i].gameObject.AddComponent<Rigidbody>();
 					CapsuleCollider cc = weapon[i].gameObject.AddComponent<CapsuleCollider>();
@@ -388,7 +389,7 @@ public class CharController : MonoBehaviour, IPauseable
 	{
 		for(int i = 0; i < weapon.Length; i++)
 		{
-			if(weapon[i] != null)
+			if(weapon[i] != null && weaponProjectile[i] != null)
 			{
 				weaponProjectile[i].SkillBoostActive = bActive;
                 if(weaponProjectile[i].GetCurrentClipAmmo() >= WeaponDatabase.INFINITE_AMMO_CLIP_SIZE && !bActive)

@@ -282,6 +282,7 @@ public class ObjectiveManager : MonoSingletonAuto<ObjectiveManager>, IClientData
 			for (int i = 0; i < objCount; ++i)
 			{
 				RegisterObjective(setDef.objectives[i], setDef.targets[i], setDef.skipCost[i] );
+				objectiveData.activeObjectives[objectiveData.activeObjectives.Count - 1].xpAward = setDef.xpAward[i];
 			}
 
 			objectiveData.activeObjectiveSet = setDef.name;

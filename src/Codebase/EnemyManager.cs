@@ -1399,7 +1399,7 @@ public sealed class EnemyManager : MonoSingletonAuto<EnemyManager>
 				if (secondaryWeaponID2 != 0)
 				{
 					WeaponDatabase.WeaponInstance grenadeInstance = WeaponDatabase.CreateWeaponInstance(secondaryWeaponID2);
-					if (grenadeInstance.prefabPath == string.Empty)
+					if (grenadeInstance.prefabPath == string.Empty && instance != null)
 					{
 						grenadeInstance.prefabPath = instance.prefabPath;
 					}
@@ -1432,7 +1432,7 @@ public sealed class EnemyManager : MonoSingletonAuto<EnemyManager>
 					}
 					else
 					{
-						SetWeaponDPS(enemyGrenade, instance.bulletAttack, enemyCard.damageWeaponString);
+						SetWeaponDPS(enemyGrenade, instance != null ? instance.bulletAttack : grenadeInstance.bulletAttack, enemyCard.damageWeaponString);
 					}
 				}
 			}

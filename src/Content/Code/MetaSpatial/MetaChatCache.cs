@@ -262,11 +262,9 @@ public class MetaChatMessage
 	public override int GetHashCode ()
 	{
 		int hash = 0;
-		if( InternalID != null ) { hash += InternalID.GetHashCode(); }
-		if( TimeStamp != null ) { 	hash += TimeStamp.GetHashCode(); }
 				hash +=				    MsgType.GetHashCode();
-		if( Strs != null  ) { 		hash += Strs.GetHashCode(); }
-		if( Recip != null ) { 		hash += Recip.GetHashCode(); }
+		if( Strs != null  ) { 		hash += Strs.Length.GetHashCode(); }
+		if( Recip != null ) { 		hash += Recip.Length.GetHashCode(); }
 		return hash;
 	}
 

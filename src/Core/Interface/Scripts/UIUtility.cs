@@ -231,7 +231,7 @@ public static class UIUtility
             case "String":
             {
               XmlAttribute valueAttribute = xmlDoc.CreateAttribute("value");
-              valueAttribute.Value = value.ToString();
+              valueAttribute.Value = Convert.ToString(value);
               fieldNode.Attributes.Append(valueAttribute);
               break;
             }
@@ -900,7 +900,17 @@ public static class UIUtility
                                     int index = CollectionExtensionMethods.FindIndex(enumNames, 0, x => x.CompareTo(valueAttribute.Value) == 0 ? true : false);
                                     if (index != -1)
                                     {
-                                      info.SetValue(element, index);
+                                      info.SetValue(element, Enum.GetValues(info.FieldType).GetValue(index));
+                                    }
+                                    else
+                                    {
+                                      try
+                                      {
+                                        info.SetValue(element, Enum.Parse(info.FieldType, valueAttribute.Value));
+                                      }
+                                      catch (ArgumentException)
+                                      {
+                                      }
                                     }
                                   }
                                 }

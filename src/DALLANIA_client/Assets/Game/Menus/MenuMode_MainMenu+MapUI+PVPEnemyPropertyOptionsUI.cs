@@ -82,7 +82,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode {
 				costToAttackInCash = 0;
 				cashAwardedForWin = 0;
 
-				if (pvpEnemyBase.State == MetaPvPBaseState.Empty) {
+				if (pvpEnemyBase.State == MetaPvPBaseState.Empty || pvpEnemyBase.State == MetaPvPBaseState.Destroyed) {
 					uiGridSafehouseOccupied.Visibility = UIElement.VisibilityType.Hidden;
 					uiGridSafehouseEmpty.Visibility = UIElement.VisibilityType.Visible;
 				} else {

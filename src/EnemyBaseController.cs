@@ -262,11 +262,11 @@ public class EnemyBaseController : CharController, IItem, IPoolRecycleable
                 time = burstTotalTime;
             }
 
-            float currPitch = burstEndPitch * time + burstStartPitch * (burstTotalTime - time) / burstTotalTime;
+            float currPitch = (burstEndPitch * time + burstStartPitch * (burstTotalTime - time)) / burstTotalTime;
             anim.SetFloat(aimPitchID, currPitch);
             if (doAimLR)
             {
-                float currRot = burstEndRot * time + burstStartRot * (burstTotalTime - time) / burstTotalTime;
+                float currRot = (burstEndRot * time + burstStartRot * (burstTotalTime - time)) / burstTotalTime;
                 anim.SetFloat(aimLRID, -currRot);
             }
         }
@@ -343,7 +343,7 @@ public class EnemyBaseController : CharController, IItem, IPoolRecycleable
 
     protected bool FinishedFireDeterministic()
     {
-        return shotsToFire == 0;
+        return shotsToFire <= 0;
     }
     public virtual void UpdateFireDeterminisitic(Vector3? vForceTargetPos)
     {

@@ -23,7 +23,8 @@ public class MetaWeaponRoot : MonoBehaviour
     {
         foreach (GameObject go in weaponPartMap.Values)
         {
-            go.gameObject.SetActive(state);
+            if (go != null)
+                go.gameObject.SetActive(state);
         }
     }
 

@@ -253,7 +253,7 @@ public sealed class LevelController : ResourceController<LevelController>
 		// store exit reason for use in TEVM
 		MonoSingletonAuto<TutorialEventManager>.Instance.prevMissionExitReason = exitReason;
 		
-		if (exitReason >= LevelExitReason.missionProgress)
+		if (exitReason >= LevelExitReason.missionParameterProgress)
 		{
 			// mission progress before success/fail stuff
 			SetMode(Mode.missionComplete);

@@ -13,11 +13,11 @@ public class ExpressionEval
 		{ "&&", "&" },
 		{ "||", "|" },
 		{ "==", "=" },
-		{ "!=", "."}
+		{ "!=", "!"}
 	};
 
-	// Operator list must be in order of precedence.
-	private string[] _operators = { "-", "+", "/", "*", "^", "%", "<", ">", "=", ".", "'", "#", "&", "|", "(", ")" };
+	// Operator list must match the order of the operator functions.
+	private string[] _operators = { "-", "+", "/", "*", "^", "%", "<", ">", "=", "!", "'", "#", "&", "|", "(", ")" };
 	// Operator functions
 	private Func<float, float, float>[] _operations = {
 		(a1, a2) => a1 - a2,
@@ -80,10 +80,26 @@ public class ExpressionEval
 				throw new ArgumentException("Mis-matched parentheses in expression");
 			}
 
+			// Unary minus applies to the following operand
+			if (token == "-" && (tokenIndex == 0 || (System.Array.IndexOf(_operators, tokens[tokenIndex - 1]) >= 0 && tokens[tokenIndex - 1] != ")")))
+			{
+				tokenIndex++;
+				if (tokenIndex < tokens.Count && tokens[tokenIndex] == "(")
+				{
+					operandStack.Push(-Eval(getSubExpression(tokens, ref tokenIndex)));
+				}
+				else
+				{
+					operandStack.Push(-float.Parse(tokens[tokenIndex]));
+					tokenIndex++;
+				}
+				continue;
+			}
+
 			// If this is an operator  
 			if (System.Array.IndexOf(_operators, token) >= 0)
 			{
-				while (operatorStack.Count > 0 && System.Array.IndexOf(_operators, token) < System.Array.IndexOf(_operators, operatorStack.Peek()))
+				while (operatorStack.Count > 0 && getPrecedence(token) <= getPrecedence(operatorStack.Peek()))
 				{
 					string op = operatorStack.Pop();
 					float arg2 = operandStack.Pop();
@@ -110,6 +126,20 @@ public class ExpressionEval
 		}
 
 		return operandStack.Pop();
+	}
+
+	private int getPrecedence(string op)
+	{
+		switch (op)
+		{
+			case "|": return 1;
+			case "&": return 2;
+			case "<": case ">": case "=": case "!": case "'": case "#": return 3;
+			case "+": case "-": return 4;
+			case "*": case "/": case "%": return 5;
+			case "^": return 6;
+			default: return 0;
+		}
 	}
 
 	private string getSubExpression(List<string> tokens, ref int index)

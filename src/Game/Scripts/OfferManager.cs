@@ -91,31 +91,31 @@ public sealed class OfferManager : MonoSingletonAuto<OfferManager>
 			{
 				if (s.StartsWith("minday="))
 				{
-					int.TryParse(s.Substring("minday=".Length), out btbMinDays);
+					if (!int.TryParse(s.Substring("minday=".Length), out btbMinDays)) btbMinDays = -1;
 				}
 				if (s.StartsWith("maxday="))
 				{
-					int.TryParse(s.Substring("maxday=".Length), out btbMaxDays);
+					if (!int.TryParse(s.Substring("maxday=".Length), out btbMaxDays)) btbMaxDays = -1;
 				}
 				if (s.StartsWith("commodityProgression="))
 				{
-					int.TryParse(s.Substring("commodityProgression=".Length), out btbCommodityProgression);
+					if (!int.TryParse(s.Substring("commodityProgression=".Length), out btbCommodityProgression)) btbCommodityProgression = -1;
 				}
 				if (s.StartsWith("xPLevel="))
 				{
-					int.TryParse(s.Substring("xPLevel=".Length), out btbXPLevel);
+					if (!int.TryParse(s.Substring("xPLevel=".Length), out btbXPLevel)) btbXPLevel = -1;
 				}
 				if (s.StartsWith("offerID="))
 				{
-					int.TryParse(s.Substring("offerID=".Length), out offerID);
+					if (!int.TryParse(s.Substring("offerID=".Length), out offerID)) offerID = -1;
 				}
 				if (s.StartsWith("streamID="))
 				{
-					int.TryParse(s.Substring("streamID=".Length), out streamID);
+					if (!int.TryParse(s.Substring("streamID=".Length), out streamID)) streamID = -1;
 				}
 				if (s.StartsWith("goldMultiplier="))
 				{
-					float.TryParse(s.Substring("goldMultiplier=".Length), out btbGoldMultiplier);
+					if (!float.TryParse(s.Substring("goldMultiplier=".Length), out btbGoldMultiplier)) btbGoldMultiplier = -1;
 				}
 			}
 			// Check if the experiment and data was valid
@@ -337,11 +337,14 @@ public sealed class OfferManager : MonoSingletonAuto<OfferManager>
 	{
 		string translatedTrigger = srcTrigger;
 
-		foreach (KeyValuePair<string, int> pair in offerParameterMap)
+		List<string> sortedKeys = new List<string>(offerParameterMap.Keys);
+		sortedKeys.Sort((a, b) => b.Length.CompareTo(a.Length));
+
+		foreach (string key in sortedKeys)
 		{
-			if (translatedTrigger.Contains(pair.Key))
+			if (translatedTrigger.Contains(key))
 			{
-				translatedTrigger = translatedTrigger.Replace(pair.Key, pair.Value.ToString());
+				translatedTrigger = translatedTrigger.Replace(key, offerParameterMap[key].ToString());
 			}
 		}
 

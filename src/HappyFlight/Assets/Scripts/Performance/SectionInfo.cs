@@ -197,13 +197,16 @@ public class SectionInfo : MonoBehaviour
             
         float c4 = sampleDirection.x * sampleDirection.x - sampleDirection.y * sampleDirection.y;
                     
-        col.r = Vector4.Dot(c1[0], sampleDirection);
-        col.g = Vector4.Dot(c1[1], sampleDirection);
-        col.b = Vector4.Dot(c1[2], sampleDirection);
+        Vector4 dirA = new Vector4(sampleDirection.x, sampleDirection.y, sampleDirection.z, 1f);
+        Vector4 dirB = new Vector4(sampleDirection.x * sampleDirection.y, sampleDirection.y * sampleDirection.z, sampleDirection.z * sampleDirection.z, sampleDirection.z * sampleDirection.x);
 
-        col.r += Vector4.Dot(c2[0], sampleDirection);
-        col.g += Vector4.Dot(c2[1], sampleDirection);
-        col.b += Vector4.Dot(c2[2], sampleDirection);
+        col.r = Vector4.Dot(c1[0], dirA);
+        col.g = Vector4.Dot(c1[1], dirA);
+        col.b = Vector4.Dot(c1[2], dirA);
+
+        col.r += Vector4.Dot(c2[0], dirB);
+        col.g += Vector4.Dot(c2[1], dirB);
+        col.b += Vector4.Dot(c2[2], dirB);
 
         col.r += c4 * c3.x;
         col.g += c4 * c3.y;

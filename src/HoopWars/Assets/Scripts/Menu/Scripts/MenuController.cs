@@ -1302,6 +1302,7 @@ public sealed class MenuController : ResourceController<MenuController>
         }
 
         this.releasedAtlases.Clear();
+        this.releasedRoots.Clear();
     }
 
     public void PlayUIAdMovie(GameObject[] currentRoots, System.Func<bool, bool> del)

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 public class ItemCard
 {
@@ -15,7 +16,7 @@ public class ItemCard
         {
             return ret;
         }
-        float.TryParse(half[1], out ret);
+        float.TryParse(half[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ret);
         return ret;
     }
     protected int ExtractInt(string src, string rx)

@@ -1593,6 +1593,10 @@ public sealed class MenuMode_Leaderboards : MenuMode
                 leagueInfo = MonoSingletonAuto<CartelTournamentManager>.Instance.GetPrevious();
             }
             nextLeagueInfo = MonoSingletonAuto<CartelTournamentManager>.Instance.GetNext();
+            if (leagueInfo == null)
+            {
+                return;
+            }
 
             uiTextBlockName.Text = TextManager.Msg(leagueInfo.name);
             for (int i = 0; i < 3; ++i)

@@ -345,7 +345,8 @@ public class UIElement : MonoBehaviour {
     public void InvalidateMeasure() {
         if (!NeverMeasured && root) {
             if ((MeasureQueueNode == null) && gameObject && gameObject.activeInHierarchy) {
-                MonoSingletonAuto<UIManager>.Instance.MeasureQueue(root).AddLast(LinkedListPool<UIElement>.Pop(this));
+                MeasureQueueNode = LinkedListPool<UIElement>.Pop(this);
+                MonoSingletonAuto<UIManager>.Instance.MeasureQueue(root).AddLast(MeasureQueueNode);
             }
             root.RequiresUpdate = true;
         }
@@ -355,7 +356,8 @@ public class UIElement : MonoBehaviour {
     public void InvalidateArrange() {
         if (!NeverArranged && root) {
             if ((ArrangeQueueNode == null) && gameObject && gameObject.activeInHierarchy) {
-                MonoSingletonAuto<UIManager>.Instance.ArrangeQueue(root).AddLast(LinkedListPool<UIElement>.Pop(this));
+                ArrangeQueueNode = LinkedListPool<UIElement>.Pop(this);
+                MonoSingletonAuto<UIManager>.Instance.ArrangeQueue(root).AddLast(ArrangeQueueNode);
             }
             root.RequiresUpdate = true;
         }
@@ -1700,8 +1702,9 @@ public class UIElement : MonoBehaviour {
             childToAdd.TraverseApplyLayer();
         }
         RefreshParentChildRelationships();
-        if (root && gameObject.activeInHierarchy) {
-            MonoSingletonAuto<UIManager>.Instance.MeasureQueue(root).AddLast(LinkedListPool<UIElement>.Pop(this));
+        if (root && gameObject.activeInHierarchy && (MeasureQueueNode == null)) {
+            MeasureQueueNode = LinkedListPool<UIElement>.Pop(this);
+            MonoSingletonAuto<UIManager>.Instance.MeasureQueue(root).AddLast(MeasureQueueNode);
         }
     }
 
@@ -1738,7 +1741,7 @@ public class UIElement : MonoBehaviour {
     /// used to index the child UI elements
     /// </param>
     public virtual void ReOrderChildren(int[] order) {
-        if (root && gameObject.activeInHierarchy) {
+        if (root && gameObject.activeInHierarchy && (ArrangeQueueNode == null)) {
             ArrangeQueueNode = MonoSingletonAuto<UIManager>.Instance.ArrangeQueue(root).AddLast(this);
         }
     } // ReOrderChildren

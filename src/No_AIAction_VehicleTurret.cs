@@ -301,7 +301,7 @@ public class AIAction_VehicleTurret : AIAction
 				Debug.DrawLine(this.turretMountObj.transform.position, position, Color.red);
 				Debug.DrawLine(this.turretMountObj.transform.position, this.turretMountObj.transform.position + this.turretMountObj.transform.forward * 10f, Color.yellow);
 			}
-			if (this.turretGunObj != null)
+			if (this.turretGunObj != null && this.turretMountObj != null)
 			{
 				Vector3 forward = this.turretMountObj.transform.forward;
 				float magnitude = (this.turretGunObj.transform.position - this.vFireAtPos + this.vAimInnaccuracy).magnitude;

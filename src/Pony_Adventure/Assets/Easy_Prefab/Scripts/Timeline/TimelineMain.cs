@@ -291,6 +291,8 @@ namespace ZALVATIA {
             if ((this.propertyObject)) {
                 result.propertyObject = threadComponent.GetComponent(this.propertyObject.GetType());
             }
+            result.curveType = this.curveType;
+            result.curvePropertyValue = this.curvePropertyValue;
             result.curves = new TimelineAnimationCurve[this.curves.Length];
             for (int i = 0; i < this.curves.Length; i ++) {
                 result.curves[i] = this.curves[i].DeepClone();
@@ -459,7 +461,7 @@ namespace ZALVATIA {
         
         public TimelineThreadAnimation DeepClone(TimelineThread threadComponent) {
             TimelineThreadAnimation result = new TimelineThreadAnimation();
-            result.threadComponent = this.threadComponent;
+            result.threadComponent = threadComponent;
             result.threadID = this.threadID;
             result.startTime = this.startTime;
             result.endTime = this.endTime;

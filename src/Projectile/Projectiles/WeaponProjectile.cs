@@ -405,6 +405,7 @@ public sealed class WeaponProjectile : Weapon {
 		fireRoundsStart = fireRounds;
 		
 		fireTarget = target;
+		fireForceMiss = false;
 		SetLogicMode((int)WeaponMode.Fire);
 		return true;
 	}
@@ -417,6 +418,7 @@ public sealed class WeaponProjectile : Weapon {
 		fireRoundsStart = fireRounds;
 		
 		fireTarget = target;
+		fireForceMiss = false;
 		SetLogicMode((int)WeaponMode.Fire);
 		return true;
 	}
@@ -692,7 +694,8 @@ public sealed class WeaponProjectile : Weapon {
 				fireTimeout*=0.5f;
 			}
 			
-			if(--fireRounds == 0) {
+			fireRounds -= shotsToFire;
+			if(fireRounds == 0) {
 				SetLogicMode((int)WeaponMode.Idle);
 				
 				if(playerWeapon && CheckFireMode(FireMode.Burst) && fireRoundsStart>1) {

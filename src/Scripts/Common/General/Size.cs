@@ -17,7 +17,7 @@ public struct Size
 
 	public static bool IsCloseTo(Size size1, Size size2)
 	{
-		if(Mathf.Abs(size1.width - size2.width) < Mathf.Epsilon && Mathf.Abs(size1.height - size2.height) < Mathf.Epsilon)
+		if(Mathf.Approximately(size1.width, size2.width) && Mathf.Approximately(size1.height, size2.height))
 			return true;
 		else
 			return false;

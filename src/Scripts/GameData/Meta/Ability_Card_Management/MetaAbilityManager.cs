@@ -273,7 +273,8 @@ public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 					continue;
 					
 				MetaCard card = MonoSingletonAuto<ProfileManager>.Instance.FindCard(id);
-				locked.Add(card.externalID);
+				if(card != null)
+					locked.Add(card.externalID);
 		    }
 		}
 		
@@ -331,7 +332,7 @@ public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 	
 	public bool EquipAbilityCard(MetaCard card)
 	{
-		if(equippedAbilityCards.Find(x=>{return (x.internalID == card.internalID);}) == null)
+		if(card != null && equippedAbilityCards.Find(x=>{return (x.internalID == card.internalID);}) == null)
 		{
 			equippedAbilityCards.Add(card);	
 		}		
@@ -731,7 +732,7 @@ public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 									foreach(string token in splitTokens)
 									{
 										string[] damageSplit = token.Split(new Char [] {'%', '#', '=', '_'});
-										if(damageSplit.Length >= 2)
+										if(damageSplit.Length >= 2 && damageHandler != null)
 										{
 											damageHandler.AddDamageToExternalID(damageSplit[0], acd.externalID, false);
 										}

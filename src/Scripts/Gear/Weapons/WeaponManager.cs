@@ -569,7 +569,11 @@ public sealed class WeaponManager : MonoSingletonAuto<WeaponManager>
 			
 			List<MetaID> currentItemPartIDs = new List<MetaID>();
 			MetaCard baseMetaCard = externalBaseCard;
-			if (baseMetaCard == null)
+			if (baseMetaCard != null && MonoSingletonAuto<CardDefinitionManager>.Instance.ExternalIDToFriendlyID(baseMetaCard.externalID) != baseFriendlyID)
+			{
+				baseMetaCard = null;
+			}
+			if (baseMetaCard == null && ignoreCurrentParts == false)
 			{
 				MetaCard[] weaponBaseCards = MonoSingletonAuto<ProfileManager>.Instance.WeaponBaseCards();
 				foreach(MetaCard baseCard in weaponBaseCards)
@@ -1062,7 +1066,7 @@ public sealed class WeaponManager : MonoSingletonAuto<WeaponManager>
 				{
 					foreach(KeyValuePair<string, IList<CraftingPart>> typeToParts in craftWeapon.partTypeToCraftingPartsMap)
 					{
-						craftWeapon.partTypeToCurrentPartMap[typeToParts.Key] = typeToParts.Value[0].FriendlyID();
+						craftWeapon.partTypeToCurrentPartMap[typeToParts.Key] = typeToParts.Value.Count > 0 ? typeToParts.Value[0].FriendlyID() : string.Empty;
 					}
 				}
 			}
@@ -1214,6 +1218,10 @@ public sealed class WeaponManager : MonoSingletonAuto<WeaponManager>
 				string equippedPartFriendlyID = typeToPartsID.Value;
 				
 				CraftingPart currPart = craftWeapon.CurrentPart(typeToPartsID.Key);
+				if (currPart == null)
+				{
+					continue;
+				}
 				
 				if (currPart.GetAssetRef() == null || currPart.GetAssetRef().Loaded == false)
 				{

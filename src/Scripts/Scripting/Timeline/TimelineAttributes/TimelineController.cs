@@ -589,7 +589,7 @@ namespace ZALVATIA
 							}
 						}
 						
-						if (!hasChangedLocalTime)
+						if (!hasChangedLocalTime && increments > prevIncrements)
 						{
 							hasChangedLocalTime = DecodeCmdListForward(newTime);
 						}
@@ -612,7 +612,7 @@ namespace ZALVATIA
 								hasChangedLocalTime = DecodeCmdListForward(clampEndTimeTolerance);
 								
 							if (hasChangedLocalTime) break;
-							hasChangedLocalTime = ProcessThreads(clampEndTimeTolerance);
+							hasChangedLocalTime = ProcessThreads(invertDir ? clampStartTime : clampEndTimeTolerance);
 							if (hasChangedLocalTime) break;
 								
 							invertDir = !invertDir;
@@ -652,7 +652,7 @@ namespace ZALVATIA
 			}
 			
 			prevTime = newTime;
-			prevIncrements = increments;
+			this.prevIncrements = increments;
 			
 			ResetTimeJumps(newTime);
 		}
@@ -1185,10 +1185,11 @@ namespace ZALVATIA
 		{
 			TimeModifier timeModifier = timeModifierRef.GetTimeModifierComponent(this);
 
+			float modifierTime = localTime;
 			if (timeModifier.ClampMode != TimeModifier.ClampModes.None)
-				localTime -= timeModifier.clampStartTime;
+				modifierTime -= timeModifier.clampStartTime;
 
-			timeModifier.SetLocalTime(localTime);
+			timeModifier.SetLocalTime(modifierTime);
 			prevIncrements = timeModifier.Increments;
 			
 			if (waitEventCbData != null)

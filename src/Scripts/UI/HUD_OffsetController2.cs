@@ -13,7 +13,6 @@ public sealed class HUD_OffsetController2 : MonoBehaviour
 	// Use this for initialization
 	void OnEnable () 
 	{
-		Movement = new Vector2(1.0f, 1.0f);
 		UIElementComp = GetComponent<UIElement>();
 		Update();
 	}

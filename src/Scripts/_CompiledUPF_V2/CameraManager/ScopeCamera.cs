@@ -166,7 +166,7 @@ public sealed class ScopeCamera : MonoBehaviour
 	/// </summary>
 	private void UpdateCameraRecoil()
 	{
-		Quaternion qIdentity = Quaternion.Euler(0f, 0f, 1f);
+		Quaternion qIdentity = Quaternion.identity;
 		
 		if(recoilCameraAnim[0] == null)
 		{

@@ -284,6 +284,11 @@ public sealed class CameraManager : MonoSingletonAuto<CameraManager>
 	
 	void CorrectFOV()
 	{
+		if( cameraMode == CameraMode.None || cameraMode == CameraMode.Static )
+		{
+			Camera.main.transform.rotation = preRotatedRot;
+		}
+		
 		if( Camera.main.aspect < 1.0f )
 		{
 			Camera.main.fieldOfView = CalculateAspectCorrectedVFOV( targetVFOV, Camera.main.aspect );
@@ -293,6 +298,11 @@ public sealed class CameraManager : MonoSingletonAuto<CameraManager>
 	
 			Camera.main.transform.Rotate( angleAdjust, 0.0f, 0.0f, Space.Self );
 	
+			postRotatedRot = Camera.main.transform.rotation;
+		}
+		else
+		{
+			Camera.main.fieldOfView = targetVFOV;
 			postRotatedRot = Camera.main.transform.rotation;
 		}
 		

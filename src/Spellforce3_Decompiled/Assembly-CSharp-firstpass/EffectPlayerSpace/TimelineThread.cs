@@ -149,6 +149,7 @@ namespace ZALVATIA
 			}
 
 			// Check "active" state
+			bool wasActiveInHierarchy = isActiveInHierarchy;
 			bool newActive = !threadAnim.isHidden && time >= threadAnim.startTime && time < threadAnim.endTime;
 			if (newActive != isLocalActive)
 			{
@@ -171,7 +172,7 @@ namespace ZALVATIA
 
 			// Upon deactivate or activate, call objectReference scripts
 			bool newIsActiveInHierarchy = newActive && gameObject.activeInHierarchy;
-			if (newIsActiveInHierarchy != isActiveInHierarchy)
+			if (newIsActiveInHierarchy != wasActiveInHierarchy)
 			{
 				BuildHasComponentsList();
 				if ((hasComponents & HasComponentTypes.HasObjectReference) != 0)

@@ -720,7 +720,13 @@ public sealed class MenuMode_Jobs : MenuMode
     {
       if ((UnityEngine.Object) modalDialog != (UnityEngine.Object) null && modalDialog.SetDialogCamera(MenuController.CurrentPrimaryMenuScene()))
       {
-        modalDialog.SetActionHandler((System.Action<UIControl>) (x => StartMission()), true);
+        modalDialog.SetActionHandler((System.Action<UIControl>) (x =>
+        {
+          if (MonoSingleton<MenuController>.Instance.JobCardsUIEnabled)
+            StartMission();
+          else
+            startMissionBypass();
+        }), true);
         modalDialog.SetCloseHandler((System.Action<UIControl>) null, true);
         string title = TextManager.Msg("JOBS_WeaponRarity_Title");
         string txt = TextManager.Msg("JOBS_WeaponRarity_Body");
@@ -743,8 +749,10 @@ public sealed class MenuMode_Jobs : MenuMode
         {
           if (!flag1)
             ShowWeaponDialog();
-          else
+          else if (MonoSingleton<MenuController>.Instance.JobCardsUIEnabled)
             StartMission();
+          else
+            startMissionBypass();
         }), true);
         modalDialog.SetCloseHandler((System.Action<UIControl>) null, true);
         string title = TextManager.Msg("JOBS_CashCap_Title");
@@ -1615,6 +1623,8 @@ public sealed class MenuMode_Jobs : MenuMode
                   yield return (object) null;
                 if (responseError)
                 {
+                  UIHelper.DismissServerWaitDialog();
+                  ModalTopStripDialog.ResumeUpdate();
                   ServerErrorHandler.ProcessServerError();
                   yield break;
                 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class USAMapPositioner : MonoBehaviour {
 
@@ -30,14 +31,14 @@ public class USAMapPositioner : MonoBehaviour {
 				string[] Lines = line.Split (","[0]);
 				string stateName = Lines [0];
 				
-				float.TryParse (Lines [1], out locpos.x);
-				float.TryParse (Lines [2], out locpos.y);
+				float.TryParse (Lines [1], NumberStyles.Float, CultureInfo.InvariantCulture, out locpos.x);
+				float.TryParse (Lines [2], NumberStyles.Float, CultureInfo.InvariantCulture, out locpos.y);
 				
-				float.TryParse (Lines [4], out iconpos.x);
-				float.TryParse (Lines [5], out iconpos.y);
+				float.TryParse (Lines [4], NumberStyles.Float, CultureInfo.InvariantCulture, out iconpos.x);
+				float.TryParse (Lines [5], NumberStyles.Float, CultureInfo.InvariantCulture, out iconpos.y);
 				
-				float.TryParse (Lines [7], out respos.x);
-				float.TryParse (Lines [8], out respos.y);
+				float.TryParse (Lines [7], NumberStyles.Float, CultureInfo.InvariantCulture, out respos.x);
+				float.TryParse (Lines [8], NumberStyles.Float, CultureInfo.InvariantCulture, out respos.y);
 				Debug.Log (line + " - " + stateName + " : " + locpos);
 				Debug.Log ("respos " + respos);
 				Debug.Log ("icopos " + iconpos);

@@ -257,7 +257,8 @@ public sealed class WeaponDatabase : MonoSingletonAuto<WeaponDatabase>
 	
 	public static int WeaponIDFromName(string weaponName)
 	{
-		int id = weaponList.FirstOrDefault(weapon => weapon.name == weaponName).externalID;
+		WeaponDBItem found = weaponList.FirstOrDefault(weapon => weapon.name == weaponName);
+		int id = (found != null) ? found.externalID : (int)WeaponID.None;
 		return id;
 	}
 	

@@ -230,6 +230,7 @@ public sealed class MenuMode_Cartel : MenuMode
 
         if(responseError)
         {
+            UIHelper.DismissServerWaitDialog();
             ServerErrorHandler.ProcessServerError();
             yield break;
         }
@@ -249,6 +250,7 @@ public sealed class MenuMode_Cartel : MenuMode
 
         if(responseError)
         {
+            UIHelper.DismissServerWaitDialog();
             ServerErrorHandler.ProcessServerError();
             yield break;
         }
@@ -270,6 +272,7 @@ public sealed class MenuMode_Cartel : MenuMode
 
             if(responseError)
             {
+                UIHelper.DismissServerWaitDialog();
                 ServerErrorHandler.ProcessServerError();
                 yield break;
             }

@@ -767,6 +767,7 @@ class ModalTopStripDialog : MonoBehaviour
 
                     // take snapshot of cards, for changed cards check.
                     MonoSingletonAuto<ProfileManager>.Instance.SnapshotCards();
+                    int promotionStartLevel = PlayerPromotionData.GetLevel(MonoSingletonAuto<ProfileManager>.Instance.GetProfile().LastXPReward);
 
                     MonoSingletonAuto<ProfileManager>.Instance.RequestCheckXPReward
                     (
@@ -783,7 +784,7 @@ class ModalTopStripDialog : MonoBehaviour
                                 {
                                     MenuController.TransitionToMode(MenuController.MenuModes.levelUpAnimation);
                                     LevelUpEventArgs lvArgs = new LevelUpEventArgs();
-                                    lvArgs.Level = lastShownLevel + 1;
+                                    lvArgs.Level = promotionStartLevel + 1;
                                     lvArgs.TargetLevel = PlayerPromotionData.GetLevel();
                                     EventManager.BroadcastEvent("OnLevelUp", null, lvArgs);
                                 }

@@ -605,8 +605,8 @@ public sealed partial class MenuMode_MainMenu : MenuMode
                         float num2 = (dists > 0.5f) ? (1f - (dists - 0.5f) * 2f) : 1f;
                         this.uiTextBlockIncomeValue.FontColour = new Color(this.uiTextBlockIncomeValue.FontColour.r, this.uiTextBlockIncomeValue.FontColour.g, this.uiTextBlockIncomeValue.FontColour.b, num2);
 
-                        MapPlotBuildings.Info info = MapPlotBuildings.GetFromExternalID(plotData.ExternalID);
-                        MapPlotBuildings.Info.BenefitType benefitType = info.GetBenefitType();
+                        MapPlotBuildings.Info info = (plotData != null) ? MapPlotBuildings.GetFromExternalID(plotData.ExternalID) : null;
+                        MapPlotBuildings.Info.BenefitType? benefitType = (info != null) ? info.GetBenefitType() : (MapPlotBuildings.Info.BenefitType?)null;
                         if (benefitType == MapPlotBuildings.Info.BenefitType.Cash && !GetCanCollect())
                         {
                             this.uiElementHasIncome.gameObject.SetActive(true);

@@ -253,7 +253,7 @@ public class AIAction_HeliAssaultMove : AIAction
     
             //----PITCH----
             normaliser = 1.0f;
-            vTiltNormalised.y = Mathf.Clamp(vTiltNormalised.x,-normaliser,normaliser) / normaliser;
+            vTiltNormalised.y = Mathf.Clamp(vTiltNormalised.y,-normaliser,normaliser) / normaliser;
 
             Quaternion qPitchTarget = Quaternion.Euler(vTiltNormalised.y * pitchMax,0,0);
             qPitch = Quaternion.Slerp(qPitch,qPitchTarget,0.1f);

@@ -8,9 +8,12 @@ public sealed class UI3DScaler : MonoBehaviour {
 	
 	float scale = 1;
 	
+	float appliedScale = 1;
+	
 	void DoScale() 
 	{
-		float newScale = UIManager.DefinitionScalar;
+		float newScale = UIManager.DefinitionScalar / appliedScale;
+		appliedScale = UIManager.DefinitionScalar;
 
 		if(element)
 		{

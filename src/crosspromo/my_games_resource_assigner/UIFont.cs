@@ -195,8 +195,11 @@ public sealed class UIFont
 			}
 		
 			loadedFontInfo.lineHeight = dynamicFontSize + lineAdjust;
-			loadedFontInfo.scaleW = dynamicFontAsset.material.mainTexture.width;
-			loadedFontInfo.scaleH = dynamicFontAsset.material.mainTexture.height;
+			if(dynamicFontAsset)
+			{
+				loadedFontInfo.scaleW = dynamicFontAsset.material.mainTexture.width;
+				loadedFontInfo.scaleH = dynamicFontAsset.material.mainTexture.height;
+			}
 			loadedFontInfo.maxNumericWidth = 0;
 			loadedFontInfo.maxCharacterWidth = 0;
 			loadedFontInfo.characterInfo = new CharInformation[0];

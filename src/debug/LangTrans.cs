@@ -6,6 +6,7 @@ using System.Net;
 public class LangTrans
 {
 	private string headerValue;
+	private DateTime tokenExpiry;
 	public LangTrans()
 	{}
 
@@ -14,7 +15,7 @@ public class LangTrans
 		string translatedMessage = string.Empty;
 		try
 		{
-			if (headerValue == null)
+			if (headerValue == null || DateTime.UtcNow >= tokenExpiry)
 				RefreshToken();
 			translatedMessage = TranslateMethod(msg, srcLanguage, dstLanguage, headerValue);
 			int start = translatedMessage.IndexOf("\">") + 2;
@@ -31,7 +32,11 @@ public class LangTrans
 		try
 		{
 			var admAuth = new AdmAuthentication("YOUR_CLIENT_ID", "YOUR_CLIENT_SECRET");
+			DateTime issued = DateTime.UtcNow;
 			var admToken = admAuth.GetAccessToken();
+			int seconds;
+			int.TryParse(admToken.expires_in, out seconds);
+			tokenExpiry = issued.AddSeconds(seconds);
 			headerValue = "Bearer " + admToken.access_token;
 		}
 		catch { }
@@ -40,7 +45,7 @@ public class LangTrans
 	private static string TranslateMethod(string text, string from, string to, string authToken)
 	{
 		string translatedMessage = string.Empty;
-		string uri = "http://api.microsofttranslator.com/v2/Http.svc/Translate?text=" + AdmAuthentication.UrlEncode(text) + "&from=" + from + "&to=" + to;
+		string uri = "https://api.microsofttranslator.com/v2/Http.svc/Translate?text=" + AdmAuthentication.UrlEncode(text) + "&from=" + from + "&to=" + to;
 
 		var httpWebRequest = (HttpWebRequest)WebRequest.Create(uri);
 		httpWebRequest.Headers.Add("Authorization", authToken);

@@ -423,7 +423,7 @@ public sealed class DamageLevel : MonoBehaviour, IItemHealth
             receiverDamageHandler = new DamageHandler();
             if (destructionDeck.StartsWith("veh_"))
             {
-                if (MonoSingletonAuto<PVPManager>.Instance.IsPVPStage(MissionManager.ActiveMissionInstance.missionUID))
+                if (null != MissionManager.ActiveMissionInstance && MonoSingletonAuto<PVPManager>.Instance.IsPVPStage(MissionManager.ActiveMissionInstance.missionUID))
                 {
                     receiverDamageHandler.ParseReceiver("BASE%100 vehicle_ON vehiclepvp_ON");
                 }
@@ -462,7 +462,7 @@ public sealed class DamageLevel : MonoBehaviour, IItemHealth
             receiverDamageHandler = new DamageHandler();
         }
 
-        if (MonoSingletonAuto<PVPManager>.Instance.IsPVPStage(MissionManager.ActiveMissionInstance.missionUID))
+        if (null != MissionManager.ActiveMissionInstance && MonoSingletonAuto<PVPManager>.Instance.IsPVPStage(MissionManager.ActiveMissionInstance.missionUID))
         {
             receiverDamageHandler.ParseReceiver("BASE%100 vehicle_ON vehiclepvp_ON");
         }
@@ -488,7 +488,7 @@ public sealed class DamageLevel : MonoBehaviour, IItemHealth
         }
         if (isVehicle)
         {
-            if (MonoSingletonAuto<PVPManager>.Instance.IsPVPStage(MissionManager.ActiveMissionInstance.missionUID))
+            if (null != MissionManager.ActiveMissionInstance && MonoSingletonAuto<PVPManager>.Instance.IsPVPStage(MissionManager.ActiveMissionInstance.missionUID))
             {
                 receiverDamageHandler.ParseReceiver("BASE%100 vehicle_ON vehiclepvp_ON");
             }
@@ -619,7 +619,7 @@ public sealed class DamageLevel : MonoBehaviour, IItemHealth
 
             SetSplashDamageFromDestructionDeck();
 
-            SplashDamage[] splashDamageObjs = newDestroyedEffect.transform.parent.GetComponentsInChildren<SplashDamage>();
+            SplashDamage[] splashDamageObjs = newDestroyedEffect.GetComponentsInChildren<SplashDamage>();
             foreach (SplashDamage splashDamageObj in splashDamageObjs)
             {
                 splashDamageObj.attackSource = hitInfo.attackSource;

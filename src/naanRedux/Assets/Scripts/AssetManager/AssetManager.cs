@@ -321,7 +321,9 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager>
     // Delegate registration
     private void RegisterOnLoadCallback(AssetRef assetRef, AssetLoadedDelegate del)
     {
-        onLoadDelegates[assetRef] = del;
+        AssetLoadedDelegate existing;
+        onLoadDelegates.TryGetValue(assetRef, out existing);
+        onLoadDelegates[assetRef] = existing + del;
     }
 
     private void ReleaseOnLoadCallback(AssetRef assetRef)
@@ -334,6 +336,7 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager>
     {
         AssetLoadedDelegate del;
         Instance.onLoadDelegates.TryGetValue(assetRef, out del);
+        Instance.ReleaseOnLoadCallback(assetRef);
         if (del != null)
             del(assetRef);
     }

@@ -29,7 +29,11 @@ namespace ZALVATIA
 			{
 				if( jumpDataComponent == null && !String.IsNullOrEmpty( jumpDataComponentType ))
 				{
-					jumpDataComponent = GetComponent( Type.GetType( jumpDataComponentType ));
+					Type t = Type.GetType( jumpDataComponentType );
+					if( t != null )
+					{
+						jumpDataComponent = GetComponent( t );
+					}
 				}
 				return jumpDataComponent;
 			}
@@ -44,7 +48,8 @@ namespace ZALVATIA
 			set
 			{
 				jumpDataComponentType = value;
-				jumpDataComponent = value != null ? GetComponent( Type.GetType( value ) ) : null;
+				Type t = value != null ? Type.GetType( value ) : null;
+				jumpDataComponent = t != null ? GetComponent( t ) : null;
 			}
 		}
 		void OnDestroy()

@@ -300,6 +300,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode
                                                         }
                                                         else
                                                         {
+                                                            ModalTopStripDialog.ResumeUpdate();
                                                             ServerErrorHandler.ProcessServerError();
                                                         }
                                                     });

@@ -1281,7 +1281,7 @@ public sealed class WeaponManager : MonoSingletonAuto<WeaponManager>
 						{
 							valueText = valueText.Substring(0, spaceIndex);
 						}
-						if (float.TryParse(valueText, out baseValue) == false)
+						if (float.TryParse(valueText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out baseValue) == false)
 						{
 							baseValue = 0f;
 						}
@@ -1300,7 +1300,7 @@ public sealed class WeaponManager : MonoSingletonAuto<WeaponManager>
 						{
 							valueText = valueText.Substring(0, spaceIndex);
 						}
-						if (float.TryParse(valueText, out bonusValue) == false)
+						if (float.TryParse(valueText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out bonusValue) == false)
 						{
 							bonusValue = 0f;
 						}

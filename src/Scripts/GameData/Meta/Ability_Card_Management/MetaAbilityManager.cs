@@ -541,7 +541,7 @@ public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 								{
 									// Replace Exactly Value
 									float statModifierValue = 0.0f;
-									if(float.TryParse(amount.Substring(1, amount.Length - 1), out statModifierValue))
+									if(float.TryParse(amount.Substring(1, amount.Length - 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out statModifierValue))
 									{
 										value = statModifierValue;
 									}
@@ -550,7 +550,7 @@ public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 								{
 									// Increment Value By Percentage
 									float statModifierValue = 0.0f;
-									if(float.TryParse(amount.Substring(0, amount.Length - 1), out statModifierValue))
+									if(float.TryParse(amount.Substring(0, amount.Length - 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out statModifierValue))
 									{
 										value *= (100.0f + statModifierValue) / 100.0f;
 									}
@@ -559,7 +559,7 @@ public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 								{
 									// Increment Value By Amount
 									float val = 0.0f;
-									if(float.TryParse(amount, out val))
+									if(float.TryParse(amount, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
 									{ 
 										value += val;
 									}
@@ -704,7 +704,7 @@ public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 										        if (comp != DamageHandler.ConditionComparison.None)
 										        {
 										            float compValue = 0.0f;
-									            	if(float.TryParse(condString.Substring(2), out compValue) && damageHandler != null)
+									            	if(float.TryParse(condString.Substring(2), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out compValue) && damageHandler != null)
 									            	{
 							            				damageHandler.AddCondition((DamageHandler.ConditionType)EnumHelper.EnumIntValue(typeof(DamageHandler.ConditionType), modifier),
 							            					comp, compValue, amount, acd.externalID);
@@ -756,7 +756,7 @@ public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 		{
 			string compareString = condition.Substring(hpIndex + "HP".Length);
 			float compareValue = 0.0f;
-			if(float.TryParse(compareString.Substring(2), out compareValue))
+			if(float.TryParse(compareString.Substring(2), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out compareValue))
 			{
 				float playerHealthPercent = EnemyManager.GetMainPlayerHealthPercent();
 				compareString = compareString.Substring(0, 2);
@@ -781,7 +781,7 @@ public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 		{
 			string compareString = condition.Substring(random + "Rand".Length);
 			float compareValue = 0.0f;
-			if(float.TryParse(compareString.Substring(2), out compareValue))
+			if(float.TryParse(compareString.Substring(2), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out compareValue))
 			{
 				float randomNumber = UnityEngine.Random.Range(0.0f, 100.0f);
 				compareString = compareString.Substring(0, 2);

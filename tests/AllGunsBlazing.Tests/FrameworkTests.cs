@@ -45,4 +45,27 @@ public class FrameworkTests : EngineTest
 		Assert.StartsWith("LVL_MissionShell", scene);
 		Assert.Same(group.RootObject(scene), GameObject.Find(scene));
 	}
+
+	static void UseAssetFileList(params ZALVATIA.AssetInfo[] infos)
+	{
+		ZALVATIA.AssetList list = new ZALVATIA.AssetList();
+		list.assetInfo.AddRange(infos);
+		list.BuildAssetMaps();
+		typeof(AssetManager).GetField("fileList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(AssetManager.Instance, list);
+	}
+
+	// Each caller of a load is called back once: a second caller while the asset loads, or once it has loaded.
+	[Fact]
+	public void AssetLoadCallsEachCallerBackOnce()
+	{
+		UseAssetFileList(new ZALVATIA.AssetInfo("props/crates", "Props/Crate", "crate", "guid1", new string[0], true, false, false));
+		int first = 0, second = 0, third = 0;
+		AssetManager.LoadAsset("Props/Crate", r => first++, true);
+		AssetManager.LoadAsset("Props/Crate", r => second++, true);
+		Assert.True(RunUntil(() => AssetManager.FindAsset("Props/Crate").Loaded, 500));
+		RunFrames(3);
+		AssetManager.LoadAsset("Props/Crate", r => third++, true);
+		RunFrames(2);
+		Assert.Equal(new[] { 1, 1, 1 }, new[] { first, second, third });
+	}
 }

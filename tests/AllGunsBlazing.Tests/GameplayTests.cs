@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -259,6 +260,40 @@ public class GameplayTests : EngineTest
 		Assert.Contains(scene.GetComponentsInChildren<Transform>(true), x => x.name.StartsWith("Debris"));
 	}
 
+	// A part already destroyed counts once: more hits on it do not destroy a scene whose other part still stands.
+	[Fact]
+	public void DestroyedPartHitAgainDoesNotDestroyTheScene()
+	{
+		GameObject scene = new GameObject("Kiosk");
+		new GameObject("StaticRoot").transform.parent = scene.transform;
+		GameObject window = new GameObject("Window");
+		window.transform.parent = scene.transform;
+		AddState(window, "0_WindowIntact");
+		AddState(window, "1_WindowBroken").SetActive(false);
+		GameObject door = new GameObject("Door");
+		door.transform.parent = scene.transform;
+		AddState(door, "0_DoorIntact");
+		GameObject wreck = new GameObject("Debris");
+		wreck.SetActive(false);
+		DestructibleAction action = scene.AddComponent<DestructibleAction>();
+		action.condition = DestructibleAction.conditions.OnDestroy;
+		action.action = DestructibleAction.actions.InstancePrefab;
+		action.prefab = wreck;
+		window.AddComponent<DestructiblePart>();
+		door.AddComponent<DestructiblePart>();
+		scene.AddComponent<DestructibleScene>();
+		RunFrames(1);
+
+		GameObject intactCollider = GameObject.Find("0_WindowIntact_Collider");
+		intactCollider.SendMessage("Hit", new HitInfo());
+		intactCollider.SendMessage("Hit", new HitInfo());
+		GameObject brokenCollider = GameObject.Find("1_WindowBroken_Collider");
+		for (int i = 0; i < 4; i++)
+			brokenCollider.SendMessage("Hit", new HitInfo());
+
+		Assert.DoesNotContain(scene.GetComponentsInChildren<Transform>(true), x => x.name.StartsWith("Debris"));
+	}
+
 	static GameObject AddState(GameObject part, string name)
 	{
 		GameObject state = new GameObject(name);
@@ -268,5 +303,74 @@ public class GameplayTests : EngineTest
 		collider.AddComponent<BoxCollider>();
 		collider.AddComponent<DestructibleColliderProxy>().redirectObject = part;
 		return state;
+	}
+
+	[Fact]
+	public void DyingEnemyDropsAWeaponThatIsNotAProjectileWeapon()
+	{
+		MakeLevelManagers();
+		Collider head;
+		EnemyBaseController enemy = MakeEnemy(100.0f, out head);
+		GameObject knife = new GameObject("Knife");
+		enemy.SetWeapon(knife.transform);
+		RunFrames(1);
+
+		enemy.DetachWeapon();
+		Assert.NotNull(knife.GetComponent<Rigidbody>());
+		Assert.NotNull(knife.GetComponent<CapsuleCollider>());
+	}
+
+	[Fact]
+	public void EnemyStartsANewBurstAfterItsWeaponFiredMoreShotsThanWereLeft()
+	{
+		MakeLevelManagers();
+		MakeRifleResources();
+		Collider head;
+		EnemyBaseController enemy = MakeEnemy(100.0f, out head);
+		enemy.SetWeapon(MakeRifle(Weapon.OwnerType.Enemy).transform);
+		RunFrames(1);
+
+		enemy.UpdateAimFire(null);
+		Assert.True(enemy.shotsToFire > 0);
+		// the weapon reports a multi-shot that overshoots the burst
+		enemy.shotsToFire = -1;
+		enemy.UpdateAimFire(null);
+		Assert.Equal(0, enemy.shotsToFire);
+		for (int i = 0; i < 100 && enemy.shotsToFire <= 0; i++)
+			enemy.UpdateAimFire(null);
+		Assert.True(enemy.shotsToFire > 0);
+	}
+
+	static List<int> AwardedHiddenLootBoxes(int dropCount, int boxCap)
+	{
+		MissionInstance mission = new MissionInstance();
+		mission.stageType = MetaMissionType.HiddenLoot;
+		mission.proceedPlayStage = new MetaProceedPlayStage { CashCap = 1000, BoxCap = boxCap };
+		typeof(MissionManager).GetField("activeMissionInstance", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(MonoSingletonAuto<MissionManager>.Instance, mission);
+		List<LootDrop> drops = new List<LootDrop>();
+		for (int i = 0; i < dropCount; i++)
+			drops.Add(new GameObject("Drop" + i).AddComponent<LootDrop>());
+		LootDropManager loot = MonoSingletonAuto<LootDropManager>.Instance;
+		typeof(LootDropManager).GetMethod("ReleaseLootItems", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(loot, null);
+		typeof(LootDropManager).GetMethod("FixupLootItems_HiddenLoot", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(loot, new object[] { drops });
+		List<int> boxes = new List<int>();
+		foreach (LootDrop drop in drops)
+		{
+			int baseBoxID, numDrops;
+			loot.GetLootAward(drop, out baseBoxID, out numDrops);
+			if (numDrops > 0)
+				boxes.Add(baseBoxID);
+		}
+		boxes.Sort();
+		return boxes;
+	}
+
+	// A hidden-loot mission hands out every box once, also when boxes outnumber the drops left for loot.
+	[Fact]
+	public void HiddenLootAwardsEveryBoxOnce()
+	{
+		for (int run = 0; run < 20; run++)
+			Assert.Equal(new[] { 0, 1, 2, 3, 4 }, AwardedHiddenLootBoxes(5, 5));
+		Assert.Equal(new[] { 0, 1, 2 }, AwardedHiddenLootBoxes(3, 4));
 	}
 }

@@ -183,6 +183,29 @@ public class LevelTests : EngineTest
 		Assert.InRange(timeline.Time, 2.9f, 3.05f);
 	}
 
+	[Fact]
+	public void LoopingTimelineFiresItsEventOncePerLoop()
+	{
+		GameObject root = new GameObject("Timeline");
+		TimelineThread marker = Thread(root, "Marker");
+		marker.gameObject.AddComponent<TimelineEvent>().EventType = TimelineEvent.EventTypesMask.OnStartTime;
+		root.SetActive(false);
+		TimeModifier clock = root.AddComponent<TimeModifier>();
+		clock.clampMode = TimeModifier.ClampModes.Loop;
+		clock.clampStartTime = 0f;
+		clock.clampEndTime = 1f;
+		TimelineController timeline = root.AddComponent<TimelineController>();
+		marker.controllerObject = timeline;
+		timeline.endTime = 1f;
+		timeline.threadAnimations = new[] { Animation(marker, 0, 0.5f, 0.6f) };
+		int fired = 0;
+		timeline.EventCallback = cb => { fired++; return TimelineEventCallbackData.ReturnType.Continue; };
+		root.SetActive(true);
+
+		RunFrames(60 * 3 + 10);
+		Assert.InRange(fired, 3, 4);
+	}
+
 	static TimelineThread Thread(GameObject root, string name)
 	{
 		GameObject thread = new GameObject(name);

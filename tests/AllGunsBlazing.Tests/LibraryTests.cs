@@ -16,6 +16,18 @@ public class LibraryTests
 	}
 
 	[Fact]
+	public void ExpressionEvalReadsDecimalsNegativesAndComparesAfterArithmetic()
+	{
+		ExpressionEval eval = new ExpressionEval();
+		Assert.Equal(1f, eval.Eval("1.5 > 1"));
+		Assert.Equal(1f, eval.Eval("2 + 3 < 6"));
+		Assert.Equal(5f, eval.Eval("10 - 2 - 3"));
+		Assert.Equal(5f, eval.Eval("100 / 10 / 2"));
+		Assert.Equal(1f, eval.Eval("5 > -3"));
+		Assert.Equal(1f, eval.Eval("1 != 2"));
+	}
+
+	[Fact]
 	public void LZ4AshPacksAndUnpacksToTheSameBytes()
 	{
 		byte[] src = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("all guns blazing, ", 200)) + "end");

@@ -75,6 +75,17 @@ public class MetaDataTests : EngineTest
 	}
 
 	[Fact]
+	public void MetaConstsValueBelowTheFirstPointTakesTheFirstValue()
+	{
+		MetaConstsManager.LoadData();
+		Assert.True(FeedDataFile("NewHeistTweak.JSON", "[{'timeToGold':[0,0,3600,10,86400,100],'cashToGold':[100,2,1000,5,10000,20]}]"));
+
+		// A build whose end time has just passed leaves a negative span; cash below the first point.
+		Assert.Equal(0, MetaConstsManager.TimeToGold(TimeSpan.FromSeconds(-5)));
+		Assert.Equal(2, MetaConstsManager.CashToGold(50));
+	}
+
+	[Fact]
 	public void MetaGachaExpandsARewardIntoTheItemsOfItsParsedEntry()
 	{
 		MetaGachaManager.LoadData();
@@ -123,5 +134,29 @@ public class MetaDataTests : EngineTest
 		Assert.True(FeedDataFile("HeistCardEventSchedule.JSON", "[{'friendlyID':'eventSpecial','startDate':'" + day.AddDays(10).ToString("yyyy-MM-dd") + "','startTime':9,'durationHours':1,'durationMinutes':0}]"));
 		Assert.Equal("eventStanding", events.ScheduledEventItem(out end).friendlyID);
 		Assert.Equal(day.AddDays(10).AddHours(9), end);
+	}
+
+	// Every upgraded jigsaw piece of a reward is shown, not only the first.
+	[Fact]
+	public void RewardCardHelperGathersEveryUpgradedModifiedCard()
+	{
+		CardDefinitionManager defs = MonoSingletonAuto<CardDefinitionManager>.Instance;
+		defs.LoadData();
+		Assert.True(FeedDataFile("HeistCardTypes.JSON", "[{'cardType':'WeaponBasePartCard','baseExternalID':4000,'lastExternalID':4999}]"));
+		MetaConstsManager.LoadData();
+		Assert.True(FeedDataFile("NewHeistTweak.JSON", "[{'filterRewardCards':[]}]"));
+		ProfileManager profile = ProfileManager.Instance;
+		foreach (int id in new[] { 4001, 4002 })
+		{
+			MetaCard oldCard = new MetaCard { ExternalID = id };
+			oldCard.SetValue(1);
+			profile.OldCards.Add(oldCard);
+			MetaCard newCard = new MetaCard { ExternalID = id };
+			newCard.SetValue(2);
+			profile.ModifiedCards.Add(newCard);
+		}
+
+		List<MetaCard> rewards = new RewardCardHelper().GatherRewards();
+		Assert.Equal(new[] { 4001, 4002 }, rewards.Select(x => x.ExternalID));
 	}
 }

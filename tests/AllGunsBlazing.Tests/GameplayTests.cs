@@ -224,22 +224,11 @@ public class GameplayTests : EngineTest
 	[Fact]
 	public void DestructiblePartChangesStateOnEnoughDamage()
 	{
-		GameObject scene = new GameObject("Kiosk");
-		new GameObject("StaticRoot").transform.parent = scene.transform;
 		GameObject part = new GameObject("Window");
-		part.transform.parent = scene.transform;
 		GameObject intact = AddState(part, "0_Intact");
 		GameObject broken = AddState(part, "1_Broken");
 		broken.SetActive(false);
-		GameObject wreck = new GameObject("Debris");
-		wreck.SetActive(false);
-		DestructibleAction action = scene.AddComponent<DestructibleAction>();
-		action.condition = DestructibleAction.conditions.OnDestroy;
-		action.action = DestructibleAction.actions.InstancePrefab;
-		action.prefab = wreck;
-		part.AddComponent<DestructiblePart>();
-		scene.AddComponent<DestructibleScene>();
-		RunFrames(1);
+		GameObject scene = MakeDestructibleScene(part);
 
 		// The states' colliders now live under the scene's static root.
 		GameObject intactCollider = GameObject.Find("0_Intact_Collider");
@@ -264,25 +253,12 @@ public class GameplayTests : EngineTest
 	[Fact]
 	public void DestroyedPartHitAgainDoesNotDestroyTheScene()
 	{
-		GameObject scene = new GameObject("Kiosk");
-		new GameObject("StaticRoot").transform.parent = scene.transform;
 		GameObject window = new GameObject("Window");
-		window.transform.parent = scene.transform;
 		AddState(window, "0_WindowIntact");
 		AddState(window, "1_WindowBroken").SetActive(false);
 		GameObject door = new GameObject("Door");
-		door.transform.parent = scene.transform;
 		AddState(door, "0_DoorIntact");
-		GameObject wreck = new GameObject("Debris");
-		wreck.SetActive(false);
-		DestructibleAction action = scene.AddComponent<DestructibleAction>();
-		action.condition = DestructibleAction.conditions.OnDestroy;
-		action.action = DestructibleAction.actions.InstancePrefab;
-		action.prefab = wreck;
-		window.AddComponent<DestructiblePart>();
-		door.AddComponent<DestructiblePart>();
-		scene.AddComponent<DestructibleScene>();
-		RunFrames(1);
+		GameObject scene = MakeDestructibleScene(window, door);
 
 		GameObject intactCollider = GameObject.Find("0_WindowIntact_Collider");
 		intactCollider.SendMessage("Hit", new HitInfo());
@@ -292,6 +268,26 @@ public class GameplayTests : EngineTest
 			brokenCollider.SendMessage("Hit", new HitInfo());
 
 		Assert.DoesNotContain(scene.GetComponentsInChildren<Transform>(true), x => x.name.StartsWith("Debris"));
+	}
+
+	// A scene of the given parts that spawns its debris once destroyed.
+	static GameObject MakeDestructibleScene(params GameObject[] parts)
+	{
+		GameObject scene = new GameObject("Kiosk");
+		new GameObject("StaticRoot").transform.parent = scene.transform;
+		foreach (GameObject part in parts)
+			part.transform.parent = scene.transform;
+		GameObject wreck = new GameObject("Debris");
+		wreck.SetActive(false);
+		DestructibleAction action = scene.AddComponent<DestructibleAction>();
+		action.condition = DestructibleAction.conditions.OnDestroy;
+		action.action = DestructibleAction.actions.InstancePrefab;
+		action.prefab = wreck;
+		foreach (GameObject part in parts)
+			part.AddComponent<DestructiblePart>();
+		scene.AddComponent<DestructibleScene>();
+		RunFrames(1);
+		return scene;
 	}
 
 	static GameObject AddState(GameObject part, string name)

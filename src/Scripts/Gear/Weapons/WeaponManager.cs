@@ -1260,8 +1260,8 @@ public sealed class WeaponManager : MonoSingletonAuto<WeaponManager>
 					if (ownedCard != null)
 						continue;
 					
-					int completeBases = MonoSingletonAuto<ProfileManager>.Instance.HasCompleteBaseWeapon(weaponType, part.RarityName());
-					if (completeBases > 0 || cardDef == null)
+					int missingParts = MonoSingletonAuto<ProfileManager>.Instance.BaseWeaponPiecesMissing(weaponType, part.RarityName());
+					if (missingParts > 0 || cardDef == null)
 						continue;
 					
 					float bonusValue = 0f;
@@ -1363,8 +1363,8 @@ public sealed class WeaponManager : MonoSingletonAuto<WeaponManager>
 						if (ownedCard != null)
 							continue;
 						
-						int completeBases = MonoSingletonAuto<ProfileManager>.Instance.HasCompleteBaseWeapon(weaponType, part.RarityName());
-						if (completeBases > 0 || cardDef == null)
+						int missingParts = MonoSingletonAuto<ProfileManager>.Instance.BaseWeaponPiecesMissing(weaponType, part.RarityName());
+						if (missingParts > 0 || cardDef == null)
 							continue;
 						
 						List<PurchaseItem> items = MonoSingletonAuto<MetaPurchaseManager>.Instance.GetPurchaseItemsByCardIDAndContext(cardDef.externalID, "weapon");

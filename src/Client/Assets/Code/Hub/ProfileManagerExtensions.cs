@@ -72,7 +72,7 @@ public static class ProfileManagerExtensions
 	/// <returns>0 = weapon at or above the given rarity, otherwise the pieces still missing, 999 = not found</returns>
 	/// <param name="wepType">Weapon type</param>
 	/// <param name="rarity">Rarity</param>
-	public static int HasCompleteBaseWeapon( this ProfileManager mgr, string wepType, string rarity )
+	public static int BaseWeaponPiecesMissing( this ProfileManager mgr, string wepType, string rarity )
 	{
 		string baseName = wepType + "Base";
 		var cd = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinitionFromFriendlyID( baseName ) as WeaponBaseCardDefinition;

@@ -738,7 +738,7 @@ public sealed class MenuMode_WeaponNew : MenuMode
     {
         Camera menuCamera = MenuController.GetSceneCamera(modeScene);
 
-        int missingParts = MonoSingletonAuto<ProfileManager>.Instance.HasCompleteBaseWeapon(craftingEditor.editingWeaponType, "Common");
+        int missingParts = MonoSingletonAuto<ProfileManager>.Instance.BaseWeaponPiecesMissing(craftingEditor.editingWeaponType, "Common");
         if (missingParts <= 0)
         {
             craftingEditor.SelectEquippedPart();
@@ -803,7 +803,7 @@ public sealed class MenuMode_WeaponNew : MenuMode
 
              ResetRotation(setRotation);
 
-             int missingParts = MonoSingletonAuto<ProfileManager>.Instance.HasCompleteBaseWeapon(craftingEditor.editingWeaponType, "Common");
+             int missingParts = MonoSingletonAuto<ProfileManager>.Instance.BaseWeaponPiecesMissing(craftingEditor.editingWeaponType, "Common");
              if (missingParts <= 0)
              {
                  MetaCard[] weaponBases = MonoSingletonAuto<ProfileManager>.Instance.WeaponBaseCards();
@@ -1155,7 +1155,7 @@ public sealed class MenuMode_WeaponNew : MenuMode
         {
             string editorType = menuMode.craftingEditor.editingWeaponType;
 
-            int missingParts = MonoSingletonAuto<ProfileManager>.Instance.HasCompleteBaseWeapon(editorType, "Common");
+            int missingParts = MonoSingletonAuto<ProfileManager>.Instance.BaseWeaponPiecesMissing(editorType, "Common");
             if (missingParts > 0)
             {
                 string missingJigsawsText = TextManager.Msg("WEPN_MoreJigsawsWeaponNum");
@@ -1192,7 +1192,7 @@ public sealed class MenuMode_WeaponNew : MenuMode
 
                         if (outCard == null)
                         {
-                            missingParts = MonoSingletonAuto<ProfileManager>.Instance.HasCompleteBaseWeapon(partDef.type, partDef.rarity);
+                            missingParts = MonoSingletonAuto<ProfileManager>.Instance.BaseWeaponPiecesMissing(partDef.type, partDef.rarity);
                             if (missingParts > 0)
                             {
                                 string missingJigsawsText = (missingParts > 1) ? TextManager.Msg("WEPN_MoreJigsawsNumParts") : TextManager.Msg("WEPN_MoreJigsawsNumPart");

@@ -24,18 +24,18 @@ public sealed class HUD_OffsetController2 : MonoBehaviour
 		{
 
 			Size screenSize 	= UIElementComp.Root.RenderSize;
-			Size iscodtAspectSize = UIElementComp.Root.LimitSize(screenSize.width, screenSize.height );
+			Size limitedSize = UIElementComp.Root.LimitSize(screenSize.width, screenSize.height );
 			
 			Vector2 elemMove = UIElementComp.Offset;
 
 			if(useX)
 			{
-				elemMove.x = iscodtAspectSize.width / UIUtility.AdjustForDefinition(1.0f) * Movement.x;
+				elemMove.x = limitedSize.width / UIUtility.AdjustForDefinition(1.0f) * Movement.x;
 			}
 			
 			if(useY)
 			{
-				elemMove.y = iscodtAspectSize.height / UIUtility.AdjustForDefinition(1.0f)  * Movement.y;
+				elemMove.y = limitedSize.height / UIUtility.AdjustForDefinition(1.0f)  * Movement.y;
 			}
 			UIElementComp.Offset = elemMove;
 

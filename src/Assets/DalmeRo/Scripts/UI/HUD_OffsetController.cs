@@ -20,17 +20,17 @@ public sealed class HUD_OffsetController : MonoBehaviour
 	// Update is called once per frame
 	void Update () {
 		Size screenSize 	= UIElementComp.Root.RenderSize;
-		Size iscodtAspectSize = UIElementComp.Root.LimitSize(screenSize.width, screenSize.height );
+		Size limitedSize = UIElementComp.Root.LimitSize(screenSize.width, screenSize.height );
 		
 		Vector2 elemMove = UIElementComp.Offset;
 		
 		if(useX)
 		{
-			elemMove.x = iscodtAspectSize.width / UIUtility.AdjustForDefinition(1.0f) * this.transform.localPosition.x;
+			elemMove.x = limitedSize.width / UIUtility.AdjustForDefinition(1.0f) * this.transform.localPosition.x;
 		}
 		if(useY)
 		{
-			elemMove.y = iscodtAspectSize.height / UIUtility.AdjustForDefinition(1.0f) * this.transform.localPosition.y;
+			elemMove.y = limitedSize.height / UIUtility.AdjustForDefinition(1.0f) * this.transform.localPosition.y;
 		}
 		
 		UIElementComp.Offset = elemMove;

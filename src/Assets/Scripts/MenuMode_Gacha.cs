@@ -42,8 +42,8 @@ public sealed class NotifyIcon_Gacha
 				}
 			}
 
-			CardEventItem scheduledEmiem = MonoSingletonAuto<CardEventManager>.Instance.ScheduledEventItem();
-			if (scheduledEmiem != null && scheduledEmiem.friendlyID != eventFriendlyID)
+			CardEventItem scheduledItem = MonoSingletonAuto<CardEventManager>.Instance.ScheduledEventItem();
+			if (scheduledItem != null && scheduledItem.friendlyID != eventFriendlyID)
 				haveNewEvent = true;
 
 			timeNextCheck = DateTime.Now + TimeSpan.FromSeconds(updateFrequency);

@@ -188,7 +188,7 @@ namespace GameServer
 
 		public static bool IsCommodity(int externalID)
 		{
-			return (externalID >= 18000 && externalID <= 18013) || (externalID >= 4000 && externalID <= 4003);
+			return (externalID >= Gold && externalID <= Trophies) || (externalID >= 4000 && externalID <= 4003);
 		}
 
 		public int Commodity(int externalID)

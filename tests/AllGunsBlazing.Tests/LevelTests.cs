@@ -98,7 +98,7 @@ public class LevelTests : EngineTest
 	public void TransitionManagerReportsCompleteOnceTheFadeHasRun()
 	{
 		GameObject root = new GameObject("Transitions");
-		TransitionManager manager = root.AddComponent<TransitionManager>();
+		root.AddComponent<TransitionManager>();
 		GameObject fade = new GameObject("Transition Fade");
 		fade.transform.parent = root.transform;
 		fade.AddComponent<TransitionFade>();

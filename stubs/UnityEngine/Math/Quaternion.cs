@@ -232,7 +232,6 @@ namespace UnityEngine
 		private static Vector3 ToEuler(Quaternion q)
 		{
 			q = Normalize(q);
-			float m01 = 2f * (q.x * q.y - q.w * q.z);
 			float m00 = 1f - 2f * (q.y * q.y + q.z * q.z);
 			float m02 = 2f * (q.x * q.z + q.w * q.y);
 			float m10 = 2f * (q.x * q.y + q.w * q.z);

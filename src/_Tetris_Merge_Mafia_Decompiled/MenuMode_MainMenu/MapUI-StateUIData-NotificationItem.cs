@@ -607,7 +607,7 @@ public sealed partial class MenuMode_MainMenu : MenuMode
                         this.uiTextBlockIncomeValue.FontColour = new Color(this.uiTextBlockIncomeValue.FontColour.r, this.uiTextBlockIncomeValue.FontColour.g, this.uiTextBlockIncomeValue.FontColour.b, num2);
 
                         MapPlotBuildings.Info info = (plotData != null) ? MapPlotBuildings.GetFromExternalID(plotData.ExternalID) : null;
-                        MapPlotBuildings.Info.BenefitType? benefitType = (info != null) ? info.GetBenefitType() : (MapPlotBuildings.Info.BenefitType?)null;
+                        MapPlotBuildings.Info.BenefitType? benefitType = (info != null) ? info.GetBenefitType() : null;
                         if (benefitType == MapPlotBuildings.Info.BenefitType.Cash && !GetCanCollect())
                         {
                             this.uiElementHasIncome.gameObject.SetActive(true);

@@ -613,7 +613,7 @@ public class MenuMode_ProfileBase : MenuMode
             UIElement uiElement = Helper.FindInChildren<UIElement>(this.goRoot, "Grid: NIcon");
             if (uiElement != null)
             {
-                this.notificationIcon = new NotificationIcon(uiElement, (UIScrollViewer) null, (UIElement) null);
+                this.notificationIcon = new NotificationIcon(uiElement, null, null);
             }
             UIButton uiButton = Helper.FindInChildren<UIButton>(this.goRoot, "Button: Action");
             if (uiButton != null)

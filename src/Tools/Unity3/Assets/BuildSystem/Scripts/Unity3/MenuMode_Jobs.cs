@@ -696,7 +696,7 @@ public sealed class MenuMode_Jobs : MenuMode
     Func<bool> StartMission = (Func<bool>) (() =>
     {
       this.missionData.SelectStage(stageIndex);
-      MonoSingleton<MenuController>.Instance.RawLogicMode<MenuMode_JobCards>().SetMissionData(this.missionData, skipped, false, (MetaID) null, (MetaUTF8String) null);
+      MonoSingleton<MenuController>.Instance.RawLogicMode<MenuMode_JobCards>().SetMissionData(this.missionData, skipped, false, null, null);
       MenuController.TransitionToMode(MenuController.MenuModes.jobCards);
       return true;
     });
@@ -797,7 +797,7 @@ public sealed class MenuMode_Jobs : MenuMode
     }
     else
     {
-      MonoSingletonAuto<MetaAbilityManager>.Instance.RegisterCards(MonoSingletonAuto<ProfileManager>.Instance.RandomAbilities, (IList<MetaID>) null, (IList<MetaID>) null);
+      MonoSingletonAuto<MetaAbilityManager>.Instance.RegisterCards(MonoSingletonAuto<ProfileManager>.Instance.RandomAbilities, null, null);
       responseComplete = false;
       MonoSingletonAuto<MissionManager>.Instance.RequestProceedMission(this.missionData.UID(), this.missionData.SelectedStage(), false, 0, (ServerDataManager.ServerResponseDel) (error =>
       {

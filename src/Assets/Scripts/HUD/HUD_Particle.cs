@@ -17,13 +17,6 @@ public sealed class HUD_Particle : MonoBehaviour {
 	
 	private Vector3 InitialVector;
 	
-	void Start () {
-		if(!OrigPosSet) {
-			OrigPos = transform.localPosition;
-			OrigPosSet = true;
-		}
-	}
-	
 	void OnEnable() {
 		ResetPos = true;
 		

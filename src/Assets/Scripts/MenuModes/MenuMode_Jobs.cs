@@ -715,18 +715,14 @@ public sealed class MenuMode_Jobs : MenuMode
       })));
       return true;
     });
+    // Goes through the job cards, or past them while their UI is off
+    Func<bool> startChosenMission = (Func<bool>) (() => MonoSingleton<MenuController>.Instance.JobCardsUIEnabled ? StartMission() : startMissionBypass());
     // Pops up dialog to warn player about missing weapon rarity
     Func<bool> ShowWeaponDialog = (Func<bool>) (() =>
     {
       if ((UnityEngine.Object) modalDialog != (UnityEngine.Object) null && modalDialog.SetDialogCamera(MenuController.CurrentPrimaryMenuScene()))
       {
-        modalDialog.SetActionHandler((System.Action<UIControl>) (x =>
-        {
-          if (MonoSingleton<MenuController>.Instance.JobCardsUIEnabled)
-            StartMission();
-          else
-            startMissionBypass();
-        }), true);
+        modalDialog.SetActionHandler((System.Action<UIControl>) (x => startChosenMission()), true);
         modalDialog.SetCloseHandler((System.Action<UIControl>) null, true);
         string title = TextManager.Msg("JOBS_WeaponRarity_Title");
         string txt = TextManager.Msg("JOBS_WeaponRarity_Body");
@@ -749,10 +745,8 @@ public sealed class MenuMode_Jobs : MenuMode
         {
           if (!flag1)
             ShowWeaponDialog();
-          else if (MonoSingleton<MenuController>.Instance.JobCardsUIEnabled)
-            StartMission();
           else
-            startMissionBypass();
+            startChosenMission();
         }), true);
         modalDialog.SetCloseHandler((System.Action<UIControl>) null, true);
         string title = TextManager.Msg("JOBS_CashCap_Title");
@@ -764,10 +758,7 @@ public sealed class MenuMode_Jobs : MenuMode
     });
     if (flag1 && flag3)
     {
-      if (MonoSingleton<MenuController>.Instance.JobCardsUIEnabled)
-        StartMission();
-      else
-        startMissionBypass();
+      startChosenMission();
     }
     else if (!flag3)
     {

@@ -86,6 +86,17 @@ public class MetaDataTests : EngineTest
 	}
 
 	[Fact]
+	public void ExternalProfileWhoseBodyHasNoDefinitionTakesTheFallbackBodyParts()
+	{
+		MetaConstsManager.LoadData();
+		Assert.True(FeedDataFile("NewHeistTweak.JSON", "[{'fallbackBodyParts':[7001,7002]}]"));
+		MonoSingletonAuto<CardDefinitionManager>.Instance.LoadData();
+		Assert.True(FeedDataFile("HeistCardTypes.JSON", "[{'cardType':'CharacterCard','baseExternalID':3000,'lastExternalID':3999}]"));
+
+		Assert.Equal(new[] { 7001, 7002 }, ProfileManager.Instance.GetExternalProfileBodyParts(new[] { new MetaCard { ExternalID = 3001 } }));
+	}
+
+	[Fact]
 	public void MetaGachaExpandsARewardIntoTheItemsOfItsParsedEntry()
 	{
 		MetaGachaManager.LoadData();

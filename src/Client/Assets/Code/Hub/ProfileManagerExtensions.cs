@@ -216,10 +216,10 @@ public static class ProfileManagerExtensions
 			string bodyType = string.Empty;
 			if( bodyCard != null )
 			{
-				failure = false;
 				var bodyCardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinitionFromExternalID<CharacterCardDefinition>( bodyCard.externalID );
 				if( bodyCardDef != null )
 				{
+					failure = false;
 					bodyType = bodyCardDef.bodyType;
 					foreach( var id in bodyCard.Data )
 					{

@@ -184,4 +184,50 @@ public class UITests : EngineTest
 		RunFrames(1);
 		Assert.Equal(2, events.Count);
 	}
+
+	// A border's material is kept, made again and let go by how it was made: shared in its batching group or its own.
+	[Fact]
+	public void BorderMaterialFollowsItsImageAndGroupAndIsLetGoAsItWasMade()
+	{
+		UIStackPanel stack = AddTopLeft<UIStackPanel>(MakeRoot(), "Stack", 100.0f, 200.0f);
+		Material image = new Material((Shader)null) { name = "Image", mainTexture = new Texture2D(8, 8) };
+		UIBorder first = Add<UIBorder>(stack, "First", 100.0f, 100.0f);
+		UIBorder second = Add<UIBorder>(stack, "Second", 100.0f, 100.0f);
+		foreach (UIBorder border in new[] { first, second })
+		{
+			border.Type = UIBorder.BorderType.Material;
+			border.ImageMaterial = image;
+		}
+		RunFrames(1);
+		Material shared = first.GetComponent<MeshRenderer>().sharedMaterial;
+		Assert.Same(shared, second.GetComponent<MeshRenderer>().sharedMaterial);
+
+		// out of the group: a material of its own, the group's left to the other
+		first.BatchingGroup = -1;
+		Material own = first.GetComponent<MeshRenderer>().sharedMaterial;
+		Assert.NotSame(shared, own);
+		first.ImageMaterial = new Material((Shader)null) { name = "Other" };
+		RunFrames(1);
+		Assert.Equal("Other", first.GetComponent<MeshRenderer>().sharedMaterial.name);
+		Assert.True(own == null);
+		own = first.GetComponent<MeshRenderer>().sharedMaterial;
+		first.BatchingGroup = 0;
+		RunFrames(1);
+		Assert.True(own == null);
+		Assert.True(shared != null);
+
+		// a nine-slice over an override material in a group: the atlas copy and the override copy are both let go
+		Material atlasMaterial = new Material((Shader)null) { name = "Atlas" };
+		UIAtlas atlas = new UIAtlas();
+		typeof(UIAtlas.UILOD).GetField("lodMaterial", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(atlas.GetActiveLOD(), atlasMaterial);
+		second.AtlasOverrideMaterial = new Material((Shader)null) { name = "Override" };
+		second.Atlas = atlas;
+		second.Type = UIBorder.BorderType.NineSlice;
+		Material overridden = second.GetComponent<MeshRenderer>().sharedMaterial;
+		Assert.Equal("Override", overridden.name);
+		UnityEngine.Object.Destroy(second.gameObject);
+		RunFrames(1);
+		Assert.True(overridden == null);
+		Assert.Single(Array.FindAll(Resources.FindObjectsOfTypeAll<Material>(), m => m.name == "Atlas"));
+	}
 }

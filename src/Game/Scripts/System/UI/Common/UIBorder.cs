@@ -45,6 +45,8 @@ public sealed class UIBorder : UIDecorator, IAtlas
 
 	private Material material;
 
+	private bool materialShared;
+
 	private MeshFilter meshFilter;
 
 	private MeshRenderer meshRenderer;
@@ -118,6 +120,10 @@ public sealed class UIBorder : UIDecorator, IAtlas
 			x.CreateMaterial();
 		});
 		new PropertyChangedSubscriber<UIBorder>("AtlasOverrideMaterial").Do(delegate(UIBorder x)
+		{
+			x.CreateMaterial();
+		});
+		new PropertyChangedSubscriber<UIBorder>("ImageMaterial").Do(delegate(UIBorder x)
 		{
 			x.CreateMaterial();
 		});
@@ -346,7 +352,7 @@ public sealed class UIBorder : UIDecorator, IAtlas
 		}
 		if ((bool)material)
 		{
-			if (UIMaterialManager.ShouldBatch(batchingGroup))
+			if (materialShared)
 			{
 				if (MonoSingletonAuto<UIMaterialManager>.ValidInstance())
 				{
@@ -505,7 +511,7 @@ public sealed class UIBorder : UIDecorator, IAtlas
 			switch (type)
 			{
 			case BorderType.Solid:
-				if (!UIMaterialManager.ShouldBatch(batchingGroup))
+				if (!materialShared && !UIMaterialManager.ShouldBatch(batchingGroup))
 				{
 					bool flag2 = colour.a == 1f;
 					if (flag2)
@@ -522,7 +528,7 @@ public sealed class UIBorder : UIDecorator, IAtlas
 				}
 				break;
 			case BorderType.NineSlice:
-				if (!UIMaterialManager.ShouldBatch(batchingGroup))
+				if (!materialShared && !UIMaterialManager.ShouldBatch(batchingGroup))
 				{
 					if ((bool)atlas)
 					{
@@ -535,7 +541,7 @@ public sealed class UIBorder : UIDecorator, IAtlas
 				}
 				break;
 			case BorderType.Material:
-				if (!UIMaterialManager.ShouldBatch(batchingGroup) && (bool)imageMaterial && material.name == imageMaterial.name)
+				if (!materialShared && !UIMaterialManager.ShouldBatch(batchingGroup) && (bool)imageMaterial && material.name == imageMaterial.name)
 				{
 					flag = false;
 				}
@@ -543,7 +549,7 @@ public sealed class UIBorder : UIDecorator, IAtlas
 			}
 			if (flag)
 			{
-				if (UIMaterialManager.ShouldBatch(batchingGroup))
+				if (materialShared)
 				{
 					MonoSingletonAuto<UIMaterialManager>.Instance.ReleaseSharedMaterial(material, true);
 				}
@@ -560,6 +566,7 @@ public sealed class UIBorder : UIDecorator, IAtlas
 		}
 		if (flag)
 		{
+			materialShared = UIMaterialManager.ShouldBatch(batchingGroup);
 			switch (type)
 			{
 			case BorderType.Solid:
@@ -596,11 +603,16 @@ public sealed class UIBorder : UIDecorator, IAtlas
 						{
 							if (UIMaterialManager.ShouldBatch(batchingGroup))
 							{
-								MonoSingletonAuto<UIMaterialManager>.Instance.ReleaseSharedMaterial(material, false);
+								MonoSingletonAuto<UIMaterialManager>.Instance.ReleaseSharedMaterial(material, true);
+							}
+							else
+							{
+								UnityEngine.Object.Destroy(material);
 							}
 							Texture mainTexture = material.mainTexture;
 							material = new Material(atlasOverrideMaterial);
 							material.mainTexture = mainTexture;
+							materialShared = false;
 						}
 					}
 				}
@@ -698,8 +710,8 @@ public sealed class UIBorder : UIDecorator, IAtlas
 		float y = (0f - base.RenderTransform.pivot.y) * base.RenderSize.height;
 		float width = base.RenderSize.width;
 		float height = base.RenderSize.height;
-		UIBorderDrawer.DataIN input = default(UIBorderDrawer.DataIN);
-		UIBorderDrawer.DataOUT output = default(UIBorderDrawer.DataOUT);
+		UIBorderDrawer.DataIN input = new UIBorderDrawer.DataIN();
+		UIBorderDrawer.DataOUT output = new UIBorderDrawer.DataOUT();
 		input.atlas = atlas;
 		input.atlasSprite = atlasSprite;
 		input.border = UIUtility.AdjustForDefinition(base.border);
@@ -741,7 +753,7 @@ public sealed class UIBorder : UIDecorator, IAtlas
 			}
 			if ((bool)material)
 			{
-				if (UIMaterialManager.ShouldBatch(batchingGroup))
+				if (materialShared)
 				{
 					if (MonoSingletonAuto<UIMaterialManager>.ValidInstance())
 					{

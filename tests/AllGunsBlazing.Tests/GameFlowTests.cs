@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -27,10 +28,17 @@ public class GameFlowTests : EngineTest
 		// the job cards screen is up with the tutorial of the first card shuffle (the server's tutorial data is empty)
 		TutorialEventManager tutorials = MonoSingletonAuto<TutorialEventManager>.Instance;
 		tutorials.LoadData();
-		Assert.True(MetaDataTests.FeedDataFile("HeistTutorialData.JSON", "[{'onBoardingSet':[0],'friendlyID':'" + TutorialEventManager.FirstCardShuffle() + "','profileID':'T1','criteria':[],'data':[]}]"));
+		Assert.True(MetaDataTests.FeedDataFile("HeistTutorialData.JSON", "[{'onBoardingSet':[0],'friendlyID':'" + TutorialEventManager.FirstCardShuffle() + "','profileID':'T1','criteria':[],'data':[]},{'onBoardingSet':[0],'friendlyID':'dailyLogin','profileID':'T1','criteria':[],'data':[]}]"));
 		Assert.True(tutorials.IsActive(TutorialEventManager.FirstCardShuffle()));
+		UITutorialArrowHelpers.tutorialType = UITutorialArrowHelpers.TutorialType.DailyLogin_Intro;
 		MenuMode_JobCards jobCards = menu.RawLogicMode<MenuMode_JobCards>();
-		jobCards.SetMissionData(MonoSingletonAuto<MissionManager>.Instance.Mission("M0001"), false, false, null, null);
+		// the mission as the jobs screen hands it on, its stages enumerated
+		Assert.True(RunUntil(() => MonoSingletonAuto<MissionManager>.Instance.Mission("M0001") != null));
+		MissionData mission = MonoSingletonAuto<MissionManager>.Instance.Mission("M0001");
+		bool enumerated = false;
+		mission.EnumerateStages(error => enumerated = !error);
+		Assert.True(RunUntil(() => enumerated));
+		jobCards.SetMissionData(mission, false, false, null, null);
 		FrontEndTests.Press(menu, () => MenuController.SetMode(MenuController.MenuModes.jobCards));
 		Assert.Equal(MenuController.MenuModes.jobCards, MenuController.GetMode());
 
@@ -38,11 +46,13 @@ public class GameFlowTests : EngineTest
 		Assert.Equal("M0001", MissionManager.ActiveMissionInstance.missionUID);
 		Assert.Equal("Mission Shell", GameFlowController.LevelToLoad);
 
-		// As the screen's start answer leaves it: into the mission, the tutorial used up. (MenuMode_Exit's ExitLevel
-		// then stops in MenuController.Shutdown, as the modes whose Awake binds their blank scenes were never awoken,
-		// so OnFrontEndExit is not broadcast and the level is not brought up.)
-		FrontEndTests.Press(menu, () => MenuController.SetMode(MenuController.MenuModes.exit));
-		Assert.False(tutorials.IsActive(TutorialEventManager.FirstCardShuffle()));
+		// Play, the daily login tutorial at its intro: that tutorial is used up, and the server's answer leaves the
+		// screen for the mission, the shuffle tutorial used up. (The screen's End then stops at its buttons, unbound
+		// on the blank scene, so the exit mode itself is not entered.)
+		Assert.True(tutorials.IsActive("dailyLogin"));
+		FrontEndTests.Press(menu, () => typeof(MenuMode_JobCards).GetMethod("OnClickPlay", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(jobCards, new object[] { null }));
+		Assert.False(tutorials.IsActive("dailyLogin"));
+		Assert.True(RunUntil(() => !tutorials.IsActive(TutorialEventManager.FirstCardShuffle())));
 	}
 
 	// The game as it starts: the boot scene's GameFlowController logs in and brings up the front end.

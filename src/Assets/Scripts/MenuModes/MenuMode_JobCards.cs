@@ -509,8 +509,6 @@ public sealed class MenuMode_JobCards : MenuMode
 		Fabric.EventManager.Instance.PostEvent("Hud/MissionLetsGo", Fabric.EventAction.PlaySound);
 
 		// Consume tutorials...
-		UITutorialArrowHelpers.tutorialType = UITutorialArrowHelpers.TutorialType.None;
-
 		if (MonoSingletonAuto<TutorialEventManager>.Instance.IsActive("upgradeWeapon"))
 		{
 			MonoSingletonAuto<TutorialEventManager>.Instance.Consume("upgradeWeapon");
@@ -523,6 +521,7 @@ public sealed class MenuMode_JobCards : MenuMode
 		{
 			MonoSingletonAuto<TutorialEventManager>.Instance.Consume("dailyLogin");
 		}
+		UITutorialArrowHelpers.tutorialType = UITutorialArrowHelpers.TutorialType.None;
 
 		ServerDataManager.ServerResponseDel onCompleted = delegate(bool error)
 		{

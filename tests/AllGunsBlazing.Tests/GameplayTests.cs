@@ -369,4 +369,29 @@ public class GameplayTests : EngineTest
 			Assert.Equal(new[] { 0, 1, 2, 3, 4 }, AwardedHiddenLootBoxes(5, 5));
 		Assert.Equal(new[] { 0, 1, 2 }, AwardedHiddenLootBoxes(3, 4));
 	}
+
+	// A scope with its wobble off still turns the camera as the player aims through it.
+	[Fact]
+	public void ScopeWithoutWobbleTurnsTheCameraAsThePlayerAims()
+	{
+		GameObject player = new GameObject("Player");
+		GameObject firePoint = new GameObject("BlendFromCoverFirePoint");
+		firePoint.transform.parent = player.transform;
+		firePoint.transform.position = new Vector3(0, 0, -10);
+		GameObject scopeObject = new GameObject("Scope", typeof(Camera));
+		scopeObject.SetActive(false);
+		ScopeCamera scope = scopeObject.AddComponent<ScopeCamera>();
+		scope.mainPlayer = player;
+		scope.useWobble = false;
+		scopeObject.SetActive(true);
+		RunFrames(1);
+
+		// mode 1 is Entering, as ActivateScopeCamera sets it once the player's camera is at its cover point
+		scope.logicController.SetLogicMode(1);
+		RunFrames(1);
+		Quaternion entered = scopeObject.transform.rotation;
+		scope.AdjustAiming(new Vector3(10, 0, 0));
+		RunFrames(1);
+		Assert.Equal(1.0f, Quaternion.Angle(entered, scopeObject.transform.rotation), 2);
+	}
 }

@@ -190,6 +190,8 @@ public sealed class ScopeCamera : MonoBehaviour
 	{
 		if(!useWobble)
 		{
+			UpdateCameraRecoil();
+			camera.transform.rotation = qStartingRot * qAimAdjust * qRecoil;
 			return;
 		}
 		

@@ -394,4 +394,17 @@ public class GameplayTests : EngineTest
 		RunFrames(1);
 		Assert.Equal(1.0f, Quaternion.Angle(entered, scopeObject.transform.rotation), 2);
 	}
+
+	// A grenade thrown from ground below the level's origin flies, and is not taken for one fallen out of the map.
+	[Fact]
+	public void GrenadeThrownFromLowGroundFliesToItsTarget()
+	{
+		GameObject grenade = new GameObject("Grenade", typeof(Rigidbody));
+		grenade.transform.position = new Vector3(0, -30, 0);
+		WeaponThrown thrown = grenade.AddComponent<WeaponThrown>();
+		thrown.SetTargetPos(new Vector3(0, -30, 10));
+		RunFrames(2);
+		Assert.True(grenade != null && grenade.activeSelf);
+		Assert.True(grenade.GetComponent<Rigidbody>().velocity.z > 0.0f);
+	}
 }

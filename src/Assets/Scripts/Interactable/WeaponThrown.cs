@@ -77,6 +77,7 @@ public sealed class WeaponThrown : Weapon, IPauseable, IPoolRecycleable
 	{
 		ResetRigidBody( true );
 		isVisible = false;
+		startPosition = transform.position;
 		
 		if ( !canBeShot )
 			canBeShot = ownerType == OwnerType.Enemy || ownerType == OwnerType.EnemyBoss;
